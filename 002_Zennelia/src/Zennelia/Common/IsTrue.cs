@@ -1,0 +1,7 @@
+namespace Zennelia.Common
+{
+    /// <summary>
+    /// The delegate prototype
+    /// </summary>
+    public delegate bool IsTrue();
+}

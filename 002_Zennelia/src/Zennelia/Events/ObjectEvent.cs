@@ -1,0 +1,7 @@
+namespace Zennelia.Events
+{
+    /// <summary>
+    /// Event Handler
+    /// </summary>
+    public delegate void ObjectEvent<T>(object sender, ObjectEventArgs<T> e);
+}

@@ -1,0 +1,8 @@
+namespace Zennelia.Events
+{
+    /// <summary>
+    /// Event Handler
+    /// </summary>
+    public delegate void ProgressEvent(object sender, ProgressEventArgs e);
+  
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Zennelia.Licensing.Licence.Data;
+using Zennelia.Licensing.Helper;
+using Zennelia.Licensing.Properties;
+using ILicenceData = Zennelia.Licensing.Licence.Data.ILicenceData;
+
+namespace Zennelia.Licensing.Licence
+{
+    class Activation : ILicence
+    {
+        private string _message;
+        private string _tooltip;
+
+        private readonly LicenceReaderWriter _licenceReader;
+
+        public Activation(LicenceReaderWriter licenceReader)
+        {
+            _licenceReader = licenceReader;
+        }
+
+        public LicenceVerifierData IsValid(int prgKey)
+        {
+            string programName = GetProgramNamyByKey(prgKey);
+            var ac = new ActivationdateImpl(_licenceReader);
+            if (ac.HasActivationDate() == false)
+            {
+                return new LicenceVerifierData(LicenceVerifierResult.NotAvailable, new LicenceDataMessage(""));
+            }
+            DateTime actDate = ac.GetActivationDate();
+            var span = actDate.Subtract(DateTime.Now);
+
+            double days = span.TotalDays;
+            span = actDate.Subtract(DateTime.Now);
+
+            double hours = span.TotalHours;
+            span = actDate.Subtract(DateTime.Now);
+
+            double minutes = span.TotalMinutes;
+
+            if (days >= 1)
+            {
+                _message = string.Format(Resources.GrantedTemporarilyByActivationDate, Convert.ToInt32(days), Resources.Days);
+                _tooltip = string.Format(Resources.GrantedTemporarilyByActivationDateTooltip, programName, Convert.ToInt32(days), Resources.Days);
+            }
+            else if (hours >= 1)
+            {
+                _message = string.Format(Resources.GrantedTemporarilyByActivationDate, Convert.ToInt32(hours), Resources.Hours);
+                _tooltip = string.Format(Resources.GrantedTemporarilyByActivationDateTooltip, programName, Convert.ToInt32(hours), Resources.Hours);
+            }
+            else
+            {
+                _message = string.Format(Resources.GrantedTemporarilyByActivationDate, Convert.ToInt32(minutes), Resources.Minutes);
+                _tooltip = string.Format(Resources.GrantedTemporarilyByActivationDateTooltip, programName, Convert.ToInt32(minutes), Resources.Minutes);
+            }
+           
+            return new LicenceVerifierData(LicenceVerifierResult.AvailableTemporarily, new LicenceDataMessage(_message));
+        }
+
+        public Dictionary<int, LicenceVerifierData> IsValid(IEnumerable<int> prgKeys, IEnumerable<int> features)
+        {
+            var resultList = new Dictionary<int, LicenceVerifierData>();
+            //can be the one or the other. we check which one is empty anyway
+            LicenceVerifierData result = IsValid(prgKeys.Any() ? prgKeys.First() : features.First());
+            foreach (int prgKey in prgKeys)
+            {
+                if (resultList.ContainsKey(prgKey) == false)
+                {
+                    resultList.Add(prgKey, result);
+                }
+            }
+            foreach (int f in features)
+            {
+                if (resultList.ContainsKey(f) == false)
+                {
+                    resultList.Add(f, result);
+                }
+            }
+
+            return resultList;
+        }
+
+        private static string GetProgramNamyByKey(int prgKey)
+        {
+            return Tools.GetProgramNameByProgramKey(prgKey);
+        }
+
+        public ResultDetails GetResultDetails(int prgKey, LicenceVerifierData resultData)
+        {
+            return new ResultDetails(_message, _tooltip, resultData.Result, LicenceType.Dongle, resultData.Details);
+        }
+
+        public LicenceType GetLicenceType()
+        {
+            return LicenceType.Activation;
+        }
+
+        public void LicenceRelease(int prgKey)
+        {
+            //nothing to release here...
+        }
+
+        public bool IsDongleType()
+        {
+            return false;
+        }
+    }
+}
