@@ -64,7 +64,7 @@ namespace C1.C1Zip
         {
             BinaryReader reader = new BinaryReader(stream);
             byte[] buffer = reader.ReadBytes(CentralDirectoryEntryHeader.Length);
-            if ((buffer.Length != CentralDirectoryEntryHeader.Length) || !C1ZipFile.CompareByteArray(buffer, CentralDirectoryEntryHeader, 0))
+            if ((buffer.Length != CentralDirectoryEntryHeader.Length) || !C1ZipFile.CompareSignatures(buffer, CentralDirectoryEntryHeader, 0))
             {
                 return false;
             }
@@ -110,10 +110,10 @@ namespace C1.C1Zip
 
         internal bool CheckLocalFileHeader(Stream stream)
         {
-            stream.Position = this._parent._zfsStartOffset + this._offset;
+            stream.Position = this._parent._prefixSize + this._offset;
             BinaryReader reader = new BinaryReader(stream);
             byte[] buffer = reader.ReadBytes(LocalFileHeader.Length);
-            if ((buffer.Length != LocalFileHeader.Length) || !C1ZipFile.CompareByteArray(buffer, LocalFileHeader, 0))
+            if ((buffer.Length != LocalFileHeader.Length) || !C1ZipFile.CompareSignatures(buffer, LocalFileHeader, 0))
             {
                 return false;
             }
@@ -149,6 +149,14 @@ namespace C1.C1Zip
                 this.ExtractFromZip64ExtraBlock(extraBuffer);
             }
             return true;
+        }
+
+        internal void PrepareStreamForReading(Stream stream)
+        {
+            if (!this.CheckLocalFileHeader(stream))
+            {
+                throw new ZipFileException(C1Localizer.GetString("Zip file is corrupted (wrong entry headers)."), this.FileName);
+            }
         }
 
         public bool CheckPassword()
@@ -407,17 +415,17 @@ namespace C1.C1Zip
 
         public void Remove()
         {
-            this._parent.Remove(this);
+            this._parent.RemoveEntry(this);
         }
 
         public void Extract(string destFileName)
         {
-            this._parent.Extract(this, destFileName);
+            this._parent.ExtractEntry(this, destFileName);
         }
 
         public Stream OpenReader()
         {
-            return this._parent.OpenReader(this);
+            return this._parent.FileStreamForReading(this);
         }
 
         internal bool HasDataDescriptor
@@ -628,7 +636,7 @@ namespace C1.C1Zip
             {
                 throw new FileNotFoundException(string.Format(C1Localizer.GetString("File not found: '{0}'."), fileName));
             }
-            this._parent.Add(fileName, entryName, dateTime);
+            this._parent.AddFile(fileName, entryName, dateTime);
         }
 
         public void Add(Stream stream, string entryName)
@@ -653,7 +661,7 @@ namespace C1.C1Zip
 
         public void Add(Stream stream, string entryName, DateTime dateTime)
         {
-            this._parent.Add(stream, entryName, dateTime);
+            this._parent.AddStream(stream, entryName, dateTime);
         }
 
         public void AddFolder(string path)
@@ -719,7 +727,7 @@ namespace C1.C1Zip
 
         public void Remove(int index)
         {
-            this._parent.Remove(index);
+            this._parent.RemoveEntry(index);
         }
 
         public void Remove(string fileName)
@@ -729,7 +737,7 @@ namespace C1.C1Zip
 
         public void Remove(int[] indices)
         {
-            this._parent.Remove(indices);
+            this._parent.RemoveEntries(indices);
         }
 
         public void Remove(string[] entryNames)
@@ -752,7 +760,7 @@ namespace C1.C1Zip
             {
                 throw new IndexOutOfRangeException(C1Localizer.GetString("Invalid index or entry name."));
             }
-            this._parent.Extract(index, destFileName);
+            this._parent.ExtractEntry(index, destFileName);
         }
 
         public void Extract(string entryName, string destFileName)
@@ -800,12 +808,12 @@ namespace C1.C1Zip
 
         public Stream OpenWriter(string entryName, bool useMemory)
         {
-            return this._parent.OpenWriter(entryName, DateTime.Now, useMemory);
+            return this._parent.FileStreamForWriting(entryName, DateTime.Now, useMemory);
         }
 
         public Stream OpenWriter(string entryName, DateTime dateTime, bool useMemory)
         {
-            return this._parent.OpenWriter(entryName, dateTime, useMemory);
+            return this._parent.FileStreamForWriting(entryName, dateTime, useMemory);
         }
 
         public C1ZipEntry this[string name]

@@ -555,7 +555,7 @@ namespace C1.C1Zip
 				// add content
 				if (!CopyStream(dst, stream, long.MaxValue, archiveName))
 				{ // cancelled?
-					((C1ZStreamWriter)dst).Cancel();
+					((CStream)dst).Cancel();
 				}
 			}
 		}
@@ -596,7 +596,7 @@ namespace C1.C1Zip
                 // Only entries after the removed one move down. Earlier offsets don't change.
                 for (int i = index; i < entries.Count; i++)
                 {
-                    entries[i]._dataOffsetBytes -= removedBytes;
+                    entries[i]._offset -= removedBytes;
                 }
 
                 // update central directory
@@ -645,7 +645,7 @@ namespace C1.C1Zip
                         // adjust offsets of data in remaining entries
                         for (int e = index; e < entries.Count; e++)
                         {
-                            entries[e]._dataOffsetBytes -= removedBytes;
+                            entries[e]._offset -= removedBytes;
                         }
                     }
                 }
@@ -727,7 +727,7 @@ namespace C1.C1Zip
 			}
 
 			// extract file
-			if ((entry._entryFlags & 16) != 0)
+			if ((entry._fileAttributes & 16) != 0)
 			{
 				if (!Directory.Exists(fileName))
 				{
@@ -816,7 +816,7 @@ namespace C1.C1Zip
 
 		internal Stream FileStreamForWriting(string srcName, string archiveName, DateTime date, bool useMemory)
 		{
-			Stream stream = new C1ZStreamWriter(this, srcName, archiveName, date, useMemory);
+			Stream stream = new CStream(this, archiveName, srcName, date, useMemory);
 			return stream;
 		}
 
@@ -994,7 +994,7 @@ namespace C1.C1Zip
 
 			foreach (C1ZipEntry entry in Entries)
 			{ // will any entry need Zip64?
-				if (entry.IsZip64Required())
+				if (entry.IsNeedZip64ExtraBlock())
 					return true;
 			}
 			// have more than 65535 entries (ignore zip64 entries)
@@ -1084,7 +1084,7 @@ namespace C1.C1Zip
 					{
 						throw new ZipFileException(C1Localizer.GetString("Password not set: can't decrypt data."));
 					}
-					C1ZCryptoReader crypto = new C1ZCryptoReader(entry, stream);
+					C1ZipReaderFileStream crypto = new C1ZipReaderFileStream(entry, stream);
 					if (!crypto.CheckPassword())
 					{
 						throw new ZipFileException(C1Localizer.GetString("Invalid password: can't decrypt data."));
@@ -1092,11 +1092,11 @@ namespace C1.C1Zip
 					// The 12 bytes skipped here are the encryption header that comes before the
 					// compressed data of an encrypted entry.
 					long count = entry.SizeCompressedLong - 12;
-					reader = new C1ZStreamReader(crypto, true, count, (int)entry._method);
+					reader = new C1ZStreamReader(crypto, true, count, (int)entry._storageMethod);
 				}
 				else
 				{
-					reader = new C1ZStreamReader(stream, true, entry.SizeCompressedLong, (int)entry._method);
+					reader = new C1ZStreamReader(stream, true, entry.SizeCompressedLong, (int)entry._storageMethod);
 				}
 			}
 			catch (Exception x)
@@ -1128,7 +1128,7 @@ namespace C1.C1Zip
 			{
 				src = FileStreamForReading(FileName, true, false);
 				entry.PrepareStreamForReading(src);
-				C1ZCryptoReader crypto = new C1ZCryptoReader(entry, src);
+				C1ZipReaderFileStream crypto = new C1ZipReaderFileStream(entry, src);
 				pass = crypto.CheckPassword();
 			}
 			finally
@@ -1153,13 +1153,13 @@ namespace C1.C1Zip
             // read central directory entries
             _entries.Clear();
             // Entries are read one after another from the directory start. The loop ends at the
-            // first record that TryRead rejects, which is normally the end record.
+            // first record that CheckCentralDirectoryEntryHeader rejects, which is normally the end record.
             stream.Position = _cdirOffsetBytes;
 
             while (true)
             {
                 C1ZipEntry readData = new C1ZipEntry(this);
-                if (!readData.TryRead(stream))
+                if (!readData.CheckCentralDirectoryEntryHeader(stream))
                     break;
                 ((List<C1ZipEntry>)_entries).Add(readData);
             }
@@ -1179,7 +1179,7 @@ namespace C1.C1Zip
 			_cdirSizeBytes = 0;
 			for (int i = 0; i < entries.Count; i++)
 			{
-				_cdirSizeBytes += entries[i].WriteCentralDirSignature(stream);
+				_cdirSizeBytes += entries[i].WriteCentralDirectoryEntry(stream);
 			}
 		}
 
@@ -1270,14 +1270,14 @@ namespace C1.C1Zip
             // start. It returns 0 because no other entry needs its offset changed.
             if (index == entries.Count - 1)
             {
-                long newLength = entries[index]._dataOffsetBytes + _prefixSize;
+                long newLength = entries[index]._offset + _prefixSize;
                 stream.SetLength(newLength);
                 return 0;
             }
 
             // start and end of segment we want to delete
-            long copyPosition = entries[index]._dataOffsetBytes + _prefixSize;
-            long copyToPosition = entries[index + 1]._dataOffsetBytes + _prefixSize;
+            long copyPosition = entries[index]._offset + _prefixSize;
+            long copyToPosition = entries[index + 1]._offset + _prefixSize;
 
             // figure out how many bytes to move
             long copyCount = stream.Length - copyToPosition;

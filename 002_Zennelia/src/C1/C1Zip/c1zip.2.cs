@@ -98,21 +98,22 @@ namespace C1.C1Zip
     #region CStream
 
     /// <summary>
-    /// Used to write a file into a C1ZipFile entry via the C1ZipFile.StartEntry method.
+    /// Used to write a file into a C1ZipFile entry via the C1ZipFile.FileStreamForWriting method.
     /// </summary>
     internal class CStream : C1ZStreamWriter
     {
-        C1ZipFile _c1zip;       // C1ZipFile object that is being currently c1zip'ed (by StartEntry etc).
+        C1ZipFile _c1zip;       // C1ZipFile object that is being currently c1zip'ed (by FileStreamForWriting).
         string _tempFilename;   // Filename of the temporary file.
         string _entryName;
-        string _comment;
+        string _srcName;        // File or folder the entry is made from (its attributes are kept), or null.
         bool _cancelled;
+        bool _closed;
         DateTime _lastModified;
 
         /// <summary>
         /// This constructor should be only used internally by registered C1ZipFile object.
         /// </summary>
-        internal CStream(C1ZipFile c1zip, string entryName, string comment, DateTime lastModified, bool memBased)
+        internal CStream(C1ZipFile c1zip, string entryName, string srcName, DateTime lastModified, bool memBased)
         {
             System.IO.Stream stream;
 
@@ -132,7 +133,7 @@ namespace C1.C1Zip
                 stream = new System.IO.FileStream(_tempFilename, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
             }
 
-            InitCStream(c1zip, entryName, comment, lastModified, stream);
+            InitCStream(c1zip, entryName, srcName, lastModified, stream);
         }
 
         /// <summary>
@@ -140,13 +141,13 @@ namespace C1.C1Zip
         /// </summary>
         /// <param name="c1zip">C1ZipFile to which the compressed stream will be saved.</param>
         /// <param name="entryName">Relative path of the desired entry inside the zip file.</param>
-        /// <param name="comment">Comment to be stored in the desired entry.</param>
+        /// <param name="srcName">File or folder the entry is made from, or null.</param>
         /// <param name="lastModified">Last modified time of the entry.</param>
         /// <param name="baseStream">Stream that receives the compressed data.</param>
-        private void InitCStream(C1ZipFile c1zip, string entryName, string comment, DateTime lastModified, System.IO.Stream baseStream)
+        private void InitCStream(C1ZipFile c1zip, string entryName, string srcName, DateTime lastModified, System.IO.Stream baseStream)
         {
             this._c1zip = c1zip;
-            this._comment = comment;
+            this._srcName = srcName;
             this._entryName = entryName;
             this._cancelled = false;
             this._lastModified = lastModified;
@@ -170,6 +171,9 @@ namespace C1.C1Zip
         /// </summary>
         public override void Close()
         {
+            // Dispose after Close calls Close again: the entry is added only once.
+            if (_closed) return;
+            _closed = true;
             // The base class is closed first so that all compressed bytes are in the buffer before
             // they are copied into the archive.
             base.Close();
@@ -200,33 +204,33 @@ namespace C1.C1Zip
         private void AddEntry()
         {
             C1ZipEntry entry = new C1ZipEntry(_c1zip);
-            entry.SetInfo(_entryName, _comment, _lastModified);
+            entry.InitEntryEditMode(_srcName, _entryName, _lastModified);
 
             // An existing entry with the same name is removed first, so the archive never keeps
             // two entries under one name.
             int pos = _c1zip.Entries.IndexOf(entry.FileName);
             if (pos >= 0)                                            // we are overwriting
-                _c1zip.RemoveAt(pos);            //              old entry
+                _c1zip.RemoveEntry(pos);            //              old entry
 
             System.IO.Stream strm = null;
             try
             {
-                strm = _c1zip.OpenZipBase(_c1zip.FileName);
+                strm = _c1zip.FileStreamForReading(_c1zip.FileName);
                 _c1zip.Entries.Add(entry);
 
                 // The new local header starts right after the existing entry data. Truncating
                 // there drops the old trailer, which is written again at the end.
-                entry.HeaderPosition = _c1zip.StartBytes + _c1zip.FileEntriesSize;
-                strm.SetLength(entry.HeaderPosition);
+                entry._offset = _c1zip._cdirOffsetBytes;
+                strm.SetLength(_c1zip._prefixSize + entry._offset);
 
                 // make room for the header of this file
-                entry.CompressedSize = SizeCompressedLong + (entry.IsEncrypted ? 12 : 0);
+                entry._sizeCompressed = SizeCompressedLong + (entry.IsEncrypted ? 12 : 0);
                 // These sizes are provisional. The header is written now only so that the data
                 // lands after it, and it is rewritten below once the final values are known.
-                entry.UncompressedSize = SizeUncompressedLong;
+                entry._sizeUncompressed = SizeUncompressedLong;
 
-                strm.Position = entry.HeaderPosition;
-                entry.SaveLocalHeader(strm);
+                strm.Position = _c1zip._prefixSize + entry._offset;
+                entry.WriteLocalFileHeader(strm);
 
                 // copy data to the zip file
                 System.IO.Stream source = this.BaseStream;
@@ -234,48 +238,59 @@ namespace C1.C1Zip
 
                 if (entry.IsEncrypted)
                 {
-                    C1CryptStream c1crypt = new C1CryptStream(entry, strm);
+                    C1ZipReaderFileStream c1crypt = new C1ZipReaderFileStream(entry, strm);
 
                     // first we write the header!
                     byte[] header = new byte[12];
-                    long encryptKey = entry._Crc << 16;
+                    // The last header byte is the high byte of the DOS time: the entry has a
+                    // data descriptor (gflag bit 3), and the reader checks that byte.
+                    long encryptKey = (long)(ushort)entry._fileTime << 16;
 
-                    // Init fills the 12-byte encryption header. The header is written to strm
+                    // WriteCrypthead fills the 12-byte encryption header. The header is written to strm
                     // directly, and only the entry data passes through c1crypt.
-                    c1crypt.Init(encryptKey, header);
+                    c1crypt.WriteCrypthead(encryptKey, header);
                     strm.Write(header, 0, header.Length);
 
-                    C1ZipFile.match(c1crypt, source, source.Length);
+                    C1ZipFile.CopyStream(c1crypt, source, source.Length);
                     // For encrypted entries the stored compressed size includes the 12-byte
                     // header.
-                    entry.CompressedSize = SizeCompressedLong + 12;
+                    entry._sizeCompressed = SizeCompressedLong + 12;
                 }
                 else
                 {
-                    C1ZipFile.match(strm, source, source.Length);
-                    entry.CompressedSize = SizeCompressedLong;
+                    C1ZipFile.CopyStream(strm, source, source.Length);
+                    entry._sizeCompressed = SizeCompressedLong;
                 }
 
-                entry.UncompressedSize = SizeUncompressedLong;
+                entry._sizeUncompressed = SizeUncompressedLong;
                 // The CRC is taken from the writer's Checksum after all data has been written.
-                entry.CRC = Checksum;
+                entry._crc = Checksum;
 
                 // This second header write, with final sizes and CRC, overwrites the first in
                 // place. It relies on the header having the same length both times, since the
                 // entry data follows it directly.
-                strm.Position = entry.HeaderPosition;
-                entry.SaveLocalHeader(strm);
+                strm.Position = _c1zip._prefixSize + entry._offset;
+                entry.WriteLocalFileHeader(strm);
 
                 strm.Position = strm.Length;
-                
-                // The trailer goes after the new entry's data, and EndPosition records where it
-                // begins.
-                _c1zip.EndPosition = strm.Position;
-                _c1zip.SaveTrailer(strm);
+
+                // An entry flagged with a data descriptor (gflag bit 3) gets one after its data.
+                if (entry.HasDataDescriptor)
+                {
+                    System.IO.BinaryWriter bw = new System.IO.BinaryWriter(strm);
+                    bw.Write(0x08074b50);
+                    bw.Write(entry._crc);
+                    bw.Write((uint)entry._sizeCompressed);
+                    bw.Write((uint)entry._sizeUncompressed);
+                    bw.Flush();
+                }
+
+                // The trailer goes after the new entry's data.
+                _c1zip.WriteCentralDirectory(strm);
             } finally
             {
                 // The archive stream is released even when writing fails.
-                _c1zip.CloseZipBase(strm);
+                _c1zip.CloseStream(strm);
             }
         } // AddEntry()
     } // CStream

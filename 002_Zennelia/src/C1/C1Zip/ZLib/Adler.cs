@@ -31,6 +31,12 @@ namespace C1.C1Zip.ZLib
 
             return Checksum;
         }
+
+        long IChecksum.Update(long adler, byte[] buf, int index, int len)
+        {
+            return Calculate(adler, buf, index, len);
+        }
+
         const int BASE = 65521;      // largest prime smaller than 65536
         const int NMAX = 5552;      // NMAX is the largest n such that 255n(n+1)/2 + (n+1)(BASE-1) <= 2^32-1
 
