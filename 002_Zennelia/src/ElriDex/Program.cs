@@ -22,6 +22,7 @@ using System.Threading;
 using System.Windows.Forms;
 using static SelroVo.LicenseFunctions;
 using Environment = System.Environment;
+using Settings = SelroVo.Registry.Settings;
 
 namespace ElriDex
 {

@@ -12,7 +12,6 @@ namespace SelroVo
 	using SelroVo.Logging;
 	using SelroVo.Models;
 	using SelroVo.Registry;
-	using SelroVo.Software;
 
 	public static class Constants
 	{
@@ -249,6 +248,18 @@ namespace SelroVo
 		public const int UpdateCheckerRemoteUpdateMessageId = 1337;
 		public const int UpdateCheckerStartUpdateMessageId = 1338;
 		public const int UpdateCheckerCloseMessageId = 1339;
+
+		/// <summary>
+		/// Ergebnis der Prüfung einer Datenbank (CommonFunctions.CheckUsabilityForOneDatabase).
+		/// </summary>
+		public enum EDatabaseCheck
+		{
+			Ok,
+			FileNotFound,
+			CheckUsableFailed,
+			DbIsDiscardedVersion,
+			ProviderCreateFailed
+		}
 	}
 
 	public class LicenseCheckCompletedEventargs : EventArgs
@@ -407,6 +418,12 @@ namespace SelroVo
 				return DriveType.Unknown;
 			}
 		}
+
+		public static bool GetInternalStatus() => Registry.Settings.GetInternalStatus();
+
+		public static InternetCheckStatus GetInternetCheckStatus() => (InternetCheckStatus)Registry.Settings.GetInternetCheckStatus();
+
+		public static void SetZenneliaAktuellRead() => Registry.Settings.SetZenneliaAktuellRead();
 
 		public static string GetZenneliaLayoutPathCu()
 		{

@@ -5,7 +5,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using FL.DB.Interface;
+using JALDERO.DB.Interface;
 using SelroVo.Helper;
 using SelroVo.IO;
 using SelroVo.Logging;

@@ -204,10 +204,24 @@ namespace SelroVo.Dialogs
             {
                 return;
             }
-            Process.Start(path);
+            Open(path);
         }
 
        
+        /// <summary>
+        /// Opens a web address or document with its associated program. Off Windows the shell
+        /// cannot do that, so the desktop opener (xdg-open) is started directly.
+        /// </summary>
+        private static void Open(string address)
+        {
+            if (System.Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                Process.Start(address);
+                return;
+            }
+            Process.Start(new ProcessStartInfo("xdg-open", "\"" + address + "\"") { UseShellExecute = false });
+        }
+
         private void ShowDemoMessage(bool forceShow = false)
         {
             // Shown only when the registry flag is 1 or when forced from the link. Customer data
@@ -406,7 +420,7 @@ namespace SelroVo.Dialogs
             };
             _btnXi.Click += (sender, args) =>
             {
-                Process.Start("https://www.xing.com/companies/vendorsoftware");
+                Open("https://www.xing.com/companies/vendorsoftware");
             };
 
             DpiScaling.AdjustButtonImageDpiScale(_btnLi);
@@ -432,7 +446,7 @@ namespace SelroVo.Dialogs
             };
             _btnLi.Click += (sender, args) =>
             {
-                Process.Start("https://www.linkedin.com/company/vendor-software/");
+                Open("https://www.linkedin.com/company/vendor-software/");
             };
 
             DpiScaling.AdjustButtonImageDpiScale(_btnTw);
@@ -458,7 +472,7 @@ namespace SelroVo.Dialogs
             };
             _btnTw.Click += (sender, args) =>
             {
-                Process.Start("https://twitter.com/VendorSoftware");
+                Open("https://twitter.com/VendorSoftware");
             };
 
             DpiScaling.AdjustButtonImageDpiScale(_btnYt);
@@ -484,7 +498,7 @@ namespace SelroVo.Dialogs
             };
             _btnYt.Click += (sender, args) =>
             {
-                Process.Start("https://www.youtube.com/channel/VENDOR_CHANNEL_ID");
+                Open("https://www.youtube.com/channel/VENDOR_CHANNEL_ID");
             };
 
             DpiScaling.AdjustButtonImageDpiScale(_btnFb);
@@ -510,7 +524,7 @@ namespace SelroVo.Dialogs
             };
             _btnFb.Click += (sender, args) =>
             {
-                Process.Start("https://www.facebook.com/vendorteam/");
+                Open("https://www.facebook.com/vendorteam/");
             };
 
         }
@@ -527,12 +541,12 @@ namespace SelroVo.Dialogs
 
             toolStripMenuItemHomePage.Click += (sender, args) =>
             {
-                Process.Start(Localization.IsGermanAdminUI() ? "https://www.vendor.example/de/" : "https://www.vendor.example/en/");
+                Open(Localization.IsGermanAdminUI() ? "https://www.vendor.example/de/" : "https://www.vendor.example/en/");
             };
 
             fAQToolStripMenuItem.Click += (sender, args) =>
             {
-                Process.Start(Localization.IsGermanAdminUI() ? "https://www.vendor.example/faq/" : "https://www.vendor.example/en/faq/");
+                Open(Localization.IsGermanAdminUI() ? "https://www.vendor.example/faq/" : "https://www.vendor.example/en/faq/");
             };
 
             toolStripMenuItemSettings.Click += (sender, args) =>
@@ -550,7 +564,7 @@ namespace SelroVo.Dialogs
             };
             helpToolStripMenuItem.Click += (sender, args) =>
             {
-                Process.Start(Localization.IsGermanAdminUI() ? @"https://www.vendor.example/wp-content/uploads/DE/Manuals/vendor-software.pdf" : @"https://www.vendor.example/wp-content/uploads/EN/Manuals/vendor-software_eng.pdf" );
+                Open(Localization.IsGermanAdminUI() ? @"https://www.vendor.example/wp-content/uploads/DE/Manuals/vendor-software.pdf" : @"https://www.vendor.example/wp-content/uploads/EN/Manuals/vendor-software_eng.pdf" );
             };
             toolStripMenuItemTeamViewer.Click += (sender, args) => Common.StartTeamViewerWithDialog();
             zenneliaAktuellToolStripMenuItem.Click += (sender, args) => ShowUpdateNews();
@@ -559,11 +573,11 @@ namespace SelroVo.Dialogs
 
         private void ShowUpdateNews()
         {
-            // Only here are Process.Start failures swallowed, such as having no handler for the
+            // Only here are Open failures swallowed, such as having no handler for the
             // URL; the other links let them propagate.
             try
             {
-            Process.Start(Localization.IsGermanAdminUI()
+            Open(Localization.IsGermanAdminUI()
                 ? @"https://www.vendor.example/news-updates/"
                 : @"https://www.vendor.example/en/news-updates/");
             }
@@ -678,7 +692,7 @@ namespace SelroVo.Dialogs
                 if (Uri.TryCreate(linkAction, UriKind.Absolute, out var linkUri)
                     && (linkUri.Scheme == Uri.UriSchemeHttp || linkUri.Scheme == Uri.UriSchemeHttps))
                 {
-                    Process.Start(linkUri.AbsoluteUri);
+                    Open(linkUri.AbsoluteUri);
                 }
             };
         }
@@ -847,10 +861,11 @@ namespace SelroVo.Dialogs
                     });
                 }
                 var whitelist = new List<string> { "alpha", "prerelease", "finalrelease" };
-                // A release counts only when its lower-cased name equals one of the whitelist
-                // entries exactly. More than four matches add the hint linking to the release tab.
+                // A release counts only when its lower-cased name (the folder of its label file)
+                // equals one of the whitelist entries exactly. More than four matches add the hint
+                // linking to the release tab.
                 var installedReleaseList = InstallationsView.GetInstalledReleaseList(false)
-                    .Where(c => whitelist.Contains(c.ToLower())).ToList();
+                    .Where(c => whitelist.Contains(System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(c)).ToLower())).ToList();
                 installedReleaseList.Sort();
                 if (installedReleaseList.Count > 4)
                 {
@@ -1201,9 +1216,9 @@ namespace SelroVo.Dialogs
                 return;
             }
             Cursor = Cursors.Default;
-            // A result of None counts as backing out of the patch list and also restores the
-            // button.
-            if (Patches.ShowAvailable(this, Release.GetInstalledReleaseName(), true) == DialogResult.None)
+            // A result of NothingToDo counts as backing out of the patch list and also restores
+            // the button.
+            if (Patches.ShowAvailable(this, Release.GetInstalledReleaseName(), true) == PatchInstallStatus.NothingToDo)
             {
                 SetPatchNotification();
                 return;
@@ -1418,7 +1433,7 @@ namespace SelroVo.Dialogs
         private void StartFcc()
         {
             // FSO is closed only if FCC actually started.
-            if (Common.StartFCC())
+            if (Common.StartFCC(null))
             {
                 Common.CloseFsoAfterAllChecksDone(true);
             }

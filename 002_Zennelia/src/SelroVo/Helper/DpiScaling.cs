@@ -18,9 +18,13 @@ namespace SelroVo.Helper
         }
         public static float GetScalingFactor()
         {
-            Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
-            IntPtr desktop = g.GetHdc();
-            int LogicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+            int LogicalScreenHeight;
+            using (Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
+            {
+                IntPtr desktop = g.GetHdc();
+                LogicalScreenHeight = GetDeviceCaps(desktop, (int)DeviceCap.LOGPIXELSY);
+                g.ReleaseHdc(desktop);
+            }
 
             float ScreenScalingFactor = (float)LogicalScreenHeight / 96f;
 

@@ -44,7 +44,7 @@ namespace SelroVo.Helper
             Boolean result = !IsGermanSystemUI();
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Contoso Engineering\Globals\Settings", "LanguageAdmin");
+                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
                     // Any stored value other than 1033, including German or French, makes this
                     // false.
                     result = o == 1033.ToString();
@@ -59,7 +59,7 @@ namespace SelroVo.Helper
         {
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Contoso Engineering\Globals\Settings", "LanguageAdmin");
+                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
                 return o == 1031.ToString();
             }
             // A missing setting yields true here and in IsFrenchAdminUI, so both can be true at
@@ -74,7 +74,7 @@ namespace SelroVo.Helper
         {
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Contoso Engineering\Globals\Settings", "LanguageAdmin");
+                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
                 return o == 1036.ToString();
             }
             return true;
@@ -110,7 +110,7 @@ namespace SelroVo.Helper
             }
             // Only reached once LanguageAdmin exists; the stored value decides the culture
             // regardless of the current OS language.
-            string strLCID = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Contoso Engineering\Globals\Settings", "LanguageAdmin");
+            string strLCID = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
             // An empty or non-numeric stored value leaves CurrentUICulture unchanged rather than
             // falling back to the detected language.
             if (!string.IsNullOrEmpty(strLCID))

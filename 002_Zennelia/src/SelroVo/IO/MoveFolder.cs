@@ -28,6 +28,11 @@ namespace SelroVo.IO
     private readonly string ReleaseName;
     private readonly bool _helpfiles;
 
+    public MoveFolder(string releaseName, string releaseFolder)
+      : this(releaseName, releaseFolder, null, null, false)
+    {
+    }
+
     public MoveFolder(string releaseName,
       string releaseFolder,
       MoveFolderProgressHandler progress,

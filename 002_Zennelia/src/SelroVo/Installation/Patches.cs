@@ -11,7 +11,6 @@ using SelroVo.Logging;
 using SelroVo.Models;
 using SelroVo.Net;
 using SelroVo.Registry;
-using SelroVo.Environment;
 using SelroVo.Properties;
 using ZipFile = SelroVo.Helper.ZipFile;
 using Microsoft.Win32;
@@ -43,7 +42,7 @@ namespace SelroVo.Installation
         /// </summary>
         private static void SetPatchCheckReferenceTime(DateTime d)
         {
-            Functions.SetRegValue("Software\\Example Structural Software\\Management","PatchLastCheck", RegistryHive.CurrentUser,d, true);
+            Functions.SetRegValue("Software\\Valsatec + Beldevan GmbH\\Management","PatchLastCheck", RegistryHive.CurrentUser,d, true);
         }
         /// <summary>
         /// Startet Installation von gesammelten Patches
@@ -169,7 +168,7 @@ namespace SelroVo.Installation
                 var installedPatchLevel2 = GetInstalledPatchLevel(availablePatches);
                 Release.SetQualifiedReleaseName(releaseName, releaseFolder, installedPatchLevel2);
                 Functions.SetPatchResultToRegistry("PatchesResult",(int)PatchCheckResult.Okay);
-                Functions.DeleteEntryCU("Software\\Example Structural Software\\Management", "PatchesAvailableSince");
+                Functions.DeleteEntryCU("Software\\Valsatec + Beldevan GmbH\\Management", "PatchesAvailableSince");
 
                 Release.InstallationAdaptation("/sendreleaseinformation", releaseFolder);
                 Functions.SetZenneliaCuManagement("PatchPending", string.Empty);

@@ -38,6 +38,11 @@ namespace SelroVo.Installation
 
         public bool RegOption { get; set; }
 
+        public RegisterRelease(string releaseName, string releaseFolder)
+            : this(releaseName, releaseFolder, null, null, null, null, false)
+        {
+        }
+
         public RegisterRelease(string releaseName,
             string releaseFolder,
             RegisterProgressEventHandler progress,
@@ -91,14 +96,14 @@ namespace SelroVo.Installation
             // Writes the release folder under HKLM as both "current" and "ExePath" so that this
             // release becomes the active one.
             Functions.SetRegValue(
-                @"Software\Northbridge Structural Ltd\Globals\Directories",
+                @"Software\Valsatec + Beldevan GmbH\Globals\Directories",
                 "current",
                 RegistryHive.LocalMachine,
                 _releaseFolder,
                 true);
 
             Functions.SetRegValue(
-                @"Software\Northbridge Structural Ltd\Globals\Directories",
+                @"Software\Valsatec + Beldevan GmbH\Globals\Directories",
                 "ExePath",
                 RegistryHive.LocalMachine,
                 _releaseFolder,
@@ -206,7 +211,7 @@ namespace SelroVo.Installation
         {
             // Resets the failure count to 0 before any work, so a run that stops partway leaves 0
             // rather than a count from an earlier run.
-            Functions.SetRegValue(@"Software\Northbridge Structural Ltd\Management",
+            Functions.SetRegValue(@"Software\Valsatec + Beldevan GmbH\Management",
                 "RegisterFailed",
                 RegistryHive.LocalMachine,
                 0,
@@ -266,7 +271,7 @@ namespace SelroVo.Installation
             if (Completed == null) return;
             Completed?.Invoke();
 
-            Functions.SetRegValue(@"Software\Northbridge Structural Ltd\Management",
+            Functions.SetRegValue(@"Software\Valsatec + Beldevan GmbH\Management",
                 "RegisterFailed",
                 RegistryHive.LocalMachine,
                 notRegisteredCount,

@@ -30,7 +30,7 @@ namespace SelroVo.Installation
             }
             else
             {
-                Functions.DeleteEntryCU("Software\\Example Engineering\\Management", "TempInstallFrom");
+                Functions.DeleteEntryCU("Software\\Valsatec + Beldevan GmbH\\Management", "TempInstallFrom");
             }
             DownloadFunctions.CheckLocalDownloadSettings();
             _releaseName = Release.GetInstalledReleaseName(null);

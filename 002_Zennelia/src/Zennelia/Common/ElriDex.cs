@@ -178,9 +178,9 @@ namespace Zennelia.Common
             OptionList result = new OptionList();
             // The file next to the executable takes precedence. If neither exists, Load reports
             // the ReleasePath location as missing.
-            string path = Path.Combine(Common.Environment.ExePath, FileNames.FlKeysXml);
+            string path = Path.Combine(Zennelia.Environment.ExePath, FileNames.FlKeysXml);
             if (!File.Exists(path))
-                path = Path.Combine(Environment.ReleasePath, FileNames.FlKeysXml);
+                path = Path.Combine(Zennelia.Environment.ReleasePath, FileNames.FlKeysXml);
 
             result.Load(path);
             return result;

@@ -21,7 +21,7 @@ namespace Zennelia.Common
         /// below.
         /// </summary>
         public static readonly string KeyDormebex = @"SOFTWARE\Dormebex Engineering Group\Zennelia";
-        private const string InstallZenneliaName = "Contoso Structural Ltd";
+        private const string InstallZenneliaName = "Valsatec + Beldevan GmbH";
         /// <summary>
         /// Every Globals key below is built by appending to this path, so changing it moves every
         /// value this class reads or writes.
@@ -38,7 +38,8 @@ namespace Zennelia.Common
         /// </summary>
         private static readonly string KeyUnints = KeySettings + "\\Units";
 
-        public const string ValueReleasePath = "Current";
+        public const string ValueReleasePath = "current";
+        public const string ValueExePath = "ExePath";
         public const string ValueRootPath = "RootPath";
         public const string ValueDataPath = "DataPath";
         public const string ValueImportExportPath = "ImportExportPath";
@@ -101,6 +102,14 @@ namespace Zennelia.Common
                 // The LocalMachine path getters return "" when the key or value is missing, and
                 // null when the stored value is not a string.
                 return GetLmValue(KeyDirectories, ValueReleasePath, "") as string;
+            }
+        }
+
+        public static string ExePath
+        {
+            get
+            {
+                return GetLmValue(KeyDirectories, ValueExePath, "") as string;
             }
         }
 
@@ -561,7 +570,7 @@ namespace Zennelia.Common
             // default value for the case there is no configuration of the name
             string buildServerHost = "buildhost.example";
             // this is the literal registry path, where the information about the build servers host resides
-            string registryPath32Bit = @"SOFTWARE\Contoso Structural Ltd\Intern\ZenneliaServer";
+            string registryPath32Bit = ZenneliaKey + @"\Intern\ZenneliaServer";
             // we always want to check for the 32bit registry, as we are a 32 bit app host
             // and old values might have been written in the 32bit space
             RegistryKey oldKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);

@@ -162,13 +162,13 @@ namespace Zennelia.Common
 
         public static bool CanOpen(string fileName)
         {
-            string ext = Path.GetExtension(fileName);
+            string ext = System.IO.Path.GetExtension(fileName);
             return CanCommand(DoOpen, ext);
         }
 
         public static bool CanPrint(string fileName)
         {
-            string ext = Path.GetExtension(fileName);
+            string ext = System.IO.Path.GetExtension(fileName);
             return CanCommand(DoPrint, ext) || CanCommand(DoPrintTo, ext);
         }
 

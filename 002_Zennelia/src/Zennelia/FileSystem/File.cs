@@ -27,6 +27,32 @@ namespace Zennelia.FileSystem
         public static bool TryGetStream(string fileName, FileMode fileMode, FileAccess fileAccess, int countTries,
             out FileStream fileStream)
         {
+            return TryGetStream(fileName, fileMode, fileAccess, FileShare.None, countTries, out fileStream);
+        }
+
+        /// <summary>
+        /// Opens an file stream that others may share as given by <paramref name="fileShare"/>.
+        /// </summary>
+        /// <param name="fileName">Path to file</param>
+        /// <param name="fileMode">FileMode flag</param>
+        /// <param name="fileAccess">FileAccess flag</param>
+        /// <param name="fileShare">FileShare flag</param>
+        /// <param name="fileStream">[Out] Returns a FileStrean when the file could be opened</param>
+        /// <returns>True, if the file has been opened, otherwise false.</returns>
+        public static bool TryGetStream(string fileName, FileMode fileMode, FileAccess fileAccess, FileShare fileShare,
+            out FileStream fileStream)
+        {
+            return TryGetStream(fileName, fileMode, fileAccess, fileShare, DefaultCountTries, out fileStream);
+        }
+
+        /// <summary>
+        /// Count of tries when the caller gives none.
+        /// </summary>
+        public const int DefaultCountTries = 3;
+
+        private static bool TryGetStream(string fileName, FileMode fileMode, FileAccess fileAccess, FileShare fileShare,
+            int countTries, out FileStream fileStream)
+        {
             var countOfTries = 0;
             fileStream = null;
 
@@ -35,7 +61,7 @@ namespace Zennelia.FileSystem
             while (countOfTries < countTries)
                 try
                 {
-                    fileStream = System.IO.File.Open(fileName, fileMode, fileAccess, FileShare.None);
+                    fileStream = System.IO.File.Open(fileName, fileMode, fileAccess, fileShare);
                     return true;
                 }
                 catch (Exception e)

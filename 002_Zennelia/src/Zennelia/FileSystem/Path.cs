@@ -58,7 +58,7 @@ namespace Zennelia.FileSystem
             var guid = Guid.NewGuid();
             // The extension is appended as given, so it needs its own leading dot.
             var fileName = guid + extension;
-            return System.IO.Path.Combine(Zennelia.FileSystem.Environment.TmpPath, fileName);
+            return System.IO.Path.Combine(Zennelia.Environment.TmpPath, fileName);
         }
 
         public static string GetNameWithIndex(string name, int index)

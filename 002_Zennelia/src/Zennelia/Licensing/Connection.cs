@@ -333,6 +333,37 @@ namespace Zennelia.Licensing
         }
         
         /// <summary>
+        /// Duplex-Client des lokalen Netzwerk-Lizenzservers; eine leere Adresse heißt: die eingestellte
+        /// (Servereinstellung LocalNetworkIp/LocalNetworkPort). Null, wenn der Server nicht antwortet.
+        /// </summary>
+        internal static Common.LocalNetworkServiceReference.LocalLicenceBackendServiceClient GetLocalNetworkClient(string address, Common.LocalNetworkServiceReference.ILocalLicenceBackendServiceCallback callback = null)
+        {
+            if (String.IsNullOrEmpty(address))
+            {
+                address = Helper.Common.GetLocalNetworkIp() + ":" + Helper.Common.GetLocalNetworkPort();
+            }
+
+            var client = new Common.LocalNetworkServiceReference.LocalLicenceBackendServiceClient(
+                new InstanceContext(callback ?? new Common.LocalNetworkServiceReference.LocalLicenceBackendServiceCallback()),
+                new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + address + "/LocalLicenceBackendService"));
+            try
+            {
+                if (client.CheckConnectivity())
+                {
+                    return client;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.Log(LogType.Error, "GetLocalNetworkClient(): " + ex);
+            }
+
+            client.Abort();
+            return null;
+        }
+
+        /// <summary>
         /// Builds a user message comparing the system proxy with the configured one; an empty
         /// string means there is nothing to report or the check failed.
         /// </summary>

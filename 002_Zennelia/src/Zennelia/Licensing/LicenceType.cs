@@ -8,6 +8,11 @@ namespace Zennelia.Licensing
 	public enum LicenceType
 	{
         /// <summary>
+        /// Noch keine Lizenzmethode geprüft.
+        /// </summary>
+        Unknown = -1,
+
+        /// <summary>
         /// Non-initialized enum value.
         /// </summary>
         None = 0,

@@ -537,7 +537,7 @@ namespace Zennelia.Licensing
 
             if (keys.Any(c => licenseData.IsDongleLicensed(c)) || keys.Contains(FccProgramkey))
             {
-                checkers.Add(new Dongle());
+                checkers.Add(new Licence.Dongle());
                 // A new detector is made on every call with a dongle method. The previous one is
                 // replaced without being disposed or unsubscribed, and only the last is disposed.
                 _driveDetector = new DriveDetector();
@@ -686,18 +686,14 @@ namespace Zennelia.Licensing
 
         /// <summary>
         /// Checks many keys at once. Each method gets only the keys still failing, so a key is
-        /// granted by the first method that allows it. Every key passed in is added to
-        /// AdditionalKeysToRelease before checking, even keys that later fail.
+        /// granted by the first method that allows it. Granted keys are added to
+        /// AdditionalKeysToRelease, so later feature checks of them are granted without a new check.
         /// </summary>
         private LicenceCheckResults CheckLicenseTypesInternal(IEnumerable<ILicence> licenceCheckers, List<int> prgkeys, List<int> featKeys)
         {
             _messageHistory = new List<ResultDetails>();
             LicenceMethodsToRelease = new List<ILicence>();
             var licResults = new LicenceCheckResults();
-            // This happens before the check, so later feature checks skip these keys even if they
-            // were denied here.
-            AdditionalKeysToRelease.AddRange(featKeys.Where(c => !AdditionalKeysToRelease.Contains(c)));
-            AdditionalKeysToRelease.AddRange(prgkeys.Where(c => !AdditionalKeysToRelease.Contains(c)));
             _dongleProgramkeys = new List<int>();
             _dongleFeatureKeys = new List<int>();
             var programkeys = prgkeys.ToList();
@@ -774,6 +770,7 @@ namespace Zennelia.Licensing
                 }
             }
 
+            AdditionalKeysToRelease.AddRange(licResults.Results.Where(c => c.Value && !AdditionalKeysToRelease.Contains(c.Key)).Select(c => c.Key));
             return licResults;
         }
 

@@ -50,6 +50,16 @@ namespace Zennelia.Licensing
         /// <summary>
         /// Zu schnelle Aktualisierung
         /// </summary>
-        WorkplaceCountExceeded = 1000
+        WorkplaceCountExceeded = 1000,
+
+        /// <summary>
+        /// Erweiterte Lizenzprüfung eingeschaltet (Lizenzmethode gesetzt); gewährt nichts.
+        /// </summary>
+        Valid = 300,
+
+        /// <summary>
+        /// Erweiterte Lizenzprüfung ausgeschaltet (keine Lizenzmethode); gewährt nichts.
+        /// </summary>
+        Invalid = 301
     }
 }

@@ -19,7 +19,8 @@ namespace Zennelia.Security
         SSV = 2,
         Student = 3,
         Temp = 4,
-        TempSSV = 5
+        TempSSV = 5,
+        Beta = 6
     }
 
     public enum NewLicenseMethod

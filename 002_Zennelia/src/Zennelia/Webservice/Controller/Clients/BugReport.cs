@@ -80,7 +80,7 @@ namespace Zennelia.Webservice.Controller.Clients
                         _customerNumber, programVersion, releaseVersion, attData, actions, hova.Value);
                 }
 
-                new Zennelia.Webservice.Controller.Common().SendGraphicsInfo();
+                new Common().SendGraphicsInfo();
 
                 WebserviceLogger.Log(LogType.Info, "Bugreport successfully sent");
             }

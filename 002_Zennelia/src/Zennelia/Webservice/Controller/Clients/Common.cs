@@ -140,6 +140,11 @@ namespace Zennelia.Webservice.Controller.Clients
             _customerNumber = customerNumber;
         }
 
+        internal Common() : this(CustomerData.GetCustomerNumber())
+        {
+            CheckConnectivity(ClientServiceType.Common);
+        }
+
         /// <summary>
         /// Checks the connection to the webservice
         /// </summary>

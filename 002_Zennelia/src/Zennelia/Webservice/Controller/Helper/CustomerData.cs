@@ -50,7 +50,7 @@ namespace Zennelia.Webservice.Controller.Helper
         /// </summary>
         private static string GetServerList()
         {
-            return Path.Combine(Common.Registry.UserPathCU, "Connections.xml");
+            return Path.Combine(Common.Registry.UserPathCU, "Connections.XML");
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace Zennelia.Webservice.Controller.Helper
         /// <returns></returns>
         public static string GetReleaseVersion()
         {
-            return Common.Environment.CreateInfo.VersionWithPatch;
+            return Zennelia.Environment.CreateInfo.VersionWithPatch;
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace Zennelia.Webservice.Controller.Helper
         /// <returns></returns>
         public static string GetReleaseVersionDate()
         {
-            return Common.Environment.CreateInfo.ReleaseDateTime.ToShortDateString();
+            return Zennelia.Environment.CreateInfo.ReleaseDateTime.ToShortDateString();
         }
 
         /// <summary>
@@ -260,9 +260,9 @@ namespace Zennelia.Webservice.Controller.Helper
                 VideoCard = GetVideoCards().Replace("; ", System.Environment.NewLine),
                 Antivirus = GetAntivirus(),
                 Printer = GetPrinter(),
-                BasePath = Common.Environment.BasePath,
-                UserPath = Common.Environment.UserPathCU,
-                TmpPath = Common.Environment.TmpPath
+                BasePath = Zennelia.Environment.BasePath,
+                UserPath = Zennelia.Environment.UserPathCU,
+                TmpPath = Zennelia.Environment.TmpPath
             };
         }
 
