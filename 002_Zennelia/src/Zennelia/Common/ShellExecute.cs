@@ -119,6 +119,13 @@ namespace Zennelia.Common
                 {
                     info.WindowStyle = ProcessWindowStyle.Normal;
                 }
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    // Mono's shell execute never hands a document to the desktop opener, so off
+                    // Windows xdg-open gets the file directly (it knows no verbs).
+                    info.Arguments = info.FileName + (arguments != null ? " " + info.Arguments : "");
+                    info.FileName = "xdg-open";
+                }
                 Process process;
                 try
                 {
