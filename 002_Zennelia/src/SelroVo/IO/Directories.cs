@@ -263,9 +263,9 @@ namespace SelroVo.IO
 
     /// <summary>
     /// Deletion runs in a background task, so the cache is not yet cleared when this method
-    /// returns.
+    /// returns; the returned task ends when it is.
     /// </summary>
-    public static void ClearZenneliaCacheFolder()
+    public static Task ClearZenneliaCacheFolder()
     {
       Logging.Default.Error("ClearZenneliaCacheFolder");
       string cachePath = GetZenneliaCachePath();
@@ -278,16 +278,16 @@ namespace SelroVo.IO
       // level of the cache.
       var whiteList = new List<string> { ".crcs", ".logs", releaseName };
       whiteList.AddRange(sharedFiles);
-      DeleteDirectoryContent(cachePath, whiteList);
+      return DeleteDirectoryContent(cachePath, whiteList);
     }
 
     /// <summary>
     /// Only top-level files and folders are examined; non-whitelisted folders are removed with all
     /// their content. Each failure is logged and the loop continues.
     /// </summary>
-    private static void DeleteDirectoryContent(string dir, List<string> whitelist)
+    private static Task DeleteDirectoryContent(string dir, List<string> whitelist)
     {
-      Task.Factory.StartNew(() =>
+      return Task.Factory.StartNew(() =>
       {
         foreach (var file in Directory
             .GetFiles(dir, "*.*", SearchOption.TopDirectoryOnly)

@@ -51,8 +51,10 @@ namespace SelroVo.TabViews
 			_systemLicense = new ZenneliaLicence(true);
 			lbLicenseOwner.Text = string.Format(Properties.Resources.LicenseOwnerAndNumber, _systemLicense.CustomerName, _systemLicense.CustomerId);
 			LicenseData lic= _systemLicense.CustomerLicense;
-			lbLicenseInfo.Text = string.Format(Properties.Resources.LicenseCreatedAndUpdatedNew,lic.LastUpdateDate.ToLongDateString());
-			if (lic.IsSSV)
+			// Without a readable system licence there are no dates to show (ShowLicenceData then
+			// lists no rows either).
+			lbLicenseInfo.Text = lic == null ? string.Empty : string.Format(Properties.Resources.LicenseCreatedAndUpdatedNew,lic.LastUpdateDate.ToLongDateString());
+			if (lic != null && lic.IsSSV)
 			{
 				// The maintenance end date is appended only when IsSSV is set.
 				lbLicenseInfo.Text += string.Format(Properties.Resources.MaintenanceActivatedUntil ,_systemLicense.ServiceAutoUpdateUntil.ToShortDateString());
@@ -60,8 +62,8 @@ namespace SelroVo.TabViews
 
 			// The licence manager button is enabled only for the Active and LocalNetwork licence
 			// methods.
-			CmdLicenseManager.Enabled = _systemLicense.CustomerLicense.NewLicenseMethod == NewLicenseMethod.Active ||
-										_systemLicense.CustomerLicense.NewLicenseMethod == NewLicenseMethod.LocalNetwork;
+			CmdLicenseManager.Enabled = lic != null && (_systemLicense.CustomerLicense.NewLicenseMethod == NewLicenseMethod.Active ||
+										_systemLicense.CustomerLicense.NewLicenseMethod == NewLicenseMethod.LocalNetwork);
 
 			ShowLicenceData();
 		}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using SelroVo;
+using SelroVo.Admin;
+using SelroVo.Dialogs;
+using SelroVo.Installation;
+using SelroVo.Models;
+using Xunit;
+
+// The in-process test uses the test host's own registry; the admin programs run one after another (2 cores, Xvfb).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AdminProgram.Tests
+{
+    /// <summary>
+    /// ZenneliaSoftware.exe started with a switch: what it changed on the machine and its exit code.
+    /// </summary>
+    public class AdminProgramTests
+    {
+        private const string Release = Machine.Release;
+        private const string NemGroup = @"Software\Dormebex Engineering Group\Zennelia";
+
+        private static List<string> Progress(Machine m, out string error)
+        {
+            var doc = XDocument.Load(Path.Combine(m.Tmp, InstallationMonitor.ProgressFileName));
+            error = (string)doc.Root.Element("ErrorMessage");
+            return doc.Descendants("InstallAction").Select(a => (string)a.Element("Type") + " " + (string)a.Element("Result")).ToList();
+        }
+
+        private static string SaveActionlist(params InstallAction[] actions)
+        {
+            return Commands.SaveActionlistForAdmin(actions.ToList());
+        }
+
+        [Fact]
+        public void HklmAndActionlist_WriteTheMachineValue_MalformedDataFails()
+        {
+            using (var m = new Machine())
+            {
+                Assert.Equal(0, m.Run("-hklm", Machine.Directories + "%BasePath%" + Path.Combine(m.Work, "Layouts")));
+                Assert.Equal(Path.Combine(m.Work, "Layouts"), m.GetLm(Machine.Directories, "BasePath"));
+
+                var newRoot = Path.Combine(m.Root, "new root");
+                var list = SaveActionlist(new InstallAction(Machine.Directories + "%RootPath%" + newRoot, ActionType.SetHklm, true, true));
+                Assert.Equal(0, m.Run("-actionlist", list));
+                Assert.Equal(newRoot, m.GetLm(Machine.Directories, "RootPath"));
+
+                Assert.Equal(1, m.Run("-hklm", "RootPath without key"));
+                Assert.Equal(newRoot, m.GetLm(Machine.Directories, "RootPath"));
+            }
+        }
+
+        [Fact]
+        public void Register_SideRelease_Uninstall()
+        {
+            using (var m = new Machine())
+            {
+                var folder = m.PrepareReleaseFolder(Release, "a.dll");
+                Assert.Equal(0, m.Run("-release", Release, "-register", "-autoexec"));
+                Assert.Equal(folder, m.GetLm(Machine.Directories, "current"));
+                Assert.Equal(folder, m.GetLm(Machine.Directories, "ExePath"));
+                Assert.Equal(Release, m.GetLm(NemGroup, "ZenneliaReleaseWithPatch"));
+                Assert.Contains("regsvr32.exe /s " + Path.Combine(folder, "a.dll"), m.StubCalls);
+
+                var side = m.PrepareReleaseFolder(Release + "-Beta", "b.dll");
+                Assert.Equal(0, m.Run("-release", Release + "-Beta", "-folder", side, "-registersiderelease", "-autoexec"));
+                Assert.Contains("regsvr32.exe /s " + Path.Combine(side, "b.dll"), m.StubCalls);
+                Assert.Equal(folder, m.GetLm(Machine.Directories, "current"));
+
+                Assert.Equal(1, m.Run("-release", "R-1999-1", "-register", "-autoexec"));
+                Assert.Equal(folder, m.GetLm(Machine.Directories, "current"));
+
+                Assert.Equal(0, m.Run("-release", Release, "-uninstall"));
+                Assert.False(Directory.Exists(folder));
+                Assert.Null(m.GetLm(Machine.Directories, "current"));
+                Assert.Contains("regsvr32.exe /u /s " + Path.Combine(folder, "a.dll"), m.StubCalls);
+
+                Assert.Equal(0, m.Run("-uninstallfrilo"));
+                Assert.Null(m.GetLm(Machine.Directories, "InstallPath"));
+                Assert.Contains("regsvr32.exe /u /s " + Path.Combine(side, "b.dll"), m.StubCalls);
+            }
+        }
+
+        [Fact]
+        public void CopyRegisterPatch_InstallTheUnpackedReleaseAndItsPatch()
+        {
+            using (var m = new Machine())
+            {
+                m.PrepareDownload();
+                var unpacked = Path.Combine(m.Cache, "Install_Download_NEU", Release);
+                ZipFile.ExtractToDirectory(Path.Combine(m.Download, Release + ".z"), unpacked);
+
+                Assert.Equal(0, m.Run("-release", Release, "-copy", "-autoexec"));
+                Assert.True(File.Exists(Path.Combine(m.ReleaseFolder, "Label.ID")));
+                Assert.False(Directory.Exists(unpacked));
+
+                Assert.Equal(0, m.Run("-release", Release, "-register", "-autoexec"));
+                Assert.Equal(0, m.Run("-release", Release, "-patch", "-autoexec"));
+                Assert.Equal("patched 1", File.ReadAllText(Path.Combine(m.ReleaseFolder, "Zennelia.txt")));
+                Assert.Equal(Release + " [P01]", m.GetLm(NemGroup, "ZenneliaReleaseWithPatch"));
+
+                // patches go only into the active release
+                Assert.Equal(1, m.Run("-release", "R-2023-1", "-patch", "-autoexec"));
+            }
+        }
+
+        [Fact]
+        public void FailingStep_IsReported_PreviousProgressContinues()
+        {
+            using (var m = new Machine())
+            {
+                var list = SaveActionlist(new InstallAction(Release, ActionType.DownloadRelease, true, true),
+                    new InstallAction(Release, ActionType.UnpackRelease, true, true));
+                Assert.Equal(1, m.Run("-release", Release, "-actionlist", list));
+                Assert.Equal(new[] { "DownloadRelease Failed", "UnpackRelease Canceled" }, Progress(m, out var error));
+                Assert.StartsWith("Release herunterladen: " + Release + ": Download fehlgeschlagen", error);
+                Assert.Contains("InstallationMonitor: " + error, m.Protocol);
+
+                m.PrepareDownload();
+                Assert.Equal(0, m.Run("-readpreviousinstallationprogress", "-autoexec"));
+                Assert.Equal(new[] { "DownloadRelease Ok", "UnpackRelease Ok" }, Progress(m, out _));
+                Assert.True(File.Exists(Path.Combine(m.Cache, "Install_Download_NEU", Release, "de", "strings.txt")));
+            }
+        }
+
+        [Fact]
+        public void PdfPrinterSwitches_EndWithTheirCode()
+        {
+            using (var m = new Machine())
+            {
+                // FL.PdfPrinterConfig beside the admin program: the driver cannot be created here (InstallationInvalid)
+                Assert.Equal(3, m.Run("-checkfrilopdf"));
+                // eDocPrintPro: its installation archive is not in the download folder
+                Assert.Equal(3, m.Run("-edocinit"));
+                Assert.Contains("Could not download EdocPrinter.zip", m.Protocol);
+            }
+        }
+
+        [Fact]
+        public void SyncServiceAndDc_InstallThroughMsiexec()
+        {
+            using (var m = new Machine())
+            {
+                Directory.CreateDirectory(Path.Combine(m.Download, "ZenneliaAddon"));
+                File.WriteAllText(Path.Combine(m.Download, "ZenneliaAddon", "ZenneliaSyncService.msi"), "msi");
+                Assert.Equal(0, m.Run("-syncservice", "ZenneliaSyncService.msi"));
+                Assert.Contains("msiexec.exe /qn /i " + Path.Combine(m.Cache, "ZenneliaSyncService.msi"), m.StubCalls);
+                Assert.Equal(1, m.Run("-syncservice", "Missing.msi"));
+
+                File.WriteAllText(Path.Combine(m.Cache, "DC-Grundbaustatik.msi"), "msi");
+                Assert.Equal(0, m.Run("-installdcfoundation", "-autoexec"));
+                Assert.Contains(m.StubCalls, c => c.StartsWith("msiexec.exe /qn /i " + Path.Combine(m.Cache, "DC-Grundbaustatik.msi")));
+            }
+        }
+
+        [Fact]
+        public void DefenderExclusion_GoesToPowershell()
+        {
+            using (var m = new Machine())
+            {
+                Assert.Equal(0, m.Run("-windowsdefenderexclusion", Path.Combine(m.Work, "User"), m.Tmp));
+                Assert.Contains(m.StubCalls, c => c.StartsWith("powershell.exe") && c.Contains("Add-MpPreference")
+                                                  && c.Contains(Path.Combine(m.Work, "User")) && c.Contains(m.Tmp));
+                Assert.Equal(2, m.Run("-windowsdefenderexclusion"));
+            }
+        }
+
+        [Fact]
+        public void DeleteFileAndCache_WrongCallsDoNothing()
+        {
+            using (var m = new Machine())
+            {
+                var file = Path.Combine(m.Work, "old.txt");
+                File.WriteAllText(file, "x");
+                Assert.Equal(0, m.Run("-deletefile", file));
+                Assert.False(File.Exists(file));
+
+                Directory.CreateDirectory(Path.Combine(m.Cache, "R-2020-1"));
+                File.WriteAllText(Path.Combine(m.Cache, "old.msi"), "x");
+                Assert.Equal(0, m.Run("-deleteCache"));
+                Assert.Equal(new[] { ".logs" }, Directory.GetFileSystemEntries(m.Cache).Select(Path.GetFileName).ToArray());
+
+                Assert.Equal(2, m.Run("-nosuchswitch"));
+                Assert.Equal(2, m.Run("-deletefile"));
+                Assert.Equal(2, m.Run("-copy", "-release"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The release installation as the start window starts it (UpdateFunctions.StartNextInstallation): the monitor
+    /// runs in this process, the steps that need administrator rights go to the admin program.
+    /// </summary>
+    public class ReleaseInstallationTests
+    {
+        [Fact]
+        public void NextRelease_InstallsThroughTheMonitor()
+        {
+            var home = Environment.GetEnvironmentVariable("HOME");
+            var registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            foreach (var folder in new[] { Path.Combine(home, ".mono"), registry })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+            using (var m = new Machine(home, registry))
+            {
+                m.PrepareDownload();
+                m.SetEnvironment(Environment.SetEnvironmentVariable, false);
+                Exception error = null;
+                var thread = new Thread(() =>
+                {
+                    try
+                    {
+                        new UpdateFunctions().StartNextInstallation(true, Machine.Release, true, true, false, false);
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                Assert.True(thread.Join(TimeSpan.FromMinutes(4)), "the monitor stayed open: " + File.ReadAllText(Path.Combine(Path.GetTempPath(), InstallationMonitor.ProgressFileName)));
+                Assert.Null(error);
+
+                var folder = m.ReleaseFolder;
+                Assert.Equal(folder, m.GetLm(Machine.Directories, "current"));
+                Assert.Equal("patched 1", File.ReadAllText(Path.Combine(folder, "Zennelia.txt")));
+                Assert.True(File.Exists(Path.Combine(folder, "de", "strings.txt")));
+                Assert.True(File.Exists(Path.Combine(folder, "Help", "index.html")));
+                // registered by the admin program (the stand-in logs regsvr32)
+                Assert.Contains("regsvr32.exe /s " + Path.Combine(folder, "a.dll"), m.StubCalls);
+                Assert.Contains("Admin program: ", m.Protocol);
+            }
+        }
+    }
+}

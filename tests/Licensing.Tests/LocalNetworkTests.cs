@@ -1,0 +1,53 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using Zennelia.Licensing;
+
+using Zennelia.Licensing.Licence;
+using static Licensing.Tests.LicensingFixture;
+
+namespace Licensing.Tests
+{
+    /// <summary>
+    /// The local-network licence method and the licence manager against the local licence service stand-in.
+    /// </summary>
+    [Collection("Licensing")]
+    public class LocalNetworkTests
+    {
+        private readonly LicensingFixture _fixture;
+
+        public LocalNetworkTests(LicensingFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void LocalNetworkMethod_IsRefused_AndTheOverviewListsTheRefusedCheck()
+        {
+            var method = new LocalNetwork(new LicenceReaderWriter());
+
+            var result = method.IsValid(ProgramKey);
+            var details = method.GetResultDetails(ProgramKey, result);
+
+            Assert.Equal(LicenceVerifierResult.NotAvailable, result.Result);
+            Assert.Equal(LicenceVerifierResult.NotAvailable, details.Result);
+            Assert.Contains("Web-Lizenz nicht verfügbar", details.Message);
+
+            ShowAndClose<Zennelia.Licensing.Dialogs.LocalLicencesOverview>(() => Views.ShowLocalLicencesOverview(null), overview =>
+            {
+                var row = overview.Grid.Rows.Cast<DataGridViewRow>().Single(c => (string)c.Cells["Program"].Value == "Statik");
+                Assert.Equal("Failed", row.Cells["State"].Value.ToString());
+            });
+        }
+
+        [Fact]
+        public void LicenceFromTheLocalServer_IsNotWritten()
+        {
+            var file = Path.Combine(_fixture.Root, "local.ccr");
+
+            Assert.False(Zennelia.Licensing.Helper.Common.WriteLicenceFromLocalServer(file));
+            Assert.False(File.Exists(file));
+        }
+    }
+}

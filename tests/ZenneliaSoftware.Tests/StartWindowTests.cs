@@ -1,0 +1,269 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using SelroVo.Controls;
+using SelroVo.Dialogs;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZenneliaSoftware.Tests
+{
+    /// <summary>
+    /// The start window as Program creates it, on Xvfb, with HOME and the machine registry of the
+    /// test (test.runsettings), the web-service stand-in on loopback and stubs/bin first on PATH.
+    /// </summary>
+    public class StartWindowTests
+    {
+        private const string Vendor = @"Software\Valsatec + Beldevan GmbH";
+        private const string Settings = Vendor + @"\Globals\Settings";
+        private const string Directories = Vendor + @"\Globals\Directories";
+        private const string Management = Vendor + @"\Management";
+
+        private static readonly string Home = System.Environment.GetEnvironmentVariable("HOME");
+        private static readonly string WebServiceData = Path.Combine(Home, "webservice");
+        private static readonly string WebServiceAddress = StartWebService();
+        private static readonly string StubLog = Path.Combine(Home, "stub.log");
+
+        private readonly string _work;
+
+        public StartWindowTests()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(Vendor, false);
+            Registry.LocalMachine.DeleteSubKeyTree(Vendor, false);
+            _work = Path.Combine(Home, "work", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_work);
+            File.Delete(Path.Combine(WebServiceData, "ClientMessages.de.xml"));
+            File.Delete(StubLog);
+            var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/bin"));
+            var path = System.Environment.GetEnvironmentVariable("PATH");
+            if (!path.StartsWith(stubs))
+                System.Environment.SetEnvironmentVariable("PATH", stubs + ":" + path);
+            System.Environment.SetEnvironmentVariable("ZENNELIA_STUB_LOG", StubLog);
+            // German admin language, the web-service stand-in, a temp folder of the test, no internet checks
+            SetValue(Registry.CurrentUser, Settings, "LanguageAdmin", "1031");
+            SetValue(Registry.CurrentUser, Settings, "FavConnectionWebService", WebServiceAddress);
+            SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 0);
+            SetValue(Registry.CurrentUser, Directories, "TmpPath", Directory.CreateDirectory(Path.Combine(_work, "tmp")).FullName);
+        }
+
+        [Fact]
+        public void Start_ShowsReleaseTitleDemoAndTheWebServiceMessages()
+        {
+            File.WriteAllText(Path.Combine(WebServiceData, "ClientMessages.de.xml"),
+                "<ClientMessages><Message Id=\"1\" Title=\"Neue Release\" Link=\"https://www.vendor.example/r\">Jetzt verfügbar</Message>" +
+                "<Message Id=\"2\" Title=\"Nur SSV\" SSV=\"true\">Wartung</Message>" +
+                "<Message Id=\"3\" Title=\"Schulung\">Termine</Message></ClientMessages>");
+
+            RunWindow("/management", form =>
+            {
+                Dbg = () => Text(form, "_lblCustomerNumber") + "|" + Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
+                Pump(() => Text(form, "_lblCustomerNumber") == "Demo" && Messages(form).Count == 2);
+                Assert.StartsWith("ZENNELIA Software | " + typeof(StartForm).Assembly.GetName().Version + " | ", form.Text);
+                Assert.True(Find<LinkLabel>(form, "_lblRequestLicence").Visible);
+                Assert.Contains("Neue Release", Find<RichTextBoxEx>(form, "_rtbInfo").Text);
+                // the SSV message is left out for a licence without customer service
+                Assert.Equal(new long[] { 1, 3 }, Messages(form).Cast<object>().Select(m => Convert.ToInt64(m.GetType().GetProperty("Id").GetValue(m))).ToArray());
+                // checks suspended: the notice says so
+                Assert.Contains(Find<FlowLayoutPanel>(form, "stackpanel").Controls.Cast<Control>(), c => c.Name == "InternetCheckStatus");
+            });
+        }
+
+        [Fact]
+        public void UpdateCheck_PreparedDownloadFolder_OffersFsoAndReleaseButtons()
+        {
+            var install = Path.Combine(_work, "install");
+            Directory.CreateDirectory(Path.Combine(install, "R-2025-1"));
+            File.WriteAllLines(Path.Combine(install, "R-2025-1", "Label.ID"), new[] { "R-2025-1" });
+            SetValue(Registry.LocalMachine, Directories, "InstallPath", install);
+            SetValue(Registry.LocalMachine, Directories, "current", Path.Combine(install, "R-2025-1"));
+            var download = Path.Combine(_work, "download");
+            Directory.CreateDirectory(Path.Combine(download, "FSN"));
+            File.WriteAllText(Path.Combine(download, "FSN", "FSO.R-2025-1.txt"), "99.0.0.0");
+            File.WriteAllText(Path.Combine(download, "LabelRelease.ID"), "R-2026-1\r\n");
+            SetValue(Registry.CurrentUser, Management, "DownloadLocalEnabled", 1);
+            SetValue(Registry.CurrentUser, Management, "DownloadLocal", download);
+            SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 2);
+
+            RunWindow(null, form =>
+            {
+                var buttons = Find<FlowLayoutPanel>(form, "stackpanel").Controls;
+                Pump(() => buttons.ContainsKey("FSO") && buttons.ContainsKey("Release"));
+                Assert.Equal("2", Registry.CurrentUser.OpenSubKey(Management).GetValue("FSOStatus").ToString());
+                Assert.Equal("2", Registry.CurrentUser.OpenSubKey(Management).GetValue("ReleaseStatus").ToString());
+                Assert.DoesNotContain(buttons.Cast<Control>(), c => c.Name == "InternetCheckStatus");
+            });
+        }
+
+        [Fact]
+        public void StartOptions_MapToTheWindow()
+        {
+            RunOnUiThread(() =>
+            {
+                foreach (var option in new[] { "/service", "/license", "/database", "/settings", "/release", "/component" })
+                {
+                    var form = Create(option);
+                    Assert.Equal(option, form.StartOption);
+                    Assert.False(form.UpdatesAlreadyChecked);
+                }
+                Assert.True(Create("/updatepatch").UpdatesAlreadyChecked);
+                Assert.Equal("/updatefso", Create("/updatefso").StartOption);
+                Assert.Null(Create("/management").StartOption);
+                Assert.Null(Create("/checkupdates").StartOption);
+                Assert.Null(Create(null).StartOption);
+            });
+        }
+
+        [Fact]
+        public void StoredStatuses_MakeTheirButtons()
+        {
+            // as the update notifier leaves them: FSO and release 2, patches 3 (prepared), DC 2
+            SetValue(Registry.CurrentUser, Management, "FSOStatus", 2);
+            SetValue(Registry.CurrentUser, Management, "PatchStatus", 3);
+            SetValue(Registry.CurrentUser, Management, "ReleaseStatus", 2);
+            SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
+            RunWindow(null, form =>
+            {
+                var buttons = Find<FlowLayoutPanel>(form, "stackpanel").Controls;
+                foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
+                    form.UpdateCheckCompleted(type);
+                Assert.True(new[] { "FSO", "Patches", "Release", "DC" }.All(buttons.ContainsKey), string.Join(",", buttons.Cast<Control>().Select(c => c.Name)));
+
+                buttons.Clear();
+                SetValue(Registry.CurrentUser, Management, "FSOStatus", 1);
+                SetValue(Registry.CurrentUser, Management, "PatchStatus", 2);
+                SetValue(Registry.CurrentUser, Management, "ReleaseStatus", 1);
+                SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 0);
+                SetValue(Registry.CurrentUser, Management, "DCSoilStatus", 2);
+                foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
+                    form.UpdateCheckCompleted(type);
+                Assert.Equal(new[] { "DC", "InternetCheckStatus" }, buttons.Cast<Control>().Select(c => c.Name).ToArray());
+            });
+        }
+
+        [Fact]
+        public void InfoTile_WithoutMessages_ShowsHomepageAndTempHintWhoseLinkEmptiesTheTempFolder()
+        {
+            var tmp = Registry.CurrentUser.OpenSubKey(Directories).GetValue("TmpPath").ToString();
+            using (var big = File.Create(Path.Combine(tmp, "big.tmp")))
+                big.SetLength(600L * 1024 * 1024); // sparse: 0.6 GB > 0.5 GB
+
+            RunWindow(null, form =>
+            {
+                Dbg = () => Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
+                Pump(() => Messages(form).Count == 2);
+                var rtb = Find<RichTextBoxEx>(form, "_rtbInfo");
+                Assert.Contains("Zennelia Homepage", rtb.Text);
+                Assert.Contains("Link zur Webseite", rtb.Text);
+
+                ClickLink(rtb, "Link zur Webseite#https://www.vendor.example");
+                Pump(() => File.Exists(StubLog) && File.ReadAllText(StubLog).Contains("https://www.vendor.example/"));
+
+                ClickLink(rtb, "Jetzt löschen#/deletefrilotemp");
+                Assert.Empty(Directory.GetFileSystemEntries(tmp));
+                Assert.Equal(1, Messages(form).Count);
+            });
+        }
+
+        private static void ClickLink(RichTextBox rtb, string linkText)
+        {
+            typeof(RichTextBox).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(rtb, new object[] { new LinkClickedEventArgs(linkText) });
+        }
+
+        private static StartForm Create(string option)
+        {
+            return (StartForm)typeof(StartForm).Assembly.GetType("SelroVo.Program")
+                .GetMethod("CreateStartForm", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { option });
+        }
+
+        /// <summary>
+        /// Shows the window as the start does and runs the check while its messages are pumped.
+        /// </summary>
+        private static void RunWindow(string option, Action<StartForm> check)
+        {
+            RunOnUiThread(() =>
+            {
+                Dbg = null;
+                using (var form = Create(option))
+                {
+                    form.Show();
+                    Pump(() => form.Text.Length > 0);
+                    check(form);
+                    form.Close();
+                }
+            });
+        }
+
+        private static void RunOnUiThread(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { action(); }
+                catch (Exception ex) { error = ex; }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
+        internal static Func<string> Dbg;
+
+        private static void Pump(Func<bool> done, int timeoutMs = 30000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < timeoutMs)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Application.DoEvents();
+            Assert.True(done(), "timed out: " + Dbg?.Invoke());
+        }
+
+        private static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        private static string Text(Form form, string name)
+        {
+            return Find<Control>(form, name).Text;
+        }
+
+        private static IList Messages(StartForm form)
+        {
+            return (IList)typeof(StartForm).GetField("_messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        private static void SetValue(RegistryKey root, string key, string name, object value)
+        {
+            using (var k = root.CreateSubKey(key))
+                k.SetValue(name, value);
+        }
+
+        private static string StartWebService()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var address = $"http://localhost:{port}/ZenneliaWebservice.svc";
+            Services.WebServices.Start(WebServiceData, address);
+            return address;
+        }
+    }
+}
