@@ -44,11 +44,18 @@ namespace Services
                 MaxBufferSize = int.MaxValue,
                 ReaderQuotas = XmlDictionaryReaderQuotas.Max
             };
+            var endpoints = new Dictionary<Type, string>
+            {
+                { typeof(ICommon), "common" },
+                { typeof(IBugReport), "bugReport" },
+                { typeof(ITicketReport), "ticketReport" },
+                { typeof(IClientMessage), "clientMessage" }
+            };
             var hosts = new List<ServiceHost>();
-            foreach (var endpoint in new[] { (typeof(ICommon), "common"), (typeof(IBugReport), "bugReport"), (typeof(ITicketReport), "ticketReport"), (typeof(IClientMessage), "clientMessage") })
+            foreach (var endpoint in endpoints)
             {
                 var host = new ServiceHost(services);
-                host.AddServiceEndpoint(endpoint.Item1, binding, baseAddress.TrimEnd('/') + "/" + endpoint.Item2);
+                host.AddServiceEndpoint(endpoint.Key, binding, baseAddress.TrimEnd('/') + "/" + endpoint.Value);
                 host.Open();
                 hosts.Add(host);
             }

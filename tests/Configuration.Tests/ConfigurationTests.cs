@@ -213,9 +213,10 @@ namespace Configuration.Tests
             RunDialog("/service", dialog =>
             {
                 Category(dialog, "_btnMaintainance");
-                Answer(IsMessageBox, form => form.DialogResult = DialogResult.Yes);
+                var answered = "";
+                Answer(IsMessageBox, form => { answered = MessageText(form); form.DialogResult = DialogResult.Yes; });
                 ClickLink(dialog, "Report erstellen und an ZENNELIA senden");
-                try { Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 20000); } catch { throw new Exception("MSG[" + Messages(dialog) + "] FORMS " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible))); }
+                try { Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 20000); } catch { throw new Exception("ANS[" + answered + "] LW " + Find<Control>(dialog, "_loadingWindow").Visible + " MSG[" + Messages(dialog) + "] FORMS " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible))); }
             });
             Assert.True(Directory.GetFileSystemEntries(reports).Length > before);
         }

@@ -38,13 +38,13 @@ namespace ZenneliaSoftware.Tests
 
         public StartWindowTests()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(Vendor, false);
-            Registry.LocalMachine.DeleteSubKeyTree(Vendor, false);
+            ClearValues(Registry.CurrentUser, Management);
+            ClearValues(Registry.LocalMachine, Directories);
             _work = Path.Combine(Home, "work", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_work);
             File.Delete(Path.Combine(WebServiceData, "ClientMessages.de.xml"));
             File.Delete(StubLog);
-            var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/bin"));
+            var stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/bin"));
             var path = System.Environment.GetEnvironmentVariable("PATH");
             if (!path.StartsWith(stubs))
                 System.Environment.SetEnvironmentVariable("PATH", stubs + ":" + path);
@@ -68,7 +68,8 @@ namespace ZenneliaSoftware.Tests
             {
                 Dbg = () => Text(form, "_lblCustomerNumber") + "|" + Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
                 Pump(() => Text(form, "_lblCustomerNumber") == "Demo" && Messages(form).Count == 2);
-                Assert.StartsWith("ZENNELIA Software | " + typeof(StartForm).Assembly.GetName().Version + " | ", form.Text);
+                var product = new System.Resources.ResourceManager("SelroVo.Properties.Resources", typeof(StartForm).Assembly).GetString("ZenneliaSoftware");
+                Assert.StartsWith(product + " | " + typeof(StartForm).Assembly.GetName().Version + " | ", form.Text);
                 Assert.True(Find<LinkLabel>(form, "_lblRequestLicence").Visible);
                 Assert.Contains("Neue Release", Find<RichTextBoxEx>(form, "_rtbInfo").Text);
                 // the SSV message is left out for a licence without customer service
@@ -94,7 +95,7 @@ namespace ZenneliaSoftware.Tests
             SetValue(Registry.CurrentUser, Management, "DownloadLocal", download);
             SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 2);
 
-            RunWindow(null, form =>
+            RunWindow((string)null, form =>
             {
                 var buttons = Find<FlowLayoutPanel>(form, "stackpanel").Controls;
                 Pump(() => buttons.ContainsKey("FSO") && buttons.ContainsKey("Release"));
@@ -131,7 +132,8 @@ namespace ZenneliaSoftware.Tests
             SetValue(Registry.CurrentUser, Management, "PatchStatus", 3);
             SetValue(Registry.CurrentUser, Management, "ReleaseStatus", 2);
             SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
-            RunWindow(null, form =>
+            // without the start's update check, which would store its own results
+            RunWindow(() => new StartForm(), form =>
             {
                 var buttons = Find<FlowLayoutPanel>(form, "stackpanel").Controls;
                 foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
@@ -157,7 +159,7 @@ namespace ZenneliaSoftware.Tests
             using (var big = File.Create(Path.Combine(tmp, "big.tmp")))
                 big.SetLength(600L * 1024 * 1024); // sparse: 0.6 GB > 0.5 GB
 
-            RunWindow(null, form =>
+            RunWindow((string)null, form =>
             {
                 Dbg = () => Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
                 Pump(() => Messages(form).Count == 2);
@@ -170,7 +172,7 @@ namespace ZenneliaSoftware.Tests
 
                 ClickLink(rtb, "Jetzt löschen#/deletefrilotemp");
                 Assert.Empty(Directory.GetFileSystemEntries(tmp));
-                Assert.Equal(1, Messages(form).Count);
+                Assert.Single(Messages(form));
             });
         }
 
@@ -192,10 +194,15 @@ namespace ZenneliaSoftware.Tests
         /// </summary>
         private static void RunWindow(string option, Action<StartForm> check)
         {
+            RunWindow(() => Create(option), check);
+        }
+
+        private static void RunWindow(Func<StartForm> create, Action<StartForm> check)
+        {
             RunOnUiThread(() =>
             {
                 Dbg = null;
-                using (var form = Create(option))
+                using (var form = create())
                 {
                     form.Show();
                     Pump(() => form.Text.Length > 0);
@@ -247,6 +254,13 @@ namespace ZenneliaSoftware.Tests
         private static IList Messages(StartForm form)
         {
             return (IList)typeof(StartForm).GetField("_messages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        private static void ClearValues(RegistryKey root, string key)
+        {
+            using (var k = root.CreateSubKey(key))
+                foreach (var name in k.GetValueNames())
+                    k.DeleteValue(name);
         }
 
         private static void SetValue(RegistryKey root, string key, string name, object value)
