@@ -226,7 +226,7 @@ namespace AdminProgram.Tests
                 }) { IsBackground = true };
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
-                Assert.True(thread.Join(TimeSpan.FromMinutes(4)), "the monitor stayed open: " + File.ReadAllText(Path.Combine(Path.GetTempPath(), InstallationMonitor.ProgressFileName)));
+                Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the monitor stayed open: " + File.ReadAllText(Path.Combine(Path.GetTempPath(), InstallationMonitor.ProgressFileName)));
                 Assert.Null(error);
 
                 var folder = m.ReleaseFolder;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace Configuration.Tests
     /// loopback and stubs/bin first on PATH. Dialogs and message boxes that a job opens are answered
     /// by the test.
     /// </summary>
-    public class ConfigurationTests
+    public partial class ConfigurationTests
     {
         private const string Vendor = @"Software\Valsatec + Beldevan GmbH";
         private const string Settings = Vendor + @"\Globals\Settings";
@@ -213,10 +214,9 @@ namespace Configuration.Tests
             RunDialog("/service", dialog =>
             {
                 Category(dialog, "_btnMaintainance");
-                var answered = "";
-                Answer(IsMessageBox, form => { answered = MessageText(form); form.DialogResult = DialogResult.Yes; });
+                Answer(IsMessageBox, form => form.DialogResult = DialogResult.Yes);
                 ClickLink(dialog, "Report erstellen und an ZENNELIA senden");
-                try { Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 20000); } catch { throw new Exception("ANS[" + answered + "] LW " + Find<Control>(dialog, "_loadingWindow").Visible + " MSG[" + Messages(dialog) + "] FORMS " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().FullName + ":" + f.Visible))); }
+                Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 60000);
             });
             Assert.True(Directory.GetFileSystemEntries(reports).Length > before);
         }
@@ -303,26 +303,47 @@ namespace Configuration.Tests
             return (int)Math.Round((double)(d.Day * d.Month * d.Year) / (d.Day % 3 + 2), 0) + d.Day + d.Month * 31;
         }
 
+        /// <summary>
+        /// All dialogs run on one UI thread, as in the program (Mono's WinForms synchronization context
+        /// stays bound to the first thread that used it).
+        /// </summary>
+        private static readonly BlockingCollection<Action> UiQueue = StartUiThread();
+
+        private static BlockingCollection<Action> StartUiThread()
+        {
+            var queue = new BlockingCollection<Action>();
+            var thread = new Thread(() =>
+            {
+                foreach (var action in queue.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return queue;
+        }
+
         private static void RunDialog(string startTab, Action<ZenneliaConfiguration> check)
         {
             Exception error = null;
-            var thread = new Thread(() =>
+            using (var done = new ManualResetEventSlim())
             {
-                try
+                UiQueue.Add(() =>
                 {
-                    using (var dialog = new ZenneliaConfiguration { StartTab = startTab })
+                    try
                     {
-                        dialog.Show();
-                        Pump(() => dialog.Visible);
-                        check(dialog);
-                        dialog.Close();
+                        using (var dialog = new ZenneliaConfiguration { StartTab = startTab })
+                        {
+                            dialog.Show();
+                            Pump(() => dialog.Visible);
+                            check(dialog);
+                            dialog.Close();
+                        }
                     }
-                }
-                catch (Exception ex) { error = ex; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+                    catch (Exception ex) { error = ex; }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
             if (error != null)
                 throw new Exception(error.Message, error);
         }

@@ -66,7 +66,6 @@ namespace ZenneliaSoftware.Tests
 
             RunWindow("/management", form =>
             {
-                Dbg = () => Text(form, "_lblCustomerNumber") + "|" + Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
                 Pump(() => Text(form, "_lblCustomerNumber") == "Demo" && Messages(form).Count == 2);
                 var product = new System.Resources.ResourceManager("SelroVo.Properties.Resources", typeof(StartForm).Assembly).GetString("ZenneliaSoftware");
                 Assert.StartsWith(product + " | " + typeof(StartForm).Assembly.GetName().Version + " | ", form.Text);
@@ -161,7 +160,6 @@ namespace ZenneliaSoftware.Tests
 
             RunWindow((string)null, form =>
             {
-                Dbg = () => Messages(form).Count + "|" + Find<RichTextBoxEx>(form, "_rtbInfo").Text;
                 Pump(() => Messages(form).Count == 2);
                 var rtb = Find<RichTextBoxEx>(form, "_rtbInfo");
                 Assert.Contains("Zennelia Homepage", rtb.Text);
@@ -201,7 +199,6 @@ namespace ZenneliaSoftware.Tests
         {
             RunOnUiThread(() =>
             {
-                Dbg = null;
                 using (var form = create())
                 {
                     form.Show();
@@ -227,8 +224,6 @@ namespace ZenneliaSoftware.Tests
                 throw new Exception(error.Message, error);
         }
 
-        internal static Func<string> Dbg;
-
         private static void Pump(Func<bool> done, int timeoutMs = 30000)
         {
             var watch = Stopwatch.StartNew();
@@ -238,7 +233,7 @@ namespace ZenneliaSoftware.Tests
                 Thread.Sleep(20);
             }
             Application.DoEvents();
-            Assert.True(done(), "timed out: " + Dbg?.Invoke());
+            Assert.True(done(), "timed out");
         }
 
         private static T Find<T>(Form form, string name) where T : Control

@@ -244,7 +244,8 @@ namespace SelroVo.Dialogs
                 }
                 if (!action.Enabled || action.Result == ActionResult.Ok)
                     continue;
-                OnUi(() => _progress.Value = Math.Min(100, i * 100 / actions.Count));
+                var percent = Math.Min(100, i * 100 / actions.Count);
+                OnUi(() => _progress.Value = percent);
                 SetStepProgress(0, 1);
                 SetStatus(GetActionText(action));
                 if (!AsAdmin && NeedsAdmin(action.Type))
