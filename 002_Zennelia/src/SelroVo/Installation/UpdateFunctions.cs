@@ -247,6 +247,13 @@ namespace SelroVo.Installation
                                                (installationTo ?? string.Empty).Replace("\"", string.Empty) + "\"";
                 }
 
+                if (System.Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    // Mono öffnet die msi nicht über die Dateizuordnung: msiexec direkt starten
+                    proc.StartInfo.Arguments = "/i \"" + msiFilePath + "\" " + proc.StartInfo.Arguments;
+                    proc.StartInfo.FileName = "msiexec.exe";
+                }
+
                 proc.Start();
                 if (exitApplication)
                 {
