@@ -15,9 +15,6 @@ namespace Services
         bool CheckConnectivity(int customerNumber);
 
         [OperationContract]
-        LicenceResult CheckLicenceAvailable(CustomerLicenceData data);
-
-        [OperationContract]
         LicenceResult CheckLicenceAvailableWithFcc(CustomerLicenceData data);
 
         [OperationContract]
@@ -88,11 +85,6 @@ namespace Services
         public bool CheckConnectivity(int customerNumber)
         {
             return true;
-        }
-
-        public LicenceResult CheckLicenceAvailable(CustomerLicenceData data)
-        {
-            return Refuse(data);
         }
 
         public LicenceResult CheckLicenceAvailableWithFcc(CustomerLicenceData data)
