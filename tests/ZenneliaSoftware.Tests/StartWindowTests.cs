@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,8 +9,10 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using SelroVo;
 using SelroVo.Controls;
 using SelroVo.Dialogs;
 using Xunit;
@@ -40,6 +43,8 @@ namespace ZenneliaSoftware.Tests
         {
             ClearValues(Registry.CurrentUser, Management);
             ClearValues(Registry.LocalMachine, Directories);
+            using (var globals = Registry.CurrentUser.CreateSubKey(Vendor + @"\Globals"))
+                globals.DeleteValue("ZenneliaInternal", false);
             _work = Path.Combine(Home, "work", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_work);
             File.Delete(Path.Combine(WebServiceData, "ClientMessages.de.xml"));
@@ -174,10 +179,194 @@ namespace ZenneliaSoftware.Tests
             });
         }
 
+        [Fact]
+        public void DroppedCcr_IsInstalledAsSystemLicence_AnUnreadableOneIsReported()
+        {
+            // the machine's system licence is put back afterwards
+            var systemLicence = LicenseFunctions.SystemLicenseFilename();
+            var saved = File.Exists(systemLicence) ? File.ReadAllBytes(systemLicence) : null;
+            if (saved != null)
+                File.Delete(systemLicence);
+            try
+            {
+                RunWindow((string)null, form =>
+                {
+                    Pump(() => Text(form, "_lblCustomerNumber") == "Demo");
+                    Assert.Empty(Drop(form, "licence.txt"));
+                    Assert.False(File.Exists(systemLicence));
+
+                    // no system licence yet: copied without checks, nothing to say; the copy is refused when read
+                    Find<Label>(form, "_lblCustomerNumber").Text = "";
+                    Assert.Empty(Drop(form, "first.CCR"));
+                    Assert.Equal("first.CCR", File.ReadAllText(systemLicence));
+                    Pump(() => Text(form, "_lblCustomerNumber") == "Demo");
+
+                    var message = Assert.Single(Drop(form, "second.ccr"));
+                    Assert.Contains(Resource("ErrorReadingSystemLicence"), message);
+                    Assert.Equal("first.CCR", File.ReadAllText(systemLicence));
+                });
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllBytes(systemLicence, saved);
+                else if (File.Exists(systemLicence))
+                    File.Delete(systemLicence);
+            }
+        }
+
+        [Fact]
+        public void SettingsMenuAndSocialButtons_OpenTheirPages_AboutShowsTheRelease()
+        {
+            InstallRelease();
+            RunWindow((string)null, form =>
+            {
+                foreach (var item in new[] { "toolStripMenuItemHomePage", "fAQToolStripMenuItem", "helpToolStripMenuItem", "zenneliaAktuellToolStripMenuItem", "zenneliaUpdateToolStripMenuItem" })
+                    MenuItem(form, item).PerformClick();
+                foreach (var button in new[] { "_btnXi", "_btnLi", "_btnTw", "_btnYt", "_btnFb" })
+                    Find<Button>(form, button).PerformClick();
+                var pages = new[] { "/de/", "/faq/", "DE/Manuals/vendor-software.pdf", "/news-updates/", "xing.com", "linkedin.com", "twitter.com", "youtube.com", "facebook.com" };
+                Pump(() => File.Exists(StubLog) && File.ReadAllLines(StubLog).Length == 10);
+                Assert.All(pages, page => Assert.Contains(page, File.ReadAllText(StubLog)));
+
+                var about = Assert.Single(Dialogs(() => MenuItem(form, "toolStripMenuItemAbout").PerformClick()));
+                Assert.Contains("Release: R-2025-1", about);
+            });
+        }
+
+        [Fact]
+        public void Keys_ForTheDemoCustomer_NoTeamViewer_InternalManagerOnlyInternally_ReleaseInfo()
+        {
+            InstallRelease();
+            RunWindow((string)null, form =>
+            {
+                Pump(() => Text(form, "_lblCustomerNumber") == "Demo");
+                Assert.DoesNotContain(MenuItem(form, "toolStripMenuItemTeamViewer"), ((ToolStrip)Field(form, "_settingsMenu")).Items.Cast<ToolStripItem>());
+                Assert.Empty(Dialogs(() => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F8))));
+                Assert.Empty(Dialogs(() => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F10))));
+
+                SetValue(Registry.CurrentUser, Vendor + @"\Globals", "ZenneliaInternal", 1);
+                Assert.Contains("ZenneliaInternalManager wurde nicht gefunden", Assert.Single(Dialogs(() => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.F10)))));
+
+                var info = Assert.Single(Dialogs(() => Raise(form, "OnKeyUp", new KeyEventArgs(Keys.R))));
+                Assert.Contains("R-2025-1", info);
+                Assert.Contains("Build 7", info);
+            });
+        }
+
+        [Fact]
+        public void FccTile_StartsFccOfTheReleaseAndThenClosesThisProgram()
+        {
+            var release = InstallRelease();
+            File.WriteAllText(Path.Combine(_work, "FCC.cs"), "class P { static void Main(string[] a) { System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + \"FCC.log\", string.Join(\" \", a)); } }");
+            using (var mcs = Process.Start(new ProcessStartInfo("mcs", $"-out:\"{release}/FCC.exe\" \"{_work}/FCC.cs\"") { UseShellExecute = false }))
+            {
+                mcs.WaitForExit();
+                Assert.Equal(0, mcs.ExitCode);
+            }
+            var log = Path.Combine(release, "FCC.log");
+
+            RunWindow((string)null, form =>
+            {
+                // the program's closing, started as a task, is held here instead of ending the test host
+                var held = new HeldTasks();
+                var click = new Task(() => Raise(Find<Control>(form, "_fccTile"), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+                click.RunSynchronously(held);
+                click.Wait();
+                Pump(() => File.Exists(log) && File.ReadAllText(log) == "/FSO");
+                Assert.Single(held.Queued);
+            });
+        }
+
         private static void ClickLink(RichTextBox rtb, string linkText)
         {
             typeof(RichTextBox).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(rtb, new object[] { new LinkClickedEventArgs(linkText) });
+        }
+
+        private string InstallRelease()
+        {
+            var install = Path.Combine(_work, "install");
+            var release = Directory.CreateDirectory(Path.Combine(install, "R-2025-1")).FullName;
+            File.WriteAllText(Path.Combine(release, "Label.ID"), "R-2025-1 Build 7");
+            SetValue(Registry.LocalMachine, Directories, "InstallPath", install);
+            SetValue(Registry.LocalMachine, Directories, "current", release);
+            return release;
+        }
+
+        /// <summary>
+        /// Drags a file of that name from the test's folder onto the window and drops it; returns the dialogs shown.
+        /// </summary>
+        private List<string> Drop(Form form, string name)
+        {
+            var file = Path.Combine(_work, name);
+            File.WriteAllText(file, name);
+            var args = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+            return Dialogs(() =>
+            {
+                Raise(form, "OnDragEnter", args);
+                Raise(form, "OnDragDrop", args);
+            });
+        }
+
+        /// <summary>
+        /// Runs action on the UI thread and closes each form it opens (message box or dialog), once shown;
+        /// returns their title and text.
+        /// </summary>
+        private static List<string> Dialogs(Action action)
+        {
+            var known = Application.OpenForms.Cast<Form>().ToList();
+            var seen = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => !known.Contains(f) && f.Visible).ToList())
+                    {
+                        known.Add(form);
+                        seen.Add(form.Text + "\n" + (form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form)
+                                                     ?? string.Join("\n", form.Controls.Cast<Control>().Select(c => c.Text))));
+                        form.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return seen;
+        }
+
+        private static void Raise(Control control, string method, EventArgs args)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
+        }
+
+        private static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        private static ToolStripItem MenuItem(Form form, string name)
+        {
+            return (ToolStripItem)Field(form, name);
+        }
+
+        private static string Resource(string name)
+        {
+            return new System.Resources.ResourceManager("SelroVo.Properties.Resources", typeof(StartForm).Assembly).GetString(name);
+        }
+
+        /// <summary>
+        /// Runs tasks started inline and keeps those queued, unrun.
+        /// </summary>
+        private sealed class HeldTasks : TaskScheduler
+        {
+            public readonly List<Task> Queued = new List<Task>();
+
+            protected override void QueueTask(Task task) => Queued.Add(task);
+
+            protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued) => !taskWasPreviouslyQueued && TryExecuteTask(task);
+
+            protected override IEnumerable<Task> GetScheduledTasks() => Queued;
         }
 
         private static StartForm Create(string option)
