@@ -23,7 +23,7 @@ namespace Configuration.Tests
     /// loopback and stubs/bin first on PATH. Dialogs and message boxes that a job opens are answered
     /// by the test.
     /// </summary>
-    public partial class ConfigurationTests
+    public class ConfigurationTests
     {
         private const string Vendor = @"Software\Valsatec + Beldevan GmbH";
         private const string Settings = Vendor + @"\Globals\Settings";
@@ -92,6 +92,27 @@ namespace Configuration.Tests
                 Assert.Equal(new[] { "R-2024-2", Release }, items.Select(i => i.Text));
                 Assert.Equal(new[] { "", "aktiv" }, items.Select(i => i.SubItems[2].Text));
             });
+        }
+
+        [Fact]
+        public void ReleaseTab_Remove_DeletesTheSelectedReleaseThroughTheAdminProgram_NeverTheActiveOne()
+        {
+            var older = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(_release), "R-2024-2")).FullName;
+            File.WriteAllLines(Path.Combine(older, "Label.ID"), new[] { "R-2024-2" });
+
+            RunDialog("/release", dialog =>
+            {
+                var list = Find<ListView>(dialog, "_lvReleases");
+                // the active release is not offered for removal: no question, nothing happens
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == Release).Selected = true;
+                Find<Button>(dialog, "_btnRemove").PerformClick();
+                list.Items.Cast<ListViewItem>().Single(i => i.Text == "R-2024-2").Selected = true;
+                Answer(IsMessageBox, form => form.DialogResult = DialogResult.Yes);
+                Find<Button>(dialog, "_btnRemove").PerformClick();
+                Assert.Equal(new[] { Release }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            });
+            Assert.False(Directory.Exists(older));
+            Assert.True(Directory.Exists(_release));
         }
 
         [Fact]
@@ -239,6 +260,30 @@ namespace Configuration.Tests
                 ClickLink(dialog, "Konfigurationsdateien löschen");
             });
             Assert.Equal(new[] { "keep.xml" }, Directory.GetFiles(_user).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void ServiceTab_BackupStick_CopiesTheActiveReleaseAndMarksTheMedium()
+        {
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_release, "bin")).FullName, "a.dll"), "a");
+            var stick = Directory.CreateDirectory(Path.Combine(_work, "stick")).FullName;
+
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnInstallation");
+                Answer(form => form is BackupInstallationStick, form =>
+                {
+                    Find<TextBox>(form, "_tbTarget").Text = stick;
+                    Find<Button>(form, "_btnStart").PerformClick();
+                    Pump(() => Find<Label>(form, "_lblStatus").Text.Length > 0);
+                    form.Close();
+                });
+                ClickLink(dialog, "Installation auf einen Stick sichern");
+            });
+            Assert.Equal("a", File.ReadAllText(Path.Combine(stick, Release, "bin", "a.dll")));
+            Assert.True(File.Exists(Path.Combine(stick, Release, "Label.ID")));
+            // the medium is recognised as local installation source by this file
+            Assert.True(File.Exists(Path.Combine(stick, "ZenneliaSync.Controlled.txt")));
         }
 
         [Fact]
