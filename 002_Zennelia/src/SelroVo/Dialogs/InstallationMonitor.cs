@@ -117,11 +117,6 @@ namespace SelroVo.Dialogs
         /// </summary>
         public string ErrorMessage { get; private set; }
 
-        /// <summary>
-        /// Nach dem Lauf (im UI-Thread), vor dem Schließen.
-        /// </summary>
-        public event EventHandler Finished;
-
         public static string GetProgressFile()
         {
             return Path.Combine(Directories.GetTempPath(), ProgressFileName);
@@ -317,7 +312,6 @@ namespace SelroVo.Dialogs
                 ReleaseInstallationCompleted?.Invoke();
             else
                 Logging.Default.Error("InstallationMonitor: " + ErrorMessage);
-            Finished?.Invoke(this, EventArgs.Empty);
             // Im Admin-Programm meldet der Aufrufer den Fehler (Exitcode), sonst bleibt die Meldung stehen.
             if (Autoexec && (Result == ActionResult.Ok || AsAdmin))
             {
@@ -541,8 +535,7 @@ namespace SelroVo.Dialogs
                 case ActionType.InstallComponents:
                     var components = new RuntimeComponents(ReleaseName, ReleaseFolder);
                     components.CheckComponents(null, false);
-                    components.DoInstallation(true, Autoexec);
-                    return true;
+                    return components.DoInstallation(true, Autoexec) || Fail("Komponenten nicht vollständig installiert");
                 case ActionType.CheckDatabases:
                     XmlFunctions.CheckDatabaseList(Path.Combine(Settings.GetZenneliaRootPathLm(), FolderDatabases));
                     XmlFunctions.CheckDatabaseVersionsWithDownload(null);

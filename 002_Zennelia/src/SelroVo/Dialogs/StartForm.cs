@@ -861,11 +861,10 @@ namespace SelroVo.Dialogs
                     });
                 }
                 var whitelist = new List<string> { "alpha", "prerelease", "finalrelease" };
-                // A release counts only when its lower-cased name (the folder of its label file)
-                // equals one of the whitelist entries exactly. More than four matches add the hint
-                // linking to the release tab.
+                // A release counts only when its lower-cased name equals one of the whitelist
+                // entries exactly. More than four matches add the hint linking to the release tab.
                 var installedReleaseList = InstallationsView.GetInstalledReleaseList(false)
-                    .Where(c => whitelist.Contains(System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(c)).ToLower())).ToList();
+                    .Where(c => whitelist.Contains(c.ToLower())).ToList();
                 installedReleaseList.Sort();
                 if (installedReleaseList.Count > 4)
                 {

@@ -149,15 +149,16 @@ namespace SelroVo.Installation
 
         /// <summary>
         /// Installiert die markierten Komponenten; ohne Administratorrechte über das Admin-Programm
-        /// ("-installcomponents"). eDocPrintPro wird mit dem PDF-Drucker eingerichtet.
+        /// ("-installcomponents"). eDocPrintPro wird mit dem PDF-Drucker eingerichtet. false, wenn eine fehlschlug.
         /// </summary>
-        public void DoInstallation(bool admin, bool autoAction)
+        public bool DoInstallation(bool admin, bool autoAction)
         {
             if (!admin)
             {
                 Commands.Execute(_releaseName, _releaseFolder, Command.Installcomponents + (autoAction ? " " + Command.Autoexec : string.Empty), false);
-                return;
+                return true;
             }
+            var ok = true;
             var cache = Directories.GetZenneliaCachePath();
             foreach (var component in GetComponentList().Where(c => c.InstallationRequired))
             {
@@ -172,6 +173,7 @@ namespace SelroVo.Installation
                     if (!File.Exists(file))
                     {
                         Logging.Default.Error("Component file not found: " + file);
+                        ok = false;
                         continue;
                     }
                     var extension = Path.GetExtension(file).ToLowerInvariant();
@@ -189,13 +191,16 @@ namespace SelroVo.Installation
                     {
                         process?.WaitForExit();
                         Logging.Default.Info($"Component {component.InstallObject}: exit code {process?.ExitCode}");
+                        ok &= process?.ExitCode == 0;
                     }
                 }
                 catch (Exception ex)
                 {
                     Logging.Default.Error($"Component {component.InstallObject}: {ex.Message}");
+                    ok = false;
                 }
             }
+            return ok;
         }
     }
 }
