@@ -278,6 +278,114 @@ namespace ZenneliaSoftware.Tests
             });
         }
 
+        [Fact]
+        public void OptionsWithoutWindow_EndWithTheirResult()
+        {
+            // the program as a process, with a machine of its own: registry, temp and cache folder
+            var cache = Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName;
+            var root = Path.Combine(_work, "root");
+            var lm = Path.Combine(_work, "machine", "LocalMachine", "software", "valsatec + beldevan gmbh", "globals", "directories");
+            Directory.CreateDirectory(lm);
+            File.WriteAllText(Path.Combine(lm, "values.xml"), $"<values><value name=\"ZenneliaCache\" type=\"string\">{cache}</value>" +
+                                                              $"<value name=\"RootPath\" type=\"string\">{root}</value></values>");
+            Directory.CreateDirectory(Path.Combine(_work, "home"));
+
+            // demo licence: no TeamViewer
+            Assert.Equal(0, RunProgram("/teamviewer"));
+            Assert.Empty(Directory.GetFiles(cache));
+            // the start has made the user's folders under the root path
+            var rootEntries = Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories);
+            // the admin program's result: FL.PdfPrinterConfig cannot create the printer here
+            Assert.Equal(3, RunProgram("/installfrilopdf"));
+            Assert.False(File.Exists(StubLog));
+            // eDocPrintPro from the cache, then the printer, each through cmd.exe
+            using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(cache, "eDocPrintPro.zip")), System.IO.Compression.ZipArchiveMode.Create))
+                zip.CreateEntry("eDocPrintPro.exe");
+            Assert.Equal(0, RunProgram("/installedocfrilopdf"));
+            Assert.Equal(new[] { $"cmd.exe /C {cache}/eDocPrintPro.exe /exenoui /qn /promptrestart", $"cmd.exe /C {Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FL.PdfPrinterConfig.exe")} /r" },
+                File.ReadAllLines(StubLog));
+            // the demo projects come from the web server only, which is not reached here
+            Assert.Equal(1, RunProgram("/downloaddemoprojects"));
+            Assert.Equal(rootEntries, Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void DcButton_DownloadsTheMsiAndInstallsItThroughTheAdminProgram()
+        {
+            InstallRelease();
+            var cache = Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName;
+            SetValue(Registry.LocalMachine, Directories, "ZenneliaCache", cache);
+            var download = Path.Combine(_work, "download");
+            Directory.CreateDirectory(Path.Combine(download, "R-2025-1"));
+            File.WriteAllText(Path.Combine(download, "R-2025-1", "DC-Grundbaustatik.msi"), "msi");
+            SetValue(Registry.CurrentUser, Management, "DownloadLocalEnabled", 1);
+            SetValue(Registry.CurrentUser, Management, "DownloadLocal", download);
+            SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
+
+            RunWindow(() => new StartForm(), form =>
+            {
+                form.UpdateCheckCompleted(StartForm.UpdateCheckType.DC);
+                var button = Find<FlowLayoutPanel>(form, "stackpanel").Controls["DC"];
+                // the installation monitor closes itself when every step is done; a failed one is closed after a while
+                using (var timer = new System.Windows.Forms.Timer { Interval = 120000 })
+                {
+                    timer.Tick += (s, e) => Application.OpenForms.OfType<InstallationMonitor>().ToList().ForEach(f => f.Close());
+                    timer.Start();
+                    ((Button)button).PerformClick();
+                }
+                Assert.False(button.Visible);
+                Assert.StartsWith($"msiexec.exe /qn /i {cache}/DC-Grundbaustatik.msi CREATE_DESKTOP_ICONS=0", Assert.Single(File.ReadAllLines(StubLog)));
+                Assert.Equal("", Registry.CurrentUser.OpenSubKey(Management).GetValue("DCFoundationStatus"));
+            });
+        }
+
+        [Fact]
+        public void InfoTile_NextAndPrevWrapAround_TheTimerStepsOn()
+        {
+            File.WriteAllText(Path.Combine(WebServiceData, "ClientMessages.de.xml"),
+                "<ClientMessages><Message Id=\"1\" Title=\"Eins\">a</Message><Message Id=\"2\" Title=\"Zwei\">b</Message>" +
+                "<Message Id=\"3\" Title=\"Drei\">c</Message></ClientMessages>");
+
+            RunWindow((string)null, form =>
+            {
+                var rtb = Find<RichTextBoxEx>(form, "_rtbInfo");
+                Pump(() => rtb.Text.StartsWith("Eins"));
+                var next = Find<Control>(form, "_pbNextInfo");
+                var prev = Find<Control>(form, "_pbPrevInfo");
+                var shown = new List<string>();
+                foreach (var button in new[] { next, next, next, prev, prev })
+                {
+                    Raise(button, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                    shown.Add(rtb.Lines[0]);
+                }
+                Assert.Equal(new[] { "Zwei", "Drei", "Eins", "Drei", "Zwei" }, shown);
+
+                var timer = (System.Windows.Forms.Timer)Field(form, "_messagesTimer");
+                typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { EventArgs.Empty });
+                Assert.Equal("Drei", rtb.Lines[0]);
+            });
+        }
+
+        /// <summary>
+        /// Runs ZenneliaSoftware.exe with the option, HOME, registry and TMPDIR under the test's folder; returns its exit code.
+        /// </summary>
+        private int RunProgram(string option)
+        {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenneliaSoftware.exe")}\" {option}") { UseShellExecute = false };
+            info.EnvironmentVariables["HOME"] = Path.Combine(_work, "home");
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(_work, "machine");
+            info.EnvironmentVariables["TMPDIR"] = Path.Combine(_work, "tmp");
+            using (var process = Process.Start(info))
+            {
+                if (!process.WaitForExit(120000))
+                {
+                    process.Kill();
+                    Assert.Fail(option + " did not end");
+                }
+                return process.ExitCode;
+            }
+        }
+
         private static void ClickLink(RichTextBox rtb, string linkText)
         {
             typeof(RichTextBox).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -443,14 +551,20 @@ namespace ZenneliaSoftware.Tests
         private static void ClearValues(RegistryKey root, string key)
         {
             using (var k = root.CreateSubKey(key))
+            {
                 foreach (var name in k.GetValueNames())
                     k.DeleteValue(name);
+                k.Flush();
+            }
         }
 
         private static void SetValue(RegistryKey root, string key, string name, object value)
         {
             using (var k = root.CreateSubKey(key))
+            {
                 k.SetValue(name, value);
+                k.Flush(); // for the programs this test starts
+            }
         }
 
         private static string StartWebService()
