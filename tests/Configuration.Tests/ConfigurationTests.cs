@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Concurrent;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using SelroVo.Dialogs;
@@ -140,19 +144,15 @@ namespace Configuration.Tests
                 Category(dialog, "_btnMaintainance");
                 ClickLink(dialog, "Layout-Ordner für alle Benutzer übernehmen");
             });
-            // written by the admin process: read from its registry file (this process keeps its own copy of the key)
-            var values = Path.Combine(System.Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", Directories.ToLowerInvariant().Replace('\\', '/'), "values.xml");
-            Assert.Contains(layout, File.ReadAllText(values));
+            Assert.Contains(layout, MachineValues(Directories));
         }
 
         [Fact]
         public void ServiceTab_InstallSyncService_RunsTheInstallerThroughTheAdminProgram()
         {
             // the package comes from the local download folder
-            var download = Directory.CreateDirectory(Path.Combine(_work, "download", "ZenneliaAddon")).Parent.FullName;
-            File.WriteAllText(Path.Combine(download, "ZenneliaAddon", "ZenneliaSyncService.msi"), "msi");
-            SetValue(Registry.CurrentUser, Vendor + @"\Management", "DownloadLocalEnabled", 1);
-            SetValue(Registry.CurrentUser, Vendor + @"\Management", "DownloadLocal", download);
+            var download = UseLocalDownload();
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(download, "ZenneliaAddon")).FullName, "ZenneliaSyncService.msi"), "msi");
 
             RunDialog("/service", dialog =>
             {
@@ -339,6 +339,275 @@ namespace Configuration.Tests
             }
         }
 
+        [Fact]
+        public void ServiceTab_ShowPatches_ShowsTheInfoOfTheCachedPatches_NewestFirst()
+        {
+            SetValue(Registry.CurrentUser, Settings, "LanguageShell", 1031);
+            string answer = null, info = null;
+            RunDialog("/service", dialog =>
+            {
+                Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
+                ClickLink(dialog, Resource("ShowPatchInfo"));
+                foreach (var patch in new[] { "Patch01", "Patch02" })
+                    File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(_cache, Release, patch)).FullName, "_info.txt"), "Info " + patch);
+                Answer(form => form is ShowHtml, form => { info = ((ShowHtml)form).webInfotext; form.Close(); });
+                ClickLink(dialog, Resource("ShowPatchInfo"));
+            });
+            Assert.Equal(Resource("NoPatchesFound"), answer);
+            Assert.Matches("Info Patch02[\\s\\S]*Info Patch01", info);
+        }
+
+        [Fact]
+        public void ServiceTab_ReInstallPatches_InstallsThemAgainThoughListedAsInstalled()
+        {
+            var download = UseLocalDownload();
+            Zip(Path.Combine(download, Release, "Patch01.zip"), "a.dll", "patched");
+            File.WriteAllText(Path.Combine(download, Release, "Patchlist2_z.txt"), Release + "/Patch01.zip\n");
+            File.WriteAllText(Path.Combine(_release, "a.dll"), "old");
+            File.WriteAllText(Path.Combine(_release, "_installedPatchFiles.txt"), Path.Combine(_cache, Release, "Patch01", "a.dll"));
+
+            RunDialog("/service", dialog =>
+            {
+                ClickLink(dialog, Resource("PatchesReInstall"));
+                Pump(() => Messages(dialog).Contains(Resource("AllPatchesInstalled")), 60000);
+            });
+            Assert.Equal("patched", File.ReadAllText(Path.Combine(_release, "a.dll")));
+        }
+
+        [Fact]
+        public void ServiceTab_LocalDownloadFolder_IsSavedForTheUser_AMissingFolderIsRefused()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_work, "server")).FullName;
+            var missing = Path.Combine(_work, "missing");
+            string refused = null;
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnInstallation");
+                Answer(form => form is LocalInstallationServer, form =>
+                {
+                    Find<CheckBox>(form, "_cbEnabled").Checked = true;
+                    Find<TextBox>(form, "_tbFolder").Text = missing;
+                    Answer(IsMessageBox, box => { refused = MessageText(box); box.Close(); });
+                    ((Button)form.AcceptButton).PerformClick();
+                    Find<TextBox>(form, "_tbFolder").Text = folder;
+                    ((Button)form.AcceptButton).PerformClick();
+                });
+                ClickLink(dialog, Resource("LocalReleaseFolder"));
+            });
+            Assert.Contains(missing, refused);
+            Assert.Equal(folder, Registry.GetValue(@"HKEY_CURRENT_USER\" + Vendor + @"\Management", "DownloadLocal", null));
+            Assert.Equal(1, Registry.GetValue(@"HKEY_CURRENT_USER\" + Vendor + @"\Management", "DownloadLocalEnabled", null));
+        }
+
+        [Fact]
+        public void ServiceTab_DownloadHelp_UnpacksTheGermanHelpOfTheActiveRelease()
+        {
+            Zip(Path.Combine(UseLocalDownload(), Release, "HelpFull_DEU.z"), "Help/index.html", "<html/>");
+
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnInstallation");
+                // it closes itself after a run without error
+                Answer(form => form is InstallationMonitor, form =>
+                {
+                    for (var watch = Stopwatch.StartNew(); form.Visible && ((InstallationMonitor)form).Result != SelroVo.Models.ActionResult.Failed && watch.ElapsedMilliseconds < 60000;)
+                        Application.DoEvents();
+                    form.Close();
+                });
+                ClickLink(dialog, Resource("DownloadHelpActiveRelease"));
+            });
+            Assert.True(File.Exists(Path.Combine(_cache, "Install_Download_NEU", Release, "Help", "index.html")));
+        }
+
+        [Fact]
+        public void ServiceTab_DownloadDemoProjects_ReportsThatTheDataServerCannotBeReached()
+        {
+            var target = Directory.CreateDirectory(Path.Combine(_work, "demo")).FullName;
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnInstallation");
+                AnswerPath(target);
+                ClickLink(dialog, Resource("DownloadDemoProjects"));
+                Pump(() => Messages(dialog).Contains("Download fehlgeschlagen: https://www.zennelia.example/ZenneliaData/DemoProjects.z"), 60000);
+            });
+        }
+
+        [Fact]
+        public void ServiceTab_WindowsDefenderExclusion_HandsUserAndTempFolderToPowershell()
+        {
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                ClickLink(dialog, Resource("WindowsDefenderExclusion"));
+                Pump(() => Messages(dialog).Contains(": Success"), 60000);
+            });
+            Assert.Contains($"powershell.exe -NoProfile -NonInteractive -Command \"Add-MpPreference -ExclusionPath '{_user}','{_tmp}'\"", File.ReadAllText(Path.Combine(_work, "stub.log")));
+        }
+
+        [Fact]
+        public void ServiceTab_LicensingLogs_WithoutLogsSaysSo()
+        {
+            string answer = null;
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
+                ClickLink(dialog, Resource("ViewLicensingLogs"));
+            });
+            Assert.Equal(Resource("NoLogsAvailable"), answer);
+        }
+
+        [Fact]
+        public void ServiceTab_DatabaseFolders_ListsTheConnectionList_ChecksAndOpensTheFolder()
+        {
+            var data = WriteConnectionList();
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                Answer(form => form is DatabaseContent, form =>
+                {
+                    var item = Find<ListView>(form, "_lvDatabases").Items.Cast<ListViewItem>().Single();
+                    Assert.Equal(new[] { "Projektverwaltung", "Lokal", "ZenneliaDB.db", data }, item.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(i => i.Text));
+                    // no table Control: a discarded version
+                    Find<Button>(form, "_btnCheck").PerformClick();
+                    Assert.Equal("DbIsDiscardedVersion", item.SubItems[4].Text);
+                    item.Selected = true;
+                    Find<Button>(form, "_btnFolder").PerformClick();
+                    form.Close();
+                });
+                ClickLink(dialog, Resource("DatabaseFoldersAdministration"));
+            });
+            var log = Path.Combine(_work, "stub.log");
+            Pump(() => File.Exists(log));
+            Assert.Equal($"explorer.exe /e,{data}", File.ReadAllText(log).Trim());
+        }
+
+        [Fact]
+        public void ServiceTab_ProxySettings_TheAdminProgramSavesTheEnteredProxyForTheMachine()
+        {
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                var typing = TypeInto(Resource("ProxySettings"), "proxytest\n");
+                ClickLink(dialog, Resource("ProxySettings"));
+                typing.Wait();
+            });
+            Assert.Contains("<value name=\"DownloadProxy\"\ntype=\"string\">proxytest</value>", MachineValues(Settings));
+        }
+
+        [Fact]
+        public void ServiceTab_InstallFiles_CopiesTheChosenFileIntoTheReleaseAndRecordsItsCrc()
+        {
+            var file = Path.Combine(_work, "fix.dll");
+            File.WriteAllText(file, "fix");
+            SelroVo.Integrity.Cryptography.Crc32.TryGetCrc32ForFile(file, out var crc);
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                AnswerPath(file);
+                ClickLink(dialog, Resource("InstallFiles"));
+                Assert.Contains($"1 Dateien erfolgreich nach <{_release}> installiert.", Messages(dialog));
+            });
+            Assert.Equal("fix", File.ReadAllText(Path.Combine(_release, "fix.dll")));
+            Assert.Contains("fix.dll;" + crc, File.ReadAllLines(Path.Combine(_cache, ".crcs", Release, "files.crc")));
+        }
+
+        [Fact]
+        public void ServiceTab_SearchProjects_FindsAProjectOfTheProjectDatabaseByGid()
+        {
+            var projects = new DataTable("projects") { Columns = { "GID", "Name" }, Rows = { { "G-1", "Brücke Nord" }, { "G-2", "Halle" } } };
+            var db = new JALDERO.DB.Provider.SQLite.SQLiteProvider(Path.Combine(WriteConnectionList(), "ZenneliaDB.db"));
+            db.CreateTable(projects, false, null, null);
+            db.AddTables(new DataSet { Tables = { projects } });
+
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                Answer(form => form is SearchProjects, form =>
+                {
+                    Find<TextBox>(form, "_tbSearch").Text = "g-2";
+                    Find<Button>(form, "_btnSearch").PerformClick();
+                    Assert.Equal("Halle", Find<ListView>(form, "_lvProjects").Items.Cast<ListViewItem>().Single().Text);
+                    Assert.Equal("1 / 2", Find<Label>(form, "_lblStatus").Text);
+                    form.Close();
+                });
+                ClickLink(dialog, Resource("SearchProjects"));
+            });
+        }
+
+        [Fact]
+        public void ServiceTab_ShowMachineId_WritesTheValidIdToTheMessages()
+        {
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnMaintainance");
+                ClickLink(dialog, "ZENNELIA ID");
+                var id = Messages(dialog).Split(new[] { Resource("ZenneliaIDThisComputer") + ": " }, StringSplitOptions.None)[1].Trim();
+                Assert.Equal(Zennelia.Webservice.Client.Helper.Validation.Match, Zennelia.Security.UniqueIdentifier.ValidIdentifier(id, "0"));
+            });
+        }
+
+        [Fact]
+        public void ServiceTab_StaticsToGoLoginData_ShowsThisMachineAndTheSyncPortOfTheProjectDatabase()
+        {
+            WriteConnectionList();
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnStaticsToGo");
+                Answer(form => form is StaticsToGoLoginData, form =>
+                {
+                    Assert.Equal(System.Environment.MachineName, Find<TextBox>(form, "_tbServer").Text);
+                    Assert.Equal("8733", Find<TextBox>(form, "_tbPort").Text);
+                    form.Close();
+                });
+                ClickLink(dialog, Resource("ShowStaticsToGoLoginData"));
+            });
+        }
+
+        [Fact]
+        public void ServiceTab_ServiceCredentials_TheAdminProgramHandsTheEnteredOnesToSc()
+        {
+            var log = Path.Combine(_work, "stub.log");
+            RunDialog("/service", dialog =>
+            {
+                Category(dialog, "_btnStaticsToGo");
+                var typing = TypeInto("ZenneliaSyncService", "svcuser\tsecret\n");
+                ClickLink(dialog, Resource("SetServicePassword"));
+                typing.Wait();
+            });
+            Pump(() => File.Exists(log), 60000);
+            Assert.Equal("sc.exe config ZenneliaSyncService obj= svcuser password= secret", File.ReadAllText(log).Trim());
+        }
+
+        [Fact]
+        public void LicenceTab_SearchLicence_IsRefusedAsTheInstalledOneIsUnreadable()
+        {
+            var systemLicence = SelroVo.LicenseFunctions.SystemLicenseFilename();
+            var saved = File.Exists(systemLicence) ? File.ReadAllBytes(systemLicence) : null; // put back afterwards
+            Directory.CreateDirectory(Path.GetDirectoryName(systemLicence));
+            File.WriteAllText(systemLicence, "installed");
+            File.WriteAllText(Path.Combine(_work, "new.CCR"), "new");
+            try
+            {
+                string answer = null;
+                RunDialog("/license", dialog =>
+                {
+                    AnswerPath(Path.Combine(_work, "new.CCR"));
+                    Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
+                    Find<Button>(dialog, "CmdSearch").PerformClick();
+                });
+                Assert.Equal(Resource("LicenseInstallFailed") + System.Environment.NewLine + Resource("ErrorReadingSystemLicence"), answer);
+                Assert.Equal("installed", File.ReadAllText(systemLicence));
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllBytes(systemLicence, saved);
+                else
+                    File.Delete(systemLicence);
+            }
+        }
+
         /// <summary>
         /// The hotline's password of a day: (day·month·year) / (day mod 3 + 2), rounded, plus day and 31·month.
         /// </summary>
@@ -465,6 +734,142 @@ namespace Configuration.Tests
                 k.Flush();
             }
         }
+
+        private static string Resource(string name)
+        {
+            return new System.Resources.ResourceManager("SelroVo.Properties.Resources", typeof(ZenneliaConfiguration).Assembly).GetString(name);
+        }
+
+        private string UseLocalDownload()
+        {
+            var download = Directory.CreateDirectory(Path.Combine(_work, "download", Release)).Parent.FullName;
+            SetValue(Registry.CurrentUser, Vendor + @"\Management", "DownloadLocalEnabled", 1);
+            SetValue(Registry.CurrentUser, Vendor + @"\Management", "DownloadLocal", download);
+            return download;
+        }
+
+        private static void Zip(string file, string entry, string content)
+        {
+            using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry(entry).Open()))
+                writer.Write(content);
+        }
+
+        // a machine key as the admin process wrote it (this process keeps its own copy of the key)
+        private static string MachineValues(string key)
+        {
+            return File.ReadAllText(Path.Combine(System.Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", key.ToLowerInvariant().Replace('\\', '/'), "values.xml"));
+        }
+
+        // the user's connection list: the project database in a SQLite folder, returned
+        private string WriteConnectionList()
+        {
+            var data = Directory.CreateDirectory(Path.Combine(_work, "FBData")).FullName;
+            File.WriteAllText(Path.Combine(_user, "Connections.XML"), "<ConnectionsAndDatabases><connection><GUID>c1</GUID><publicName>Lokal</publicName>"
+                + $"<provider>sqlite</provider><path2DB>{data}</path2DB><dbFileExtension>.db</dbFileExtension><syncServerPort>8733</syncServerPort></connection>"
+                + "<database><dbName>ZenneliaDB</dbName><publicName>Projektverwaltung</publicName><internalName>FRILODATABASE</internalName><dbConnection>c1</dbConnection></database></ConnectionsAndDatabases>");
+            return data;
+        }
+
+        // answers the next file or folder dialog (Mono's own dialog form) with a path
+        private static void AnswerPath(string path)
+        {
+            Answer(form => form.GetType().Name == "DialogForm", form =>
+            {
+                var dialog = Field(form, "owner");
+                if (dialog is FolderBrowserDialog folder)
+                {
+                    folder.SelectedPath = path;
+                    ((Button)Field(dialog, "okButton")).PerformClick();
+                }
+                else
+                {
+                    ((ComboBox)Field(dialog, "fileNameComboBox")).Text = path;
+                    ((Button)Field(dialog, "openSaveButton")).PerformClick();
+                }
+            });
+        }
+
+        private static object Field(object target, string name)
+        {
+            for (var type = target.GetType(); ; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field != null)
+                    return field.GetValue(target);
+            }
+        }
+
+        /// <summary>
+        /// Types into a dialog of the admin program as a user would: the keys of text ('\t' Tab, '\n' Return, a-z)
+        /// to its window, then Return until it is gone; after 30 s it is cut off, so the test fails, not hangs.
+        /// </summary>
+        private static Task TypeInto(string title, string text)
+        {
+            return Task.Run(() =>
+            {
+                var display = XOpenDisplay(null);
+                var watch = Stopwatch.StartNew();
+                IntPtr window;
+                while ((window = FindWindow(display, title)) == IntPtr.Zero && watch.ElapsedMilliseconds < 60000)
+                    Thread.Sleep(100);
+                for (watch.Restart(); window != IntPtr.Zero && watch.ElapsedMilliseconds < 30000; window = FindWindow(display, title), text = "\n")
+                {
+                    Thread.Sleep(500);
+                    foreach (var c in text)
+                    {
+                        var e = new XKeyEvent { window = window, same_screen = 1, keycode = XKeysymToKeycode(display, XStringToKeysym(c == '\t' ? "Tab" : c == '\n' ? "Return" : c.ToString())) };
+                        for (e.type = 2; e.type <= 3; e.type++)
+                            XSendEvent(display, window, 0, (IntPtr)(e.type - 1), ref e);
+                    }
+                    XFlush(display);
+                }
+                if (window != IntPtr.Zero)
+                    XKillClient(display, window);
+                XCloseDisplay(display);
+            });
+        }
+
+        // a top-level window by its title (Mono names the windows of controls by their text, too)
+        private static IntPtr FindWindow(IntPtr display, string title)
+        {
+            XQueryTree(display, XDefaultRootWindow(display), out _, out _, out var children, out var count);
+            var found = IntPtr.Zero;
+            for (var i = 0; i < count && found == IntPtr.Zero; i++)
+            {
+                var window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+                if (XFetchName(display, window, out var name) != 0 && Marshal.PtrToStringAnsi(name) == title)
+                    found = window;
+                XFree(name);
+            }
+            XFree(children);
+            return found;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Size = 192)]
+        private struct XKeyEvent
+        {
+            public int type;
+            public IntPtr serial;
+            public int send_event;
+            public IntPtr display, window, root, subwindow, time;
+            public int x, y, x_root, y_root;
+            public uint state, keycode;
+            public int same_screen;
+        }
+
+        private const string X11 = "libX11.so.6";
+        [DllImport(X11)] private static extern IntPtr XOpenDisplay(string name);
+        [DllImport(X11)] private static extern int XCloseDisplay(IntPtr display);
+        [DllImport(X11)] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport(X11)] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport(X11)] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+        [DllImport(X11)] private static extern int XFree(IntPtr data);
+        [DllImport(X11)] private static extern IntPtr XStringToKeysym(string name);
+        [DllImport(X11)] private static extern uint XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [DllImport(X11)] private static extern int XSendEvent(IntPtr display, IntPtr window, int propagate, IntPtr mask, ref XKeyEvent e);
+        [DllImport(X11)] private static extern int XFlush(IntPtr display);
+        [DllImport(X11)] private static extern int XKillClient(IntPtr display, IntPtr resource);
 
         private static string StartWebService()
         {
