@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using SelroVo;
 using SelroVo.Admin;
@@ -167,6 +169,125 @@ namespace AdminProgram.Tests
                 Assert.Contains(m.StubCalls, c => c.StartsWith("powershell.exe") && c.Contains("Add-MpPreference")
                                                   && c.Contains(Path.Combine(m.Work, "User")) && c.Contains(m.Tmp));
                 Assert.Equal(2, m.Run("-windowsdefenderexclusion"));
+            }
+        }
+
+        /// <summary>
+        /// Runs the admin program with a switch that opens an input dialog and works it with xdotool (XTEST) on the
+        /// test's display: the dialog with this title gets the focus, then each input is typed, or pressed as "{keys}".
+        /// </summary>
+        private static int RunDialog(Machine m, string title, string @switch, params string[] input)
+        {
+            var run = Task.Run(() => m.Run(@switch));
+            Xdotool("search", "--sync", "--onlyvisible", "--name", "^" + title + "$", "windowfocus", "--sync");
+            Thread.Sleep(500);
+            foreach (var step in input)
+                Xdotool(step.StartsWith("{") ? new[] { "key" }.Concat(step.Trim('{', '}').Split(' ')).ToArray() : new[] { "type", "--delay", "30", step });
+            Assert.True(run.Wait(60000), "the dialog stayed open: " + @switch);
+            return run.Result;
+        }
+
+        private static void Xdotool(params string[] args)
+        {
+            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a + "\""))) { UseShellExecute = false }))
+            {
+                if (!xdotool.WaitForExit(60000))
+                    xdotool.Kill();
+            }
+        }
+
+        [Fact]
+        public void InstallComponents_MsiAndZip_InstalledOnesSkipped_MissingFileFails()
+        {
+            using (var m = new Machine())
+            {
+                var control = Path.Combine(m.Cache, "C-2024-2.xml");
+                File.WriteAllText(control, "<Components><Component InstallObject='Tool.msi' Arguments='ADDLOCAL=ALL'/><Component InstallObject='Data.zip'/>"
+                                           + "<Component InstallObject='Old.msi' DisplayName='Old' Version='1.0'/></Components>");
+                Machine.SetValue(m.Registry, "LocalMachine", @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Old", "DisplayName", "Old");
+                Machine.SetValue(m.Registry, "LocalMachine", @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Old", "DisplayVersion", "1.5");
+                File.WriteAllText(Path.Combine(m.Cache, "Tool.msi"), "msi");
+                Machine.Zip(Path.Combine(m.Cache, "Data.zip"), ("Data/x.txt", "x"));
+
+                Assert.Equal(0, m.Run("-release", Release, "-installcomponents", "-autoexec"));
+                Assert.Equal(new[] { "msiexec.exe /qn /i " + Path.Combine(m.Cache, "Tool.msi") + " ADDLOCAL=ALL" }, m.StubCalls);
+                Assert.True(File.Exists(Path.Combine(m.Cache, "Data", "x.txt")));
+
+                File.WriteAllText(control, "<Components><Component InstallObject='Missing.msi'/></Components>");
+                Assert.Equal(1, m.Run("-release", Release, "-installcomponents", "-autoexec"));
+                Assert.Equal(new[] { "InstallComponents Failed" }, Progress(m, out var error));
+                Assert.Contains("Komponenten nicht vollständig installiert", error);
+            }
+        }
+
+        [Fact]
+        public void ReinstallZenneliaBase_InstallsTheNewerFsoMsi()
+        {
+            using (var m = new Machine())
+            {
+                Directory.CreateDirectory(Path.Combine(m.Download, "FSN"));
+                File.WriteAllText(Path.Combine(m.Download, "FSN", "FSO." + Release + ".txt"), "99.0.0.0");
+                Assert.Equal(1, m.Run("-release", Release, "-reinstallfrilobase", "-autoexec"));
+                Assert.Empty(m.StubCalls);
+
+                File.WriteAllText(Path.Combine(m.Download, "Zennelia.Software.msi"), "msi");
+                Assert.Equal(0, m.Run("-release", Release, "-reinstallfrilobase", "-autoexec"));
+                Assert.Contains(m.StubCalls, c => c.StartsWith("msiexec.exe /i " + m.Home) && c.EndsWith("ZENNELIA/Zennelia.Software.msi"));
+            }
+        }
+
+        [Fact]
+        public void UninstallPrograms_RemovesTheEdocProductsOldestFirst()
+        {
+            using (var m = new Machine())
+            {
+                foreach (var (product, name, version) in new[] { ("P1", "eDocPrintPro 5", 2), ("P2", "eDocPrintPro PDF", 1), ("P3", "Other", 0) })
+                {
+                    var key = @"Installer\Products\" + product;
+                    Machine.SetValue(m.Registry, "ClassesRoot", key, "ProductName", name);
+                    Machine.SetValue(m.Registry, "ClassesRoot", key, "ProductIcon", @"C:\Windows\Installer\{" + product + @"-GUID}\icon.ico");
+                    Machine.SetValue(m.Registry, "ClassesRoot", key, "Version", version);
+                }
+                Assert.Equal(0, m.Run("-uninstallprograms"));
+                Assert.Equal(new[] { "msiexec.exe /uninstall {P2-GUID} /qn /promptrestart", "msiexec.exe /uninstall {P1-GUID} /qn /promptrestart" }, m.StubCalls);
+            }
+        }
+
+        [Fact]
+        public void ProxyDialog_WritesTheProxyForAllUsers_EmptyAddressDeletesIt()
+        {
+            using (var m = new Machine())
+            {
+                const string settings = Machine.Vendor + @"\Globals\Settings";
+                Assert.Equal(0, RunDialog(m, "Proxy-Einstellungen", "-proxy", "proxy.local:3128", "{Tab}", "admin", "{Tab}", "ge heim", "{Return}"));
+                Assert.Equal("proxy.local:3128", m.GetLm(settings, "DownloadProxy"));
+                Assert.Equal("admin", m.GetLm(settings, "DownloadProxyUsername"));
+                Assert.Equal("1", m.GetLm(settings, "DownloadProxyPWCoded"));
+                Assert.Equal("ge heim", new Zennelia.Security.Encrypter().Decrypt(m.GetLm(settings, "DownloadProxyPassword")));
+
+                // the dialog shows the saved values (the password decrypted): only the port is changed
+                Assert.Equal(0, RunDialog(m, "Proxy-Einstellungen", "-proxy", "{End}", "{--repeat 4 BackSpace}", "8080", "{Return}"));
+                Assert.Equal("proxy.local:8080", m.GetLm(settings, "DownloadProxy"));
+                Assert.Equal("admin", m.GetLm(settings, "DownloadProxyUsername"));
+                Assert.Equal("ge heim", new Zennelia.Security.Encrypter().Decrypt(m.GetLm(settings, "DownloadProxyPassword")));
+
+                // an emptied address removes the settings
+                Assert.Equal(0, RunDialog(m, "Proxy-Einstellungen", "-proxy", "{End}", "{--repeat 20 BackSpace}", "{Return}"));
+                Assert.Null(m.GetLm(settings, "DownloadProxy"));
+                Assert.Null(m.GetLm(settings, "DownloadProxyPassword"));
+            }
+        }
+
+        [Fact]
+        public void ServicePasswordDialog_ConfiguresTheSyncService_CancelDoesNothing()
+        {
+            using (var m = new Machine())
+            {
+                Assert.Equal(0, RunDialog(m, Dispatcher.SyncServiceName, "-setservicepassword", "svc user", "{Tab}", "pw", "{Return}"));
+                Assert.Equal(new[] { "sc.exe config ZenneliaSyncService obj= \"svc user\" password= pw" }, m.StubCalls);
+
+                Assert.Equal(2, RunDialog(m, Dispatcher.SyncServiceName, "-setservicepassword", "{Escape}"));
+                Assert.Single(m.StubCalls);
             }
         }
 

@@ -444,7 +444,7 @@ public static class LicenseFunctions
 			{
 				return null;
 			}
-			return path;
+			return System.IO.Path.Combine(SelroVo.IO.Directories.GetTempPath(), path);
 		}
 		return null;
 	}
