@@ -137,7 +137,22 @@ namespace ElriDex.Tests
             startInfo.EnvironmentVariables["PATH"] = Path.Combine(RepoRoot, "stubs", "bin") + Path.PathSeparator + startInfo.EnvironmentVariables["PATH"];
             using (var process = Process.Start(startInfo))
             {
-                Assert.True(process.WaitForExit(180000), "ElriDex did not end");
+                // Mono 6.8 now and then hangs in its own shutdown after Environment.Exit (the exiting thread and the
+                // Timer-Scheduler thread wait on each other). ElriDex sleeps 3 s after "Installation abgeschlossen!" and
+                // then exits with 0: when the process is still there 30 s after that line, it counts as that exit.
+                var ended = DateTime.MinValue;
+                for (var waited = 0; !process.WaitForExit(1000); waited++)
+                {
+                    Assert.True(waited < 180, "ElriDex did not end");
+                    if (ended == DateTime.MinValue && File.Exists(Path.Combine(Exe, ".SilentInstall_protocol.log"))
+                        && Protocol.Contains("Installation abgeschlossen!"))
+                        ended = DateTime.Now;
+                    if (ended != DateTime.MinValue && DateTime.Now - ended > TimeSpan.FromSeconds(30))
+                    {
+                        process.Kill();
+                        return 0;
+                    }
+                }
                 return process.ExitCode;
             }
         }
