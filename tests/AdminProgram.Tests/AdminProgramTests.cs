@@ -157,6 +157,8 @@ namespace AdminProgram.Tests
                 File.WriteAllText(Path.Combine(m.Cache, "DC-Grundbaustatik.msi"), "msi");
                 Assert.Equal(0, m.Run("-installdcfoundation", "-autoexec"));
                 Assert.Contains(m.StubCalls, c => c.StartsWith("msiexec.exe /qn /i " + Path.Combine(m.Cache, "DC-Grundbaustatik.msi")));
+                // without its package in the cache msiexec fails, and so does the step
+                Assert.Equal(1, m.Run("-installdcsoil", "-autoexec"));
             }
         }
 

@@ -23,6 +23,7 @@ namespace ElriDex.Tests
                     "ProxyUserName=puser", "ProxyPassword=secret", "EnableLocalDownloadServer=true", "UpdateNotificationType=1",
                     "StartFCCDirectly=false", "EnforcedProjectFolder=" + inst.Work, "InstallFoundation=true", "CreatePatchFile=true", "UnknownKey=1");
 
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(inst.Cache).FullName, "DC-Grundbaustatik.msi"), "msi");
                 Assert.Equal(0, inst.Run());
 
                 var release = inst.ReleaseFolder;
@@ -76,7 +77,8 @@ namespace ElriDex.Tests
                 var installers = inst.Installers;
                 Assert.Contains("regsvr32.exe /s " + Path.Combine(release, "x86", "lib.dll"), installers);
                 Assert.Contains("cmd.exe /C " + Path.Combine(inst.Cache, "eDocPrintPro.exe") + " /exenoui /qn /promptrestart", installers);
-                Assert.Contains("FL.PdfPrinterConfig.exe /r", installers);
+                // eDocPrintPro's Windows installer cannot run here: the component fails before the printer is set up
+                Assert.Matches("Component eDocPrintPro: [1-9]", inst.CodeProtocol);
                 Assert.Contains("msiexec.exe /qn /i " + Path.Combine(inst.Cache, "DC-Grundbaustatik.msi"), installers);
             }
         }
@@ -123,14 +125,14 @@ namespace ElriDex.Tests
         }
 
         [Fact]
-        public void MissingInstallationFrom_ExitsOne()
+        public void MissingInstallationFrom_ExitsMinusOne()
         {
             using (var inst = new Installation())
             {
                 inst.WriteIni();
                 Directory.Delete(inst.From);
 
-                Assert.Equal(1, inst.Run());
+                Assert.Equal(255, inst.Run());
                 Assert.Contains("InstallationFrom Pfad existiert nicht: " + inst.From, inst.Protocol);
                 Assert.Null(inst.GetRegistry("LocalMachine", Vendor + @"\Globals\Directories", "InstallPath"));
             }

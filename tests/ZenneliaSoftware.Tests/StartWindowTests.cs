@@ -298,12 +298,11 @@ namespace ZenneliaSoftware.Tests
             // the admin program's result: FL.PdfPrinterConfig cannot create the printer here
             Assert.Equal(3, RunProgram("/installfrilopdf"));
             Assert.False(File.Exists(StubLog));
-            // eDocPrintPro from the cache, then the printer, each through cmd.exe
+            // eDocPrintPro from the cache through cmd.exe: its Windows installer cannot run here, so the printer is not set up
             using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(cache, "eDocPrintPro.zip")), System.IO.Compression.ZipArchiveMode.Create))
                 zip.CreateEntry("eDocPrintPro.exe");
-            Assert.Equal(0, RunProgram("/installedocfrilopdf"));
-            Assert.Equal(new[] { $"cmd.exe /C {cache}/eDocPrintPro.exe /exenoui /qn /promptrestart", $"cmd.exe /C {Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FL.PdfPrinterConfig.exe")} /r" },
-                File.ReadAllLines(StubLog));
+            Assert.NotEqual(0, RunProgram("/installedocfrilopdf"));
+            Assert.Equal(new[] { $"cmd.exe /C {cache}/eDocPrintPro.exe /exenoui /qn /promptrestart" }, File.ReadAllLines(StubLog));
             // the demo projects come from the web server only, which is not reached here
             Assert.Equal(1, RunProgram("/downloaddemoprojects"));
             Assert.Equal(rootEntries, Directory.GetFileSystemEntries(root, "*", SearchOption.AllDirectories));

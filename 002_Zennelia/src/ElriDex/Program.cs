@@ -957,7 +957,7 @@ namespace ElriDex
             //InstallationFrom:
             if (string.IsNullOrEmpty(_installationFrom) || !Directory.Exists(_installationFrom))
             {
-                WriteToProtocol(LogType.ERROR, "InstallationFrom Pfad existiert nicht: " + _installationFrom, false, true);
+                WriteToProtocol(LogType.ERROR, "InstallationFrom Pfad existiert nicht: " + _installationFrom, true, true);
                 Environment.Exit(1);
             }
             // The release name must be known before the download addresses and admin settings are
