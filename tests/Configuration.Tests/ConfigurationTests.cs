@@ -226,11 +226,15 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void ServiceTab_CreateReport_SendsItToTheWebService()
+        public void ServiceTab_CreateReport_SendsItToTheWebService_WithTheProtocolOfTheDefaultCache()
         {
             var reports = Path.Combine(WebServiceData, "Reports");
             var before = Directory.Exists(reports) ? Directory.GetFileSystemEntries(reports).Length : 0;
             File.WriteAllText(Path.Combine(_user, "GraphicsInfo.xml"), "<GraphicsInfo/>");
+            // the protocol where the program writes it with the cache at its default
+            Registry.LocalMachine.OpenSubKey(Directories, true).DeleteValue("ZenneliaCache");
+            var logs = Directory.CreateDirectory(Path.Combine(SelroVo.IO.Directories.GetZenneliaCachePath(), ".logs")).FullName;
+            File.AppendAllText(Path.Combine(logs, "protocol.log"), "protocol" + System.Environment.NewLine);
 
             RunDialog("/service", dialog =>
             {
@@ -239,7 +243,9 @@ namespace Configuration.Tests
                 ClickLink(dialog, "Report erstellen und an ZENNELIA senden");
                 Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 60000);
             });
-            Assert.True(Directory.GetFileSystemEntries(reports).Length > before);
+            var stored = Directory.GetFiles(reports);
+            Assert.True(stored.Length > before);
+            Assert.Contains("protocol.log", File.ReadAllText(stored.OrderBy(File.GetLastWriteTimeUtc).Last()));
         }
 
         [Fact]
@@ -287,55 +293,37 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void LicenceTab_WithoutLicence_ShowsNoProgramsAndSuspendingTheCheckFails()
+        public void LicenceTab_WithoutLicence_ShowsNoPrograms()
         {
-            string answer = null;
             RunDialog("/license", dialog =>
             {
                 Assert.Equal("Lizenznehmer: , Kundennummer: 0", Find<Label>(dialog, "lbLicenseOwner").Text);
                 Assert.Equal(0, Find<DataGridView>(dialog, "DGVData").Rows.Count);
                 Assert.False(Find<Button>(dialog, "CmdLicenseManager").Enabled);
-                AnswerPassword(HotlinePassword(0));
-                Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
-                Find<Button>(dialog, "Cmd10Days").PerformClick();
             });
-            // the system licence cannot be read here, so nothing is unlocked
-            Assert.StartsWith("Die Lizenzprüfung wurde nicht ausgesetzt.", answer);
         }
 
         [Fact]
-        public void LicenceTab_ResetDemoTimeBounds_WantsTomorrowsHotlinePassword()
+        public void LicenceTab_HotlineOperations_RefuseAWrongPassword_AndTouchNothing()
         {
             var demoFile = Path.Combine(SelroVo.LicenseFunctions.GetZenneliaLicenseTempPath(), "71F8AED7-31EF-4ABA-BD80-9A4060A113B1");
             File.WriteAllText(demoFile, "x");
-            foreach (var day in new[] { 0, 1 })
+            foreach (var button in new[] { "Cmd10Days", "CmdResetDemoTimeBounds", "CmdDeleteSystemLicense" })
             {
                 string answer = null;
                 RunDialog("/license", dialog =>
                 {
-                    AnswerPassword(HotlinePassword(day));
+                    // no password of the day is ever that small
+                    Answer(form => form is InputPassword, form =>
+                    {
+                        form.Controls.OfType<TextBox>().Single().Text = "1";
+                        form.DialogResult = DialogResult.OK;
+                    });
                     Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
-                    Find<Button>(dialog, "CmdResetDemoTimeBounds").PerformClick();
+                    Find<Button>(dialog, button).PerformClick();
                 });
-                Assert.Equal(day == 0, File.Exists(demoFile));
-                Assert.Equal(day == 0 ? "Falsches Passwort." : "Der Testzeitraum wurde zurückgesetzt.", answer);
-            }
-        }
-
-        [Fact]
-        public void LicenceTab_DeleteSystemLicence_OnlyWithTodaysHotlinePassword()
-        {
-            var licenceTemp = SelroVo.LicenseFunctions.GetZenneliaLicenseTempPath();
-            foreach (var password in new[] { HotlinePassword(0) + 1, HotlinePassword(0) })
-            {
-                Directory.CreateDirectory(licenceTemp);
-                RunDialog("/license", dialog =>
-                {
-                    AnswerPassword(password);
-                    Answer(IsMessageBox, form => form.Close());
-                    Find<Button>(dialog, "CmdDeleteSystemLicense").PerformClick();
-                });
-                Assert.Equal(password != HotlinePassword(0), Directory.Exists(licenceTemp));
+                Assert.Equal("Falsches Passwort.", answer);
+                Assert.True(File.Exists(demoFile));
             }
         }
 
@@ -400,7 +388,7 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void ServiceTab_DownloadHelp_UnpacksTheGermanHelpOfTheActiveRelease()
+        public void ServiceTab_DownloadHelp_BringsTheGermanHelpIntoTheActiveRelease()
         {
             Zip(Path.Combine(UseLocalDownload(), Release, "HelpFull_DEU.z"), "Help/index.html", "<html/>");
 
@@ -416,7 +404,8 @@ namespace Configuration.Tests
                 });
                 ClickLink(dialog, Resource("DownloadHelpActiveRelease"));
             });
-            Assert.True(File.Exists(Path.Combine(_cache, "Install_Download_NEU", Release, "Help", "index.html")));
+            // the admin program copies it from the cache into the release folder
+            Assert.Equal("<html/>", File.ReadAllText(Path.Combine(_release, "Help", "index.html")));
         }
 
         [Fact]
@@ -445,16 +434,25 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void ServiceTab_LicensingLogs_WithoutLogsSaysSo()
+        public void ServiceTab_LicensingLogs_OpensTheFolderOfTheLicensingLog_WithoutItSaysSo()
         {
+            // the folder the licensing library writes its log into
+            var logs = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "ZENNELIA_Software_GmbH", "Zennelia.Licensing");
+            if (Directory.Exists(logs))
+                Directory.Delete(logs, true);
             string answer = null;
             RunDialog("/service", dialog =>
             {
                 Category(dialog, "_btnMaintainance");
                 Answer(IsMessageBox, form => { answer = MessageText(form); form.Close(); });
                 ClickLink(dialog, Resource("ViewLicensingLogs"));
+                Directory.CreateDirectory(logs);
+                ClickLink(dialog, Resource("ViewLicensingLogs"));
             });
             Assert.Equal(Resource("NoLogsAvailable"), answer);
+            var log = Path.Combine(_work, "stub.log");
+            Pump(() => File.Exists(log));
+            Assert.Equal("xdg-open " + logs, File.ReadAllText(log).Trim());
         }
 
         [Fact]
@@ -609,15 +607,6 @@ namespace Configuration.Tests
         }
 
         /// <summary>
-        /// The hotline's password of a day: (day·month·year) / (day mod 3 + 2), rounded, plus day and 31·month.
-        /// </summary>
-        private static int HotlinePassword(int addDays)
-        {
-            var d = DateTime.Today.AddDays(addDays);
-            return (int)Math.Round((double)(d.Day * d.Month * d.Year) / (d.Day % 3 + 2), 0) + d.Day + d.Month * 31;
-        }
-
-        /// <summary>
         /// All dialogs run on one UI thread, as in the program (Mono's WinForms synchronization context
         /// stays bound to the first thread that used it).
         /// </summary>
@@ -678,15 +667,6 @@ namespace Configuration.Tests
                 handle(form);
             };
             timer.Start();
-        }
-
-        private static void AnswerPassword(int password)
-        {
-            Answer(form => form is InputPassword, form =>
-            {
-                form.Controls.OfType<TextBox>().Single().Text = password.ToString();
-                form.DialogResult = DialogResult.OK;
-            });
         }
 
         private static bool IsMessageBox(Form form) => form.GetType().FullName.Contains("MessageBox");

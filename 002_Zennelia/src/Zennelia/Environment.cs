@@ -70,7 +70,7 @@ namespace Zennelia
 
         public static string GetProgrammDataCacheDirectory()
         {
-            return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Zennelia", "Cache");
+            return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Zennelia2010");
         }
 
         /// <summary>

@@ -456,6 +456,7 @@ namespace SelroVo.Dialogs
             {
                 case ActionType.CopyRelease:
                 case ActionType.CopyReleaseSideInstallation:
+                case ActionType.CopyHelpFiles:
                 case ActionType.RegisterRelease:
                 case ActionType.RegisterReleaseSideInstallation:
                 case ActionType.UnregisterActiveRelease:

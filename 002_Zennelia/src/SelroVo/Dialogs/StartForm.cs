@@ -209,14 +209,19 @@ namespace SelroVo.Dialogs
 
        
         /// <summary>
-        /// Opens a web address or document with its associated program. Off Windows the shell
-        /// cannot do that, so the desktop opener (xdg-open) is started directly.
+        /// Opens a web address, folder or document with its associated program. Off Windows the shell
+        /// cannot do that, so the desktop opener (xdg-open) is started directly, for an msi msiexec.
         /// </summary>
-        private static void Open(string address)
+        internal static void Open(string address)
         {
             if (System.Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 Process.Start(address);
+                return;
+            }
+            if (address.EndsWith(".msi", StringComparison.OrdinalIgnoreCase))
+            {
+                Process.Start(new ProcessStartInfo("msiexec.exe", "/i \"" + address + "\"") { UseShellExecute = false });
                 return;
             }
             Process.Start(new ProcessStartInfo("xdg-open", "\"" + address + "\"") { UseShellExecute = false });

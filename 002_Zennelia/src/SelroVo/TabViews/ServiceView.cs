@@ -357,13 +357,13 @@ namespace SelroVo.TabViews
                     break;
                 case FunctionIndex.ViewLicensingLogs:
                     string logsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                        "ZENNELIA_Software_GmbH\\Zennelia.Licensing");
+                        "ZENNELIA_Software_GmbH", "Zennelia.Licensing");
                     if (!Directory.Exists(logsPath))
                     {
                         MessageBox.Show(Properties.Resources.NoLogsAvailable);
                         return;
                     }
-                    Process.Start(logsPath);
+                    StartForm.Open(logsPath);
                     break;
                 case FunctionIndex.DeleteConfigurationFiles:
                     ZenneliaCFGFiles zenneliaCFGFiles = new ZenneliaCFGFiles();
@@ -421,10 +421,10 @@ namespace SelroVo.TabViews
                     DownloadHelpFiles();
                     break;
                 case FunctionIndex.InstallAndroidApp:
-                    Process.Start("https://play.google.com/store/apps/details?id=eu.zennelia.statictogo&hl=de");
+                    StartForm.Open("https://play.google.com/store/apps/details?id=eu.zennelia.statictogo&hl=de");
                     break;
                 case FunctionIndex.InstallIPadApp:
-                    Process.Start("https://itunes.apple.com/de/app/static-to-go/id487130077?mt=8");
+                    StartForm.Open("https://itunes.apple.com/de/app/static-to-go/id487130077?mt=8");
                     break;
                 case FunctionIndex.InstallSyncService:
                     Admin.Commands.Execute(null, null, "-syncservice ZenneliaSyncService.msi", false);
@@ -981,7 +981,7 @@ namespace SelroVo.TabViews
             {
                 return;
             }
-            Process.Start(tempFilePath);
+            StartForm.Open(tempFilePath);
             Environment.Exit(0);
         }
         private void DownloadDemoProjects()
