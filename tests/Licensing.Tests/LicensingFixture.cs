@@ -60,7 +60,7 @@ namespace Licensing.Tests
 
         public string ServiceLog => File.Exists(Path.Combine(DataFolder, "licence.log")) ? File.ReadAllText(Path.Combine(DataFolder, "licence.log")) : "";
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

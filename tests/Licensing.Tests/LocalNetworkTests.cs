@@ -49,5 +49,21 @@ namespace Licensing.Tests
             Assert.False(Zennelia.Licensing.Helper.Common.WriteLicenceFromLocalServer(file));
             Assert.False(File.Exists(file));
         }
+
+        [Fact]
+        public void UnreachableLocalServer_TheOverviewSaysSo()
+        {
+            var port = Zennelia.Common.Registry.GetServerValue("LocalNetworkPort", 0);
+            Zennelia.Common.Registry.SetServerValue("LocalNetworkPort", FreePort());
+            try
+            {
+                ShowAndClose<Zennelia.Licensing.Dialogs.LocalLicencesOverview>(() => Views.ShowLocalLicencesOverview(null), overview =>
+                    Assert.Contains(overview.Controls.OfType<Label>(), c => c.Text == "Der lokale Netzwerk-Lizenzserver ist nicht verfügbar."));
+            }
+            finally
+            {
+                Zennelia.Common.Registry.SetServerValue("LocalNetworkPort", (int)port);
+            }
+        }
     }
 }

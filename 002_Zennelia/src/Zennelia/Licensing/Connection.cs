@@ -353,13 +353,14 @@ namespace Zennelia.Licensing
                 {
                     return client;
                 }
+
+                client.Abort();
             }
             catch (Exception ex)
             {
                 Logging.Log(LogType.Error, "GetLocalNetworkClient(): " + ex);
             }
 
-            client.Abort();
             return null;
         }
 
