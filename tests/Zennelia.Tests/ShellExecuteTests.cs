@@ -9,7 +9,7 @@ namespace Zennelia.Tests
     public class ShellExecuteTests
     {
         [Fact]
-        public void OpenAndPrint_HandTheDocumentToTheDesktopOpener()
+        public void Open_HandsTheDocumentToTheDesktopOpener_PrintToTheSpooler()
         {
             var document = Path.Combine(Isolation.NewFolder("docs"), "Bericht 1.pdf");
             File.WriteAllText(document, "%PDF");
@@ -20,7 +20,7 @@ namespace Zennelia.Tests
             ShellExecute.PrintFileTo(document, "Drucker 2", true);
 
             var lines = Installation.WaitForLines(Isolation.StubLog, before + 3);
-            Assert.Equal(new[] { "xdg-open \"" + document + "\"", "xdg-open \"" + document + "\"", "xdg-open \"" + document + "\" \"Drucker 2\"" },
+            Assert.Equal(new[] { "xdg-open \"" + document + "\"", "lp \"" + document + "\"", "lp -d \"Drucker 2\" \"" + document + "\"" },
                          lines.Skip(before));
         }
 

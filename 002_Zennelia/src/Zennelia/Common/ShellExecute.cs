@@ -122,9 +122,18 @@ namespace Zennelia.Common
                 if (System.Environment.OSVersion.Platform == PlatformID.Unix)
                 {
                     // Mono's shell execute never hands a document to the desktop opener, so off
-                    // Windows xdg-open gets the file directly (it knows no verbs).
-                    info.Arguments = info.FileName + (arguments != null ? " " + info.Arguments : "");
-                    info.FileName = "xdg-open";
+                    // Windows xdg-open gets the file directly (it knows no verbs); print and printto
+                    // go to the print spooler's lp (the printer of printto as -d).
+                    if (verb == DoPrint || verb == DoPrintTo)
+                    {
+                        info.Arguments = (arguments != null ? "-d " + info.Arguments + " " : "") + info.FileName;
+                        info.FileName = "lp";
+                    }
+                    else
+                    {
+                        info.Arguments = info.FileName + (arguments != null ? " " + info.Arguments : "");
+                        info.FileName = "xdg-open";
+                    }
                 }
                 Process process;
                 try
