@@ -71,7 +71,7 @@ namespace Services
 
         public void SetCustomerReleaseInformation(int customerNumber, string release, string zenneliaId)
         {
-            SaveCustomerInformation(customerNumber, new XAttribute("Release", release ?? ""), new XAttribute("ZenneliaId", zenneliaId ?? ""));
+            throw new FaultException("SetCustomerReleaseInformation is not supported.");
         }
 
         public void SendCustomerInformation(int customerNumber, string release, string zenneliaId, string provider, string os, string antivirus)
@@ -225,7 +225,7 @@ namespace Services
 
         public List<TicketData> GetLastTicketsByDateSpan(int customerNumber, DateTime from, DateTime to)
         {
-            return Tickets(customerNumber).Where(t => t.ContactTime >= from && t.ContactTime <= to).OrderByDescending(t => t.ContactTime).ToList();
+            throw new FaultException("GetLastTicketsByDateSpan is not supported.");
         }
 
         public List<ContactData> GetContactsByCustomerNumber(int custNbr)
