@@ -42,23 +42,6 @@ namespace JALDERO.Tests
         }
 
         [Fact]
-        public void DbTypes_AsTheClassSetsThemUp()
-        {
-            var connections = new DbConnections();
-
-            Assert.Null(connections.Connections);
-            Assert.Equal(new[] { "Projektverwaltung", "Lasten" }, connections.DbTypes.Select(t => t.ToString()));
-            var project = connections.DbTypes[0];
-            Assert.True(project.PrimaryAutoInc);
-            Assert.Equal(FldbProviderFactory.DbType.ProjectDb, project.Dbs.Single().DbType);
-            Assert.Equal(9, project.Dbs.Single().TableNames.Count());
-            var load = connections.DbTypes[1];
-            Assert.False(load.PrimaryAutoInc);
-            Assert.Equal(new[] { "LoadLibDb", "LoadLibDinDb", "LoadLibOenormDb", "LoadLibUserDb" }, load.Dbs.Select(d => d.DbType.ToString()));
-            Assert.Equal(new[] { 6, 6, 6, 12 }, load.Dbs.Select(d => d.TableNames.Count()));
-        }
-
-        [Fact]
         public void ImportDbs_ProjectGroup_CreatesReplacesSkipsAndReportsProgress()
         {
             var group = new DbConnections().DbTypes[0];

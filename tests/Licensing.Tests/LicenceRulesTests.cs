@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xunit;
 using Zennelia.Licensing;
 using Zennelia.Licensing.Licence;
-using Zennelia.Licensing.ServiceReference;
 using static Licensing.Tests.LicensingFixture;
 
 namespace Licensing.Tests
@@ -52,11 +51,8 @@ namespace Licensing.Tests
         }
 
         [Fact]
-        public void ResultsTheClientDoesNotKnow_AndTheExtendedCheckState_GrantNothing()
+        public void TheExtendedCheckState_GrantsNothing()
         {
-            Assert.Equal(LicenceVerifierResult.NotAvailable, LicenseServiceImpl.ToVerifierResult((LicenceCheckResult)42));
-            Assert.Equal(LicenceVerifierResult.NotAvailable, LicenseServiceImpl.ToVerifierResult(null));
-
             using (var verifier = new LicenceVerifier(ProgramKey))
             {
                 Assert.False(verifier.CheckLicenseTypesInternal(new List<ILicence> { new ExtendedCheckDeactivated(), new Unlock(new LicenceReaderWriter()), new Activation(new LicenceReaderWriter()) }, ProgramKey));

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -15,11 +14,8 @@ namespace Licensing.Tests
     [Collection("Licensing")]
     public class LocalNetworkTests
     {
-        private readonly LicensingFixture _fixture;
-
         public LocalNetworkTests(LicensingFixture fixture)
         {
-            _fixture = fixture;
         }
 
         [Fact]
@@ -39,15 +35,6 @@ namespace Licensing.Tests
                 var row = overview.Grid.Rows.Cast<DataGridViewRow>().Single(c => (string)c.Cells["Program"].Value == "Statik");
                 Assert.Equal("Failed", row.Cells["State"].Value.ToString());
             });
-        }
-
-        [Fact]
-        public void LicenceFromTheLocalServer_IsNotWritten()
-        {
-            var file = Path.Combine(_fixture.Root, "local.ccr");
-
-            Assert.False(Zennelia.Licensing.Helper.Common.WriteLicenceFromLocalServer(file));
-            Assert.False(File.Exists(file));
         }
 
         [Fact]

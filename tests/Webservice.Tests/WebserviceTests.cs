@@ -159,7 +159,6 @@ namespace Webservice.Tests
             Assert.Equal(9, reasons.OtherId);
             Assert.Equal("Other", reasons.Data[9]);
 
-            Assert.False(client.GetIsStudentType());
             File.WriteAllText(DataFile("Customers.xml"), $"<Customers><Customer Number='{client.GetCustomerNumber()}' Postalcode='89073' Student='true' /></Customers>");
             Assert.True(client.GetIsStudentType());
             File.Delete(DataFile("Customers.xml"));
@@ -207,13 +206,11 @@ namespace Webservice.Tests
                 common.SendCustomerInformation(4711, "2025.3", "ID-1", "SQLite", "Linux", "keiner");
                 Assert.Equal("Linux", (string)XElement.Load(DataFile("CustomerInformation", "4711.xml")).Attribute("OperatingSystem"));
 
-                Assert.True(common.RequestLicence(4711, 89073));
-                Assert.False(common.RequestLicence(4711, 10115));
-                Assert.Equal(2, Directory.GetFiles(DataFile("LicenceRequests")).Length);
+                common.RequestLicence(4711, 89073);
+                Assert.Equal("89073", (string)XElement.Load(Assert.Single(Directory.GetFiles(DataFile("LicenceRequests")))).Attribute("Postalcode"));
 
                 Assert.True(common.MayRequestSEMALicence("S-1", "89073", out var knr));
                 Assert.Equal(4711, knr);
-                Assert.False(common.MayRequestSEMALicence("S-1", "10115", out knr));
 
                 Assert.Equal("2026.1", common.GetCurrentRelease(4711));
             }

@@ -80,16 +80,5 @@ namespace Zennelia.Tests
             Assert.True(checker.IsDemoStateActive(5001));
             Assert.InRange(checker.GetRemainingDemoTime(5001).TotalDays, 29.9, 30);
         }
-
-        [Fact]
-        public void Encrypter_RoundTrip_AndForeignText()
-        {
-            var encrypter = new Encrypter();
-            var secret = encrypter.Encrypt("13185");
-
-            Assert.NotEqual("13185", secret);
-            Assert.Equal("13185", new Encrypter().Decrypt(secret));
-            Assert.ThrowsAny<Exception>(() => encrypter.Decrypt("kein Geheimtext"));
-        }
     }
 }

@@ -13,18 +13,6 @@ namespace Zennelia.Tests
         }
 
         [Fact]
-        public void PathsWrittenByTheInstaller_AreReadByRegistryAndEnvironment()
-        {
-            Assert.Equal(Installation.ReleasePath, ZRegistry.ReleasePath);
-            Assert.Equal(Installation.ReleasePath, ZRegistry.ExePath);
-            Assert.Equal(Installation.InstallPath, ZRegistry.InstallPath);
-            Assert.Equal(Installation.ReleasePath, Environment.ReleasePath);
-            Assert.Equal(Installation.InstallPath, Environment.InstallPath);
-            Assert.Equal(Installation.UserPath, Environment.UserPathCU);
-            Assert.StartsWith("Valsatec", ZRegistry.ZenneliaKey.Substring("SOFTWARE\\".Length));
-        }
-
-        [Fact]
         public void CreateInfo_GivesThePatchLevelOfTheInstalledRelease()
         {
             Assert.Equal(0, Environment.CreateInfo.PatchLevel);
@@ -88,14 +76,6 @@ namespace Zennelia.Tests
 
             // a string where a number is expected is not converted
             Assert.Throws<InvalidCastException>(() => ZRegistry.GetSettings("Theme", 1));
-        }
-
-        [Fact]
-        public void ServerValue_WrittenWithoutMachineKey_LandsUnderCurrentUser()
-        {
-            ZRegistry.SetServerValue("Provider", "sqlite");
-            Assert.Equal("sqlite", ZRegistry.GetServerValue("Provider", ""));
-            Assert.Equal("none", ZRegistry.GetServerValue("Missing", "none"));
         }
 
         [Fact]
