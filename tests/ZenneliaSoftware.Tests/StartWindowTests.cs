@@ -84,6 +84,43 @@ namespace ZenneliaSoftware.Tests
         }
 
         [Fact]
+        public void LoadTasks_LicenceLinkAndActivationButton_AreMadeOnTheWindowThreadAndWork()
+        {
+            var release = InstallRelease();
+            var newer = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(release), "R-2026-1")).FullName;
+            File.WriteAllText(Path.Combine(newer, "Label.ID"), "R-2026-1");
+
+            RunWindow(() =>
+            {
+                var start = new StartForm();
+                // Load is held until the tasks it starts have shown the link and the button
+                start.Load += (s, e) => Pump(() => Find<LinkLabel>(start, "_lblRequestLicence").Visible && Find<FlowLayoutPanel>(start, "stackpanel").Controls.ContainsKey("Activation"));
+                return start;
+            }, form =>
+            {
+                var link = Find<LinkLabel>(form, "_lblRequestLicence");
+                var button = (Button)Find<FlowLayoutPanel>(form, "stackpanel").Controls["Activation"];
+                Assert.False(link.InvokeRequired || button.InvokeRequired);
+                var notice = Dialogs(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) }));
+                Assert.Contains("Demolizenz", Assert.Single(notice));
+
+                // the question is answered with yes; the installation monitor runs the admin program and closes itself
+                string question = null;
+                using (var yes = new System.Windows.Forms.Timer { Interval = 50 })
+                {
+                    yes.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()
+                        .ForEach(f => { question = (string)Field(f, "msgbox_text"); f.DialogResult = DialogResult.Yes; });
+                    yes.Start();
+                    button.PerformClick();
+                }
+                Assert.Contains("R-2026-1", question);
+            });
+            var machine = Path.Combine(System.Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", Directories.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+            Assert.Contains($">{newer}<", File.ReadAllText(machine));
+        }
+
+        [Fact]
         public void UpdateCheck_PreparedDownloadFolder_OffersFsoAndReleaseButtons()
         {
             var install = Path.Combine(_work, "install");

@@ -78,6 +78,10 @@ namespace SelroVo.Dialogs
             Localization.SetUILanguage();
             InitializeComponent();
             RegisterControlEventHandlers();
+            // Mono raises Load while it is still creating the window and notes the creating thread
+            // only afterwards; until then Invoke from the tasks that Load starts runs on their own
+            // thread. The handle is therefore created here, before the window is shown.
+            CreateHandle();
         }
 
 
