@@ -194,6 +194,34 @@ namespace ZenneliaSoftware.Tests
         }
 
         [Fact]
+        public void UpdateButtons_AllFourAndTheReAddedPatchButton_LieInsideTheirPanel()
+        {
+            File.WriteAllText(Path.Combine(InstallRelease(), "Label.ID"), "R-2025-1"); // names the active release: no activation hint
+            SetValue(Registry.LocalMachine, Directories, "ZenneliaCache", Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName);
+            SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 2);
+            SetValue(Registry.CurrentUser, Management, "FSOStatus", 2);
+            SetValue(Registry.CurrentUser, Management, "PatchStatus", 3);
+            SetValue(Registry.CurrentUser, Management, "ReleaseStatus", 2);
+            RunWindow(() => new StartForm(), form =>
+            {
+                // after the start's own DC check (no DC here) a DC update is found too
+                Pump(() => "0".Equals(Registry.CurrentUser.OpenSubKey(Management).GetValue("DCSoilStatus")?.ToString()));
+                SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
+                var panel = Find<FlowLayoutPanel>(form, "stackpanel");
+                foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
+                    form.UpdateCheckCompleted(type);
+                Action inside = () => Assert.All(panel.Controls.OfType<Button>(), b =>
+                    Assert.True(b.Bottom <= panel.ClientSize.Height && panel.Bottom <= Find<Control>(form, "_panelInfos").Top, b.Name + b.Bounds));
+                inside();
+                Assert.Equal(4, panel.Controls.OfType<Button>().Count());
+                // no patches in the cache: the patch dialog says so and puts its button back, last
+                Assert.Single(Dialogs(() => ((Button)panel.Controls["Patches"]).PerformClick()));
+                Assert.Equal("Patches", panel.Controls.Cast<Control>().Last().Name);
+                inside();
+            });
+        }
+
+        [Fact]
         public void InfoTile_WithoutMessages_ShowsHomepageAndTempHintWhoseLinkEmptiesTheTempFolder()
         {
             var tmp = Registry.CurrentUser.OpenSubKey(Directories).GetValue("TmpPath").ToString();
