@@ -14,10 +14,6 @@ namespace Licensing.Tests
     [Collection("Licensing")]
     public class LocalNetworkTests
     {
-        public LocalNetworkTests(LicensingFixture fixture)
-        {
-        }
-
         [Fact]
         public void LocalNetworkMethod_IsRefused_AndTheOverviewListsTheRefusedCheck()
         {
