@@ -194,9 +194,10 @@ namespace ZenneliaSoftware.Tests
         }
 
         [Fact]
-        public void UpdateButtons_AllFourAndTheReAddedPatchButton_LieInsideTheirPanel()
+        public void UpdateButtons_AllFiveAndTheReAddedPatchButton_LieInsideTheirPanel()
         {
-            File.WriteAllText(Path.Combine(InstallRelease(), "Label.ID"), "R-2025-1"); // names the active release: no activation hint
+            var newer = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(InstallRelease()), "R-2026-1")).FullName;
+            File.WriteAllText(Path.Combine(newer, "Label.ID"), "R-2026-1"); // a newer installed release: the activation button
             SetValue(Registry.LocalMachine, Directories, "ZenneliaCache", Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName);
             SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 2);
             SetValue(Registry.CurrentUser, Management, "FSOStatus", 2);
@@ -204,16 +205,17 @@ namespace ZenneliaSoftware.Tests
             SetValue(Registry.CurrentUser, Management, "ReleaseStatus", 2);
             RunWindow(() => new StartForm(), form =>
             {
-                // after the start's own DC check (no DC here) a DC update is found too
-                Pump(() => "0".Equals(Registry.CurrentUser.OpenSubKey(Management).GetValue("DCSoilStatus")?.ToString()));
-                SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
                 var panel = Find<FlowLayoutPanel>(form, "stackpanel");
-                foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
+                // after the start's own DC check (no DC here) a DC update is found too
+                Pump(() => "0".Equals(Registry.CurrentUser.OpenSubKey(Management).GetValue("DCSoilStatus")?.ToString()) && panel.Controls.ContainsKey("Activation"));
+                SetValue(Registry.CurrentUser, Management, "DCFoundationStatus", 2);
+                // the window's own DC check ends first: with these widths the five buttons take three rows
+                foreach (var type in new[] { StartForm.UpdateCheckType.DC, StartForm.UpdateCheckType.Fso, StartForm.UpdateCheckType.Patch, StartForm.UpdateCheckType.Release })
                     form.UpdateCheckCompleted(type);
                 Action inside = () => Assert.All(panel.Controls.OfType<Button>(), b =>
                     Assert.True(b.Bottom <= panel.ClientSize.Height && panel.Bottom <= Find<Control>(form, "_panelInfos").Top, b.Name + b.Bounds));
                 inside();
-                Assert.Equal(4, panel.Controls.OfType<Button>().Count());
+                Assert.Equal(5, panel.Controls.OfType<Button>().Count());
                 // no patches in the cache: the patch dialog says so and puts its button back, last
                 Assert.Single(Dialogs(() => ((Button)panel.Controls["Patches"]).PerformClick()));
                 Assert.Equal("Patches", panel.Controls.Cast<Control>().Last().Name);
