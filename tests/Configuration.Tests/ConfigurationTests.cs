@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -486,7 +485,7 @@ namespace Configuration.Tests
             RunDialog("/service", dialog =>
             {
                 Category(dialog, "_btnMaintainance");
-                var typing = TypeInto(Resource("ProxySettings"), "proxytest\n");
+                var typing = TypeInto(Resource("ProxySettings"), "proxytest", "{Return}");
                 ClickLink(dialog, Resource("ProxySettings"));
                 typing.Wait();
             });
@@ -569,7 +568,7 @@ namespace Configuration.Tests
             RunDialog("/service", dialog =>
             {
                 Category(dialog, "_btnStaticsToGo");
-                var typing = TypeInto("ZenneliaSyncService", "svcuser\tsecret\n");
+                var typing = TypeInto("ZenneliaSyncService", "svcuser", "{Tab}", "secret", "{Return}");
                 ClickLink(dialog, Resource("SetServicePassword"));
                 typing.Wait();
             });
@@ -628,25 +627,25 @@ namespace Configuration.Tests
         private static void RunDialog(string startTab, Action<ZenneliaConfiguration> check)
         {
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var done = new ManualResetEventSlim();
+            UiQueue.Add(() =>
             {
-                UiQueue.Add(() =>
+                try
                 {
-                    try
+                    using (var dialog = new ZenneliaConfiguration { StartTab = startTab })
                     {
-                        using (var dialog = new ZenneliaConfiguration { StartTab = startTab })
-                        {
-                            dialog.Show();
-                            Pump(() => dialog.Visible);
-                            check(dialog);
-                            dialog.Close();
-                        }
+                        dialog.Show();
+                        Pump(() => dialog.Visible);
+                        check(dialog);
+                        dialog.Close();
                     }
-                    catch (Exception ex) { error = ex; }
-                    finally { done.Set(); }
-                });
-                done.Wait();
-            }
+                }
+                catch (Exception ex) { error = ex; }
+                finally { done.Set(); }
+            });
+            // a dialog or program that never ends fails the test, naming the forms still open, and not the whole run
+            if (!done.Wait(TimeSpan.FromMinutes(3)))
+                throw new Exception("the job did not end: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + f.Text)));
             if (error != null)
                 throw new Exception(error.Message, error);
         }
@@ -781,75 +780,40 @@ namespace Configuration.Tests
         }
 
         /// <summary>
-        /// Types into a dialog of the admin program as a user would: the keys of text ('\t' Tab, '\n' Return, a-z)
-        /// to its window, then Return until it is gone; after 30 s it is cut off, so the test fails, not hangs.
+        /// Types into a dialog of the admin program as a user would, with xdotool (XTEST) in its own process: the
+        /// top-level window with this title (Mono names the windows of controls by their text, too) gets the focus,
+        /// then each input is typed, or pressed as "{keys}"; still there 30 s later, it is killed, so the test fails.
         /// </summary>
-        private static Task TypeInto(string title, string text)
+        private static Task TypeInto(string title, params string[] input)
         {
             return Task.Run(() =>
             {
-                var display = XOpenDisplay(null);
-                var watch = Stopwatch.StartNew();
-                IntPtr window;
-                while ((window = FindWindow(display, title)) == IntPtr.Zero && watch.ElapsedMilliseconds < 60000)
-                    Thread.Sleep(100);
-                for (watch.Restart(); window != IntPtr.Zero && watch.ElapsedMilliseconds < 30000; window = FindWindow(display, title), text = "\n")
+                var name = new[] { "search", "--maxdepth", "1", "--onlyvisible", "--name", "^" + title + "$" };
+                Xdotool(name.Concat(new[] { "--sync", "windowfocus", "--sync" }).ToArray());
+                Thread.Sleep(500);
+                foreach (var step in input)
+                    Xdotool(step.StartsWith("{") ? new[] { "key" }.Concat(step.Trim('{', '}').Split(' ')).ToArray() : new[] { "type", "--delay", "30", step });
+                for (var watch = Stopwatch.StartNew(); Xdotool(name) == 0; Thread.Sleep(500))
                 {
-                    Thread.Sleep(500);
-                    foreach (var c in text)
+                    if (watch.ElapsedMilliseconds > 30000)
                     {
-                        var e = new XKeyEvent { window = window, same_screen = 1, keycode = XKeysymToKeycode(display, XStringToKeysym(c == '\t' ? "Tab" : c == '\n' ? "Return" : c.ToString())) };
-                        for (e.type = 2; e.type <= 3; e.type++)
-                            XSendEvent(display, window, 0, (IntPtr)(e.type - 1), ref e);
+                        Xdotool(name.Concat(new[] { "windowkill" }).ToArray());
+                        break;
                     }
-                    XFlush(display);
                 }
-                if (window != IntPtr.Zero)
-                    XKillClient(display, window);
-                XCloseDisplay(display);
             });
         }
 
-        // a top-level window by its title (Mono names the windows of controls by their text, too)
-        private static IntPtr FindWindow(IntPtr display, string title)
+        private static int Xdotool(params string[] args)
         {
-            XQueryTree(display, XDefaultRootWindow(display), out _, out _, out var children, out var count);
-            var found = IntPtr.Zero;
-            for (var i = 0; i < count && found == IntPtr.Zero; i++)
+            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a + "\""))) { UseShellExecute = false }))
             {
-                var window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
-                if (XFetchName(display, window, out var name) != 0 && Marshal.PtrToStringAnsi(name) == title)
-                    found = window;
-                XFree(name);
+                if (xdotool.WaitForExit(60000))
+                    return xdotool.ExitCode;
+                xdotool.Kill();
+                return -1;
             }
-            XFree(children);
-            return found;
         }
-
-        [StructLayout(LayoutKind.Sequential, Size = 192)]
-        private struct XKeyEvent
-        {
-            public int type;
-            public IntPtr serial;
-            public int send_event;
-            public IntPtr display, window, root, subwindow, time;
-            public int x, y, x_root, y_root;
-            public uint state, keycode;
-            public int same_screen;
-        }
-
-        private const string X11 = "libX11.so.6";
-        [DllImport(X11)] private static extern IntPtr XOpenDisplay(string name);
-        [DllImport(X11)] private static extern int XCloseDisplay(IntPtr display);
-        [DllImport(X11)] private static extern IntPtr XDefaultRootWindow(IntPtr display);
-        [DllImport(X11)] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
-        [DllImport(X11)] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
-        [DllImport(X11)] private static extern int XFree(IntPtr data);
-        [DllImport(X11)] private static extern IntPtr XStringToKeysym(string name);
-        [DllImport(X11)] private static extern uint XKeysymToKeycode(IntPtr display, IntPtr keysym);
-        [DllImport(X11)] private static extern int XSendEvent(IntPtr display, IntPtr window, int propagate, IntPtr mask, ref XKeyEvent e);
-        [DllImport(X11)] private static extern int XFlush(IntPtr display);
-        [DllImport(X11)] private static extern int XKillClient(IntPtr display, IntPtr resource);
 
         private static string StartWebService()
         {

@@ -581,8 +581,10 @@ namespace ZenneliaSoftware.Tests
                 catch (Exception ex) { error = ex; }
             });
             thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
             thread.Start();
-            thread.Join();
+            // a window or dialog that never ends fails the test, not the whole run
+            Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the window did not end");
             if (error != null)
                 throw new Exception(error.Message, error);
         }
