@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using System.Threading.Tasks;
 using Zennelia.Licensing.Common.LocalNetworkServiceReference;
 
 namespace Services
@@ -93,18 +92,14 @@ namespace Services
 
         public void InitLocalBackendServiceAdminCallback()
         {
-            // Reports the state without waiting for the client's answer.
-            var callback = OperationContext.Current.GetCallbackChannel<ILocalLicenceBackendServiceCallback>();
-            Task.Run(() =>
+            // Reports the state before it answers, so that the report and the answer are never sent at the same time.
+            try
             {
-                try
-                {
-                    callback.ServiceStateChanged(ServiceState.LicenceMissing, "No licence.");
-                }
-                catch (Exception)
-                {
-                }
-            });
+                OperationContext.Current.GetCallbackChannel<ILocalLicenceBackendServiceCallback>().ServiceStateChanged(ServiceState.LicenceMissing, "No licence.");
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public ServiceState GetServiceState()
