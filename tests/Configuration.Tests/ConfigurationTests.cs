@@ -624,8 +624,13 @@ namespace Configuration.Tests
             return queue;
         }
 
+        // the forms left open by a job that never ended: they hold the UI thread, so later dialogs fail at once
+        private static string _held;
+
         private static void RunDialog(string startTab, Action<ZenneliaConfiguration> check)
         {
+            if (_held != null)
+                throw new Exception("the UI thread is held by an earlier job: " + _held);
             Exception error = null;
             var done = new ManualResetEventSlim();
             UiQueue.Add(() =>
@@ -643,9 +648,9 @@ namespace Configuration.Tests
                 catch (Exception ex) { error = ex; }
                 finally { done.Set(); }
             });
-            // a dialog or program that never ends fails the test, naming the forms still open, and not the whole run
+            // a dialog or program that never ends fails the test, naming the forms still open, not the whole run
             if (!done.Wait(TimeSpan.FromMinutes(3)))
-                throw new Exception("the job did not end: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + f.Text)));
+                throw new Exception("the job did not end: " + (_held = string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + f.Text))));
             if (error != null)
                 throw new Exception(error.Message, error);
         }
