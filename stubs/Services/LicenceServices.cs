@@ -69,12 +69,16 @@ namespace Services
         /// <summary>
         /// Mono's https listener takes the server certificate from ~/.config/.mono/httplistener/PORT.cer and .pvk; a
         /// missing one is made self-signed with openssl (PORT.pem beside it, for cert-sync --user on the client).
+        /// The listener resets every handshake if one of the key's values is nine or more bits shorter than its field
+        /// (in the PVK, little-endian with fixed lengths: top byte 0 and the next one below 0x80); such a key, also one
+        /// already on disk, is made anew.
         /// </summary>
         private static void EnsureCertificate(int port, string host)
         {
             var folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
             var cer = Path.Combine(folder, port + ".cer");
-            if (File.Exists(cer) && File.Exists(Path.ChangeExtension(cer, ".pvk")))
+            var pvk = Path.ChangeExtension(cer, ".pvk");
+            if (File.Exists(cer) && File.Exists(pvk) && Usable(pvk))
             {
                 return;
             }
@@ -82,9 +86,30 @@ namespace Services
             Directory.CreateDirectory(folder);
             var pem = Path.ChangeExtension(cer, ".pem");
             var key = Path.ChangeExtension(cer, ".key");
-            OpenSsl($"req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN={host} -keyout \"{key}\" -out \"{pem}\"");
-            OpenSsl($"x509 -in \"{pem}\" -outform DER -out \"{cer}\"");
-            OpenSsl($"rsa -in \"{key}\" -outform PVK -pvk-none -out \"{Path.ChangeExtension(cer, ".pvk")}\"");
+            do
+            {
+                OpenSsl($"req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN={host} -keyout \"{key}\" -out \"{pem}\"");
+                OpenSsl($"x509 -in \"{pem}\" -outform DER -out \"{cer}\"");
+                OpenSsl($"rsa -in \"{key}\" -outform PVK -pvk-none -out \"{pvk}\"");
+            }
+            while (!Usable(pvk));
+        }
+
+        private static bool Usable(string pvk)
+        {
+            var blob = File.ReadAllBytes(pvk);
+            var half = BitConverter.ToInt32(blob, 36) / 16;
+            var end = 44; // header with the bit length at 36, then modulus, p, q, dp, dq, qinv, d
+            foreach (var length in new[] { 2, 1, 1, 1, 1, 1, 2 })
+            {
+                end += length * half;
+                if (blob[end - 1] == 0 && blob[end - 2] < 0x80)
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         private static void OpenSsl(string arguments)
