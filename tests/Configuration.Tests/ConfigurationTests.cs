@@ -794,7 +794,7 @@ namespace Configuration.Tests
             return Task.Run(() =>
             {
                 var name = new[] { "search", "--maxdepth", "1", "--onlyvisible", "--name", "^" + title + "$" };
-                Xdotool(name.Concat(new[] { "--sync", "windowfocus", "--sync" }).ToArray());
+                Xdotool(new[] { "search", "--sync" }.Concat(name.Skip(1)).Concat(new[] { "windowfocus", "--sync" }).ToArray());
                 Thread.Sleep(500);
                 foreach (var step in input)
                     Xdotool(step.StartsWith("{") ? new[] { "key" }.Concat(step.Trim('{', '}').Split(' ')).ToArray() : new[] { "type", "--delay", "30", step });
