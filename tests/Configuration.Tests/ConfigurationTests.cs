@@ -47,6 +47,9 @@ namespace Configuration.Tests
         {
             Registry.CurrentUser.DeleteSubKeyTree(Vendor, false);
             Registry.LocalMachine.DeleteSubKeyTree(Vendor, false);
+            // Mono's file dialog opens the Desktop when the last folder it noted in this HOME is gone (a removed clone of an
+            // earlier run); without that folder it shows a message box over the dialog
+            Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop));
             _work = Path.Combine(Home, "work", Guid.NewGuid().ToString("N"));
             _release = Directory.CreateDirectory(Path.Combine(_work, "install", Release)).FullName;
             File.WriteAllLines(Path.Combine(_release, "Label.ID"), new[] { Release });
