@@ -80,6 +80,9 @@ namespace Zennelia.Tests
             Assert.Matches(regex, ZPath.GetNameWithIndex("Bericht", 12));
             Assert.DoesNotMatch(regex, ZPath.GetNameWithIndex("Bericht", 12345));
             Assert.Equal("12", regex.Match("Bericht (12)").Groups[1].Value);
+            var plan = ZPath.GetRegexForUniqueName("Plan (alt).v1+2");
+            Assert.Matches(plan, ZPath.GetNameWithIndex("Plan (alt).v1+2", 3));
+            Assert.DoesNotMatch(plan, "Plan (alt)xv1+2 (3)");
 
             var temp = ZPath.GetTempFilePathWithExtension(".tmp");
             Assert.Equal(Installation.TmpPath, System.IO.Path.GetDirectoryName(temp));
@@ -88,7 +91,9 @@ namespace Zennelia.Tests
             Assert.True(ZPath.HasInvalidChars("a\0b"));
             Assert.False(ZPath.HasInvalidChars(""));
             Assert.Equal("/TMP/A", ZPath.NormalizePath("/tmp/a/"));
+            Assert.Equal(System.IO.Path.GetFullPath("relativ/a").ToUpperInvariant(), ZPath.NormalizePath("relativ/a/"));
             Assert.False(ZPath.IsUnc(Isolation.Root));
+            Assert.False(ZPath.IsUnc("relativ/a"));
         }
     }
 }

@@ -22,9 +22,9 @@ namespace Zennelia.FileSystem
         {
             //Determine the root path
             var root = System.IO.Path.GetPathRoot(path);
-            // GetPathRoot returns null for a null path; a relative path gives an empty root, for
-            // which DriveInfo throws.
-            if (root == null)
+            // GetPathRoot returns null for a null path and an empty root for a relative path; neither
+            // is UNC.
+            if (string.IsNullOrEmpty(root))
                 return false;
 
             //Finally determine the local drive
@@ -47,9 +47,9 @@ namespace Zennelia.FileSystem
         /// <param name="name">Name to match</param>
         public static Regex GetRegexForUniqueName(string name)
         {
-            // The name is inserted unescaped, so regex characters in it act as pattern syntax. For
-            // "Doc" the pattern matches "Doc (12)" but not "Doc (12345)".
-            var regexPattern = @"^" + name + @" \(([0-9]{1,4})\)$";
+            // The name is escaped, so regex characters in it match literally. For "Doc" the pattern
+            // matches "Doc (12)" but not "Doc (12345)".
+            var regexPattern = @"^" + Regex.Escape(name) + @" \(([0-9]{1,4})\)$";
             return new Regex(regexPattern);
         }
 
@@ -81,9 +81,9 @@ namespace Zennelia.FileSystem
         /// <param name="path">Path to normalize</param>
         public static string NormalizePath(string path)
         {
-            // The Uri step turns file URIs into local paths and fails for relative paths; trailing
-            // separators are trimmed and case is folded so that comparisons ignore both.
-            return System.IO.Path.GetFullPath(new Uri(path).LocalPath)
+            // The Uri step turns file URIs into local paths; a relative path goes to GetFullPath as
+            // given. Trailing separators are trimmed and case is folded so that comparisons ignore both.
+            return System.IO.Path.GetFullPath(Uri.TryCreate(path, UriKind.Absolute, out var uri) ? uri.LocalPath : path)
                 .TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)
                 .ToUpperInvariant();
         }
