@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Zennelia.Collections;
 using Xunit;
 
@@ -22,10 +23,10 @@ namespace Zennelia.Tests
         {
             var list = new EventList<int, string>();
             var events = new List<string>();
-            list.Inserting += (s, e) => events.Add("Inserting " + e.Data);
-            list.Inserted += (s, e) => events.Add("Inserted " + e.Data);
-            list.Changed += (s, e) => events.Add("Changed " + e.Data);
-            list.Removed += (s, e) => events.Add("Removed " + e.Data);
+            list.Inserting += (s, e) => events.Add(e.Action + " " + e.Data);
+            list.Inserted += (s, e) => events.Add(e.Action + " " + e.Data);
+            list.Changed += (s, e) => events.Add(e.Action + " " + e.Data);
+            list.Removed += (s, e) => events.Add(e.Action + " " + e.Data);
             list.Cleared += (s, e) => events.Add("Cleared");
             list.Updating += (s, e) => events.Add("Updating");
             list.Updated += (s, e) => events.Add("Updated");
@@ -63,6 +64,8 @@ namespace Zennelia.Tests
             list.Add(2, "a");
             Assert.Equal(new[] { "a", "c", "eins" }, list.Sort(Comparer<string>.Default));
             Assert.Equal(new[] { 1, 2, 3 }, list.Keys);
+            Assert.Equal(new[] { "eins", "a", "c" }, list.ToList().Select(p => p.Value));
+            Assert.Equal(new[] { "eins" }, new Filled().Select(p => p.Value));
         }
     }
 }

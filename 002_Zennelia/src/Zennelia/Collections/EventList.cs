@@ -137,7 +137,7 @@ namespace Zennelia.Collections
                 this._dataList.Add(key, value);
 
                 if (Inserted != null && !IsUpdate)
-                    Inserted.Invoke(this, new ListEventArgs<TData>(value, EnumListEvent.Inserting));
+                    Inserted.Invoke(this, new ListEventArgs<TData>(value, EnumListEvent.Inserted));
 
                 Modified = true;
             }
@@ -248,7 +248,10 @@ namespace Zennelia.Collections
         }
 
         public void CopyTo(KeyValuePair<TKey, TData>[] array, int arrayIndex)
-        { }
+        {
+            if (!IsInit) Initialize();
+            ((ICollection<KeyValuePair<TKey, TData>>)_dataList).CopyTo(array, arrayIndex);
+        }
 
         public int Count
         {
@@ -286,6 +289,7 @@ namespace Zennelia.Collections
 
         public IEnumerator<KeyValuePair<TKey, TData>> GetEnumerator()
         {
+            if (!IsInit) Initialize();
             return (_dataList.GetEnumerator());
         }
 
