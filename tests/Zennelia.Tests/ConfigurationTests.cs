@@ -59,6 +59,14 @@ namespace Zennelia.Tests
                 var lines = Installation.WaitForLines(Installation.StartedLog, before + 2);
                 Assert.Contains("/teamviewer", lines);
                 Assert.Contains("/service", lines);
+
+                using (var key = Registry.LocalMachine.CreateSubKey(Installation.DormebexKey))
+                {
+                    key.SetValue("FSN", Path.Combine(Installation.ReleasePath, "fehlt.exe"));
+                }
+
+                Assert.False(Configuration.TryStartTeamViewer());
+                Assert.False(Configuration.TryStartZenneliaManagement("/service"));
             }
             finally
             {

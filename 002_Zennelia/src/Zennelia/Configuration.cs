@@ -341,6 +341,10 @@ namespace Zennelia
 
                 System.Windows.Forms.Cursor.Current = currentCursor;
             }
+            else
+            {
+                throw new OperationFailedException(string.Format(Resources.MSG_FileNotExist, applicationPath));
+            }
         }
     }
 }
