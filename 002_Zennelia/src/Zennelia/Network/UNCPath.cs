@@ -9,7 +9,7 @@ namespace Zennelia.Network
     /// </summary>
     public sealed class UNCPath
     {
-        [DllImport("mpr.dll")]
+        [DllImport("mpr.dll", CharSet = CharSet.Auto)]
         private static extern int WNetGetUniversalName(string lpLocalPath, int dwInfoLevel,
             ref UNIVERSAL_NAME_INFO lpBuffer, ref int lpBufferSize);
 
