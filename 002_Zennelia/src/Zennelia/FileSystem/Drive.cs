@@ -29,9 +29,10 @@ namespace Zennelia.FileSystem
                 // placed inside a quoted WQL literal.
                 var disk = "Select * from Win32_Logicaldisk where Name='" + EscapeWql(Facilities.RemoveBackslash(drive)) +
                            "'";
-                var diskManagement = new ManagementObjectSearcher(disk);
                 // If several disks match, the last one wins; if none match, the result stays null.
-                foreach (var moDisk in diskManagement.Get()) driveSerialNumber = moDisk["VolumeSerialNumber"].ToString();
+                using (var diskManagement = new ManagementObjectSearcher(disk))
+                using (var managementObjectCollection = diskManagement.Get())
+                    foreach (var moDisk in managementObjectCollection) driveSerialNumber = moDisk["VolumeSerialNumber"].ToString();
             }
             catch (Exception)
             {
