@@ -48,6 +48,19 @@ namespace Zennelia.Tests
         }
 
         [Fact]
+        public void DcProgram_ImportsPositionsFromRevision2Of2024On()
+        {
+            var exe = Path.Combine(Isolation.NewFolder("dc"), "DCNeu.exe");
+            Installation.Compile(exe, @"[assembly: System.Reflection.AssemblyFileVersion(""24.3.0.0"")]
+                class DCNeu { static void Main() { } }");
+
+            var dc = new DCProgram(30002, "DCNeu", exe, false, false);
+
+            Assert.Equal("03/24", dc.Version);
+            Assert.True(dc.SupportsPositionImport);
+        }
+
+        [Fact]
         public void FlKeysRead_GivesNullWithoutFile()
         {
             Assert.Null(FLKeys.Read(Isolation.NewFolder("leer")));

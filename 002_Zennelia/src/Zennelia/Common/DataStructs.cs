@@ -533,10 +533,9 @@ namespace Zennelia.Common
       public override bool IsDc => true;
 
       /// <summary>
-      /// Position import starts at revision 2 of 2024. Revision 3 or later of 2024 is excluded by
-      /// this expression.
+      /// Position import starts at revision 2 of 2024.
       /// </summary>
-      public bool SupportsPositionImport => (Year == 2024 && Revision == 2) || Year > 2024;
+      public bool SupportsPositionImport => (Year == 2024 && Revision >= 2) || Year > 2024;
 
       /// <summary>
       /// Returns the file path for the given program name.
