@@ -66,6 +66,9 @@ namespace Zennelia.Tests
 
             Assert.False(File.Exists(file));
             Assert.Equal("x", profile.GetValue("A", "B", "x"));
+            profile.SetValue("A", "B", "1");
+            Assert.Equal("1", profile.GetValue("A", "B", "x"));
+            Assert.True(profile.SetValue(new Control { Name = "grid" }, "Width", new[] { 100 }));
         }
 
         [Fact]

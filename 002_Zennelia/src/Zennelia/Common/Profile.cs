@@ -88,6 +88,7 @@ namespace Zennelia.Common
                 // earlier user settings are lost.
                 File.Delete(filePath);
                 profile = new Profile(filePath);
+                profile.Load();
             }
             catch (Exception ex)
                 when (ExceptionMerge.IsIoException(ex))
