@@ -25,6 +25,19 @@ namespace Zennelia.Tests
         }
 
         [Fact]
+        public void PrintFile_ToAPrinterThatIsNotThere_IsReportedAndNotPrinted()
+        {
+            var document = Path.Combine(Isolation.NewFolder("docs"), "Bericht.pdf");
+            File.WriteAllText(document, "%PDF");
+            var before = Installation.WaitForLines(Isolation.StubLog, 0).Length;
+
+            var ex = Assert.Throws<OperationFailedException>(() => ShellExecute.PrintFile(document, "Nicht da", true));
+
+            Assert.Equal(Properties.Resources.MSG_DoFileFailed, ex.Message);
+            Assert.Equal(before, Installation.WaitForLines(Isolation.StubLog, 0).Length);
+        }
+
+        [Fact]
         public void DoFile_ReportsAMissingDocument()
         {
             var ex = Assert.Throws<OperationFailedException>(() => ShellExecute.EditFile("/nicht/da.txt", null, false));

@@ -56,7 +56,8 @@ namespace Zennelia.Common
             //SetDefaultPrinter als temporäre Überschreibung
             string defPrinter = null;
             // The print verb uses the system default printer. The current default is captured here
-            // so the finally block can restore it even if DoFile throws.
+            // so the finally block can restore it even if DoFile throws; the print program is then
+            // waited for, so that it prints before the default is restored.
             if (printerName != null)
             {
                 PrinterSettings ps = new PrinterSettings();
@@ -64,11 +65,11 @@ namespace Zennelia.Common
             }
             try
             {
-                if (printerName != null)
+                if (printerName != null && !Configuration.SetDefaultPrinter(printerName))
                 {
-                    Configuration.SetDefaultPrinter(printerName);
+                    throw new OperationFailedException(Resources.MSG_DoFileFailed);
                 }
-                DoFile(DoPrint, fileName, null, null, true, waitFor);
+                DoFile(DoPrint, fileName, null, null, true, waitFor || printerName != null);
             }
             finally
             {
