@@ -283,15 +283,15 @@ namespace Zennelia.Common
                // is disposed. When waiting for exit, 0 is returned instead.
                id = prg.Id;
             }
-
-            // Dispose is skipped if Start or WaitForExit throws, so the Process is left to
-            // finalization in that case.
-            prg.Dispose();
          }
          catch (Exception ex) when (ex is Win32Exception || ex is InvalidOperationException)
          {
             string errorMessage = string.Format(Properties.Resources.MSG_ProgramExecuteFaild, this.Name);
             throw new OperationFailedException(errorMessage, ex);
+         }
+         finally
+         {
+            prg.Dispose();
          }
 
          return id;
@@ -493,12 +493,12 @@ namespace Zennelia.Common
          {
             try
             {
-               Icon ico = Icon.ExtractAssociatedIcon(FilePath);
+               using Icon ico = Icon.ExtractAssociatedIcon(FilePath);
                if (ico != null)
                {
-                  // The extracted icon is drawn resized onto a new Bitmap. The Icon and the
-                  // intermediate bitmap themselves are not disposed.
-                  icon = new Bitmap(ico.ToBitmap(), imageListImageSize);
+                  // The extracted icon is drawn resized onto a new Bitmap.
+                  using Bitmap bitmap = ico.ToBitmap();
+                  icon = new Bitmap(bitmap, imageListImageSize);
                }
             }
             catch
@@ -544,7 +544,7 @@ namespace Zennelia.Common
       {
          // Indem der Key \server abgefragt wird, wird auch implizit geprüft, ob das Programm
          // mit Stammdatenbanken umgehen kann.
-         var serverKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(prgName + ".Dokument\\protocol\\StdFileEditing\\server");
+         using var serverKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(prgName + ".Dokument\\protocol\\StdFileEditing\\server");
 
          // This returns the first non-null value under the key, in GetValueNames order. A missing
          // key gives an empty string, never null.

@@ -114,7 +114,7 @@ namespace Zennelia.Common
 
             bool IsDCCandidate(string ext)
             {
-                RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
+                using RegistryKey key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(ext);
 
                 if (key == null) return false;
 

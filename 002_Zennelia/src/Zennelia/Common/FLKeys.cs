@@ -129,8 +129,9 @@ namespace Zennelia.Common
                 if (System.IO.File.Exists(FilePath))
                 {
                     using (var icon = Icon.ExtractAssociatedIcon(FilePath))
+                    using (var bitmap = icon?.ToBitmap())
                     {
-                        return icon == null ? null : new Bitmap(icon.ToBitmap(), imageListImageSize);
+                        return bitmap == null ? null : new Bitmap(bitmap, imageListImageSize);
                     }
                 }
             }

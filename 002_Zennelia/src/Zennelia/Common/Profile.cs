@@ -330,8 +330,11 @@ namespace Zennelia.Common
                 {
                     throw new OperationFailedException(Resources.ERR_ProfileXml, ex);
                 }
-                // ReSharper disable once PossibleNullReferenceException
-                myFs.Dispose();
+                finally
+                {
+                    // ReSharper disable once PossibleNullReferenceException
+                    myFs.Dispose();
+                }
             }
         }
 

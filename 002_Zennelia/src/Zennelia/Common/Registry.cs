@@ -440,7 +440,7 @@ namespace Zennelia.Common
         private static object GetLmValue(string regKey, string regValue, object preset)
         {
             // A missing key returns the preset instead of throwing.
-            RegistryKey key = GetLmSubKey(regKey, false);
+            using RegistryKey key = GetLmSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue, preset);
             else
@@ -448,7 +448,7 @@ namespace Zennelia.Common
         }
         private static object GetCuValue(string regKey, string regValue, object preset)
         {
-            RegistryKey key = GetCuSubKey(regKey, false);
+            using RegistryKey key = GetCuSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue, preset);
             else
@@ -461,7 +461,7 @@ namespace Zennelia.Common
         /// </summary>
         private static object GetCuValue(string regKey, string regValue)
         {
-            RegistryKey key = GetCuSubKey(regKey, false);
+            using RegistryKey key = GetCuSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue);
             else
@@ -472,14 +472,14 @@ namespace Zennelia.Common
         {
             // Creates the CurrentUser key path on the first write, so a user with no keys yet can
             // still store values.
-            RegistryKey baseKey = GetCuSubKey(regKey, true) ?? CreateCuSubKey(regKey);
+            using RegistryKey baseKey = GetCuSubKey(regKey, true) ?? CreateCuSubKey(regKey);
             if (baseKey != null)
                 baseKey.SetValue(regValue, value, kind);
         }
 
         private static void DeleteCuValue(string regKey, string regValue)
         {
-            RegistryKey baseKey = GetCuSubKey(regKey, true);
+            using RegistryKey baseKey = GetCuSubKey(regKey, true);
             // A missing key or value is ignored, since throwOnMissingValue is false.
             if (baseKey != null)
                 baseKey.DeleteValue(regValue, false);
@@ -488,7 +488,7 @@ namespace Zennelia.Common
         private static void SetLmValue(string regKey, string regValue, object value, RegistryValueKind kind)
         {
             // The fallback creates the key under CurrentUser, not LocalMachine.
-            RegistryKey baseKey = GetLmSubKey(regKey, true) ?? CreateCuSubKey(regKey);
+            using RegistryKey baseKey = GetLmSubKey(regKey, true) ?? CreateCuSubKey(regKey);
             if (baseKey != null)
                 baseKey.SetValue(regValue, value, kind);
         }
@@ -497,25 +497,25 @@ namespace Zennelia.Common
         {
             // All accessors use the 32-bit view, so on 64-bit Windows reads and writes meet in the
             // same redirected tree.
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             return baseKey.OpenSubKey(subKey, writeable);
         }
 
         public static RegistryKey GetClassesSubKey(string subKey, bool writeable)
         {
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
             return baseKey.OpenSubKey(subKey, writeable);
         }
 
         public static RegistryKey GetCuSubKey(string subKey, bool writeable)
         {
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
             return baseKey.OpenSubKey(subKey, writeable);
         }
 
         private static RegistryKey CreateCuSubKey(string subKey)
         {
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
             return baseKey.CreateSubKey(subKey);
         }
 
@@ -526,30 +526,36 @@ namespace Zennelia.Common
             RegistryKey proxyKey = baseKey.OpenSubKey(KeySettings);
             if (proxyKey?.GetValue(key) == null)
             {
-                baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                proxyKey = baseKey.OpenSubKey(KeySettings);
-            }
-            if (proxyKey?.GetValue(key) != null)
-            {
-                string retVal = proxyKey.GetValue(key).ToString();
-                // Only the password is decrypted, and only when DownloadProxyPWCoded reads "1".
-                if (key == DownloadProxyPassword)
+                proxyKey?.Dispose();
+                using (baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
-                    if (IsDownloadProxyPwCoded())
+                    proxyKey = baseKey.OpenSubKey(KeySettings);
+                }
+            }
+            using (proxyKey)
+            {
+                if (proxyKey?.GetValue(key) != null)
+                {
+                    string retVal = proxyKey.GetValue(key).ToString();
+                    // Only the password is decrypted, and only when DownloadProxyPWCoded reads "1".
+                    if (key == DownloadProxyPassword)
                     {
-                        // If decryption fails, the stored text is returned unchanged.
-                        try
+                        if (IsDownloadProxyPwCoded())
                         {
-                            Encrypter encrypter = new Encrypter();
-                            return encrypter.Decrypt(retVal);
-                        }
-                        catch (Exception)
-                        {
+                            // If decryption fails, the stored text is returned unchanged.
+                            try
+                            {
+                                Encrypter encrypter = new Encrypter();
+                                return encrypter.Decrypt(retVal);
+                            }
+                            catch (Exception)
+                            {
                             
+                            }
                         }
                     }
+                    return retVal;
                 }
-                return retVal;
             }
 
             return "";
@@ -573,8 +579,8 @@ namespace Zennelia.Common
             string registryPath32Bit = ZenneliaKey + @"\Intern\ZenneliaServer";
             // we always want to check for the 32bit registry, as we are a 32 bit app host
             // and old values might have been written in the 32bit space
-            RegistryKey oldKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey classKey = oldKey.OpenSubKey(registryPath32Bit);
+            using RegistryKey oldKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+            using RegistryKey classKey = oldKey.OpenSubKey(registryPath32Bit);
             if (classKey != null)
             {
                 // The default applies when the Name value is missing; a found value of any type is

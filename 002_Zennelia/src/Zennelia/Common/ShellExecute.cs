@@ -152,21 +152,24 @@ namespace Zennelia.Common
                     throw new OperationFailedException(Resources.MSG_DoFileFailed, ex);
                 }
 
-                if (waitFor)
+                using (process)
                 {
-                    Thread.Sleep(1000);
-                    // Process.Start returns null when the shell hands the file to an already
-                    // running process, so there may be nothing to wait for.
-                    if (process != null && process.Handle != IntPtr.Zero)
+                    if (waitFor)
                     {
-                        process.WaitForExit();
+                        Thread.Sleep(1000);
+                        // Process.Start returns null when the shell hands the file to an already
+                        // running process, so there may be nothing to wait for.
+                        if (process != null && process.Handle != IntPtr.Zero)
+                        {
+                            process.WaitForExit();
+                        }
                     }
-                }
-                else if (process != null)
-                {
-                    // The process id is returned only when not waiting. The result is 0 when
-                    // waiting or when no new process was started.
-                    retval = process.Id;
+                    else if (process != null)
+                    {
+                        // The process id is returned only when not waiting. The result is 0 when
+                        // waiting or when no new process was started.
+                        retval = process.Id;
+                    }
                 }
             }
             else
