@@ -210,6 +210,20 @@ public class C1ZipTests : IDisposable
         Assert.True(entry.CheckCRC32());
         Assert.Equal(_text, Read(entry));
         Assert.Empty(Read(zip.Entries["leer.txt"]));
+
+        // a stored entry of another zip program (zip -0 -P geheim), read in pieces into one buffer
+        WriteFile("stored.zip", Convert.FromBase64String(
+            "UEsDBAoACQAAANqDjl3ZgQBXeQAAAG0AAAAFAAAAcy50eHQdWt4mO+hKcxpMjW60OK+hMGkU6tXHab6mAT1MrNCEgH/pA3CsBCzeyl7pDkKNrWEHWGYbQVa/" +
+            "D6ANZVgcacWshsJb5PfI9T3muNxUAONaWcRsOMdWc9M6kqW/7QGNhx3KcCFL7uxGSTRINbvIUFidGkyd3B8Elu31UEsHCNmBAFd5AAAAbQAAAFBLAQIeAwoACQAA" +
+            "ANqDjl3ZgQBXeQAAAG0AAAAFAAAAAAAAAAAAAACkgQAAAABzLnR4dFBLBQYAAAAAAQABADMAAACsAAAAAAA="));
+        zip = new C1ZipFile(P("stored.zip"));
+        zip.Password = "geheim";
+        byte[] data = new byte[zip.Entries["s.txt"].SizeUncompressed];
+        int read = 0, n;
+        using (Stream s = zip.Entries["s.txt"].OpenReader())
+            while ((n = s.Read(data, read, Math.Min(10, data.Length - read))) > 0)
+                read += n;
+        Assert.Equal(string.Join("\n", Enumerable.Range(0, 40)), Encoding.ASCII.GetString(data));
     }
 
     [Fact]

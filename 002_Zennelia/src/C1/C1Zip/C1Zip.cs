@@ -886,7 +886,7 @@ namespace C1.C1Zip
         public override int Read(byte[] buffer, int offset, int count)
         {
             count = this._underlyingStream.Read(buffer, offset, count);
-            this.Decrypt(buffer, count);
+            this.Decrypt(buffer, offset, count);
             return count;
         }
 
@@ -947,11 +947,11 @@ namespace C1.C1Zip
             return this.ReadCryptHeader();
         }
 
-        internal void Decrypt(byte[] buff, int count)
+        internal void Decrypt(byte[] buff, int offset, int count)
         {
             for (int i = 0; i < count; i++)
             {
-                buff[i] = this.DecryptByte(buff[i]);
+                buff[offset + i] = this.DecryptByte(buff[offset + i]);
             }
         }
 
