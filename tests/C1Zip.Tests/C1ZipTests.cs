@@ -192,6 +192,14 @@ public class C1ZipTests : IDisposable
         Assert.Equal("Eintrag", zip.Entries["b"].Comment);
         Assert.Equal("", zip.Entries["a"].Comment);
         Assert.Equal(_text, Read(zip.Entries["b"]));
+
+        string longComment = new string('k', 40000);  // comment lengths are unsigned 16-bit
+        zip.Comment = longComment;
+        zip.Entries["a"].Comment = longComment;
+        zip = new C1ZipFile(P("c.zip"));
+        Assert.Equal(longComment, zip.Comment);
+        Assert.Equal(longComment, zip.Entries["a"].Comment);
+        Assert.Equal(_text, Read(zip.Entries["a"]));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ namespace C1.C1Zip
             this._sizeUncompressed = reader.ReadUInt32();
             short num = reader.ReadInt16();
             short num2 = reader.ReadInt16();
-            short num3 = reader.ReadInt16();
+            ushort num3 = reader.ReadUInt16();
             reader.ReadInt16();
             this._internalAttributes = reader.ReadInt16();
             this._fileAttributes = reader.ReadInt32();

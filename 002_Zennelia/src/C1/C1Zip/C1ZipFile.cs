@@ -905,7 +905,7 @@ namespace C1.C1Zip
             _cdirSizeBytes = br.ReadUInt32();
             _cdirOffsetBytes = br.ReadUInt32();
             _comment = string.Empty;
-            short commentSize = br.ReadInt16();
+            ushort commentSize = br.ReadUInt16();
             if (commentSize > 0)
             {
                 // get the comments (always read them, they're small)
