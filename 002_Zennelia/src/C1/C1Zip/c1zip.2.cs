@@ -176,10 +176,10 @@ namespace C1.C1Zip
             _closed = true;
             // The base class is closed first so that all compressed bytes are in the buffer before
             // they are copied into the archive.
-            base.Close();
-
             try
             {
+                base.Close();
+
                 // A cancelled stream adds nothing to the archive, but its buffer is still closed
                 // and any temp file deleted.
                 if (!_cancelled)
