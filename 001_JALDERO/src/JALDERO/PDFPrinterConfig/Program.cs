@@ -36,9 +36,9 @@ namespace JALDERO.PDFPrinterConfig
             {
                 // Reinit
                 set.DeleteZenneliaPdfPrinter();
-                // The utility is started without waiting for it, so these pauses give it time
-                // before the next step. The delete result is not checked, so a missing printer
-                // does not stop re-creation.
+                // The utility is awaited; these pauses give the printer system time before the
+                // next step. The delete result is not checked, so a missing printer does not stop
+                // re-creation.
                 System.Threading.Thread.Sleep(2000);
                 set.AddZenneliaPdfPrinter();
                 System.Threading.Thread.Sleep(2000);
@@ -67,7 +67,7 @@ namespace JALDERO.PDFPrinterConfig
                     result = set.AddZenneliaPdfPrinter();
                     System.Threading.Thread.Sleep(1000);
                     // Settings are written only if the recheck finds the printer. Otherwise the
-                    // exit code is the result of starting the add.
+                    // exit code is the result of the add.
                     State toDos = set.CheckExist();
                     if (toDos == State.OK)
                     {

@@ -259,11 +259,10 @@ namespace JALDERO.PDFPrinterConfig
 
             try
             {
-                // Process.Start returns once the utility starts and does not wait for it. OK
-                // therefore means only that it was launched, not that the printer was added or
-                // deleted.
+                // The utility is awaited: OK only when it added or deleted the printer (exit code 0).
                 var p = Process.Start(edpuPath, param);
-                result = State.OK;
+                p.WaitForExit();
+                result = p.ExitCode == 0 ? State.OK : State.ActionFailed;
             }
             catch (Exception ex)
             {
