@@ -1048,11 +1048,11 @@ namespace ElriDex
                 var deletedUserIds = new List<string>();
                 // HKEY_USERS lists only the loaded hives. Their SIDs are recorded so the unloaded
                 // pass skips users who have already been cleaned.
-                var users = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry32);
+                using var users = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry32);
                 foreach (string userName in users.GetSubKeyNames())
                 {
                     //RegKeys under HKU:
-                    var adminKey = users.OpenSubKey(userName + @"\Software\Valsatec + Beldevan GmbH\Management", true);
+                    using var adminKey = users.OpenSubKey(userName + @"\Software\Valsatec + Beldevan GmbH\Management", true);
                     if (adminKey != null)
                     {
                         foreach (string key in keys)
@@ -1074,12 +1074,13 @@ namespace ElriDex
         {
             //Load all users
             var query = new ObjectQuery("SELECT * FROM Win32_UserAccount");
-            var searcher = new ManagementObjectSearcher("root\\CIMV2", query.QueryString);
+            using var searcher = new ManagementObjectSearcher("root\\CIMV2", query.QueryString);
 
             //SID, Username
             var users = new Dictionary<string, string>();
 
-            foreach (ManagementBaseObject envVar in searcher.Get())
+            using var accounts = searcher.Get();
+            foreach (ManagementBaseObject envVar in accounts)
             {
                 string userID = envVar["SID"].ToString();
                 string userName = envVar.GetPropertyValue("Name").ToString();
