@@ -131,8 +131,8 @@ namespace Zennelia.Webservice.Controller.Clients
             return false;
         }
 
-        private readonly int[] _availablePortsHttp = { 8080, 443 };
-        private readonly int[] _availablePortsHttps = { 80, 8443 };
+        private readonly int[] _availablePortsHttp = { 8080, 80 };
+        private readonly int[] _availablePortsHttps = { 443, 8443 };
         private readonly string _ip = "service-host.example";
 
         internal Common(int customerNumber)
