@@ -241,6 +241,45 @@ namespace Webservice.Tests
         }
 
         [Fact]
+        public void DownloadProxy_WithoutUserName_CarriesTheRequests()
+        {
+            // a proxy that notes each request line and answers 502; it is not asked for loopback addresses
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (true)
+                {
+                    using (var connection = proxy.AcceptTcpClient())
+                    using (var stream = connection.GetStream())
+                    {
+                        requests.Enqueue(new StreamReader(stream).ReadLine());
+                        var answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }
+            });
+            const string settings = @"SOFTWARE\Valsatec + Beldevan GmbH\Globals\Settings";
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(settings))
+                key.SetValue("DownloadProxy", "127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+            Registry.SetSettings("FavConnectionWebService", "http://webservice.example/ZenneliaWebservice.svc");
+            var defaultProxy = WebRequest.DefaultWebProxy;
+            try
+            {
+                Client2Service.GetClient(ClientServiceType.ClientMessage);
+                Assert.Contains(requests, r => r.Contains("http://webservice.example/ZenneliaWebservice.svc/common"));
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(settings))
+                    key.DeleteValue("DownloadProxy");
+                WebRequest.DefaultWebProxy = defaultProxy;
+                proxy.Stop();
+            }
+        }
+
+        [Fact]
         public void ServiceUnreachable_NoClient_NoMessages_SendFails()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

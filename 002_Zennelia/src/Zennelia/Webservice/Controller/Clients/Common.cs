@@ -213,7 +213,7 @@ namespace Zennelia.Webservice.Controller.Clients
                 client = this;
             }
 
-            if (_usingProxyCreds)
+            if (_usingProxy)
             {
                 var webProxy = new WebProxy(_proxyAddress, _proxyPort);
                 if (_usingProxyCreds)
@@ -239,7 +239,7 @@ namespace Zennelia.Webservice.Controller.Clients
             var endpointAdress = new EndpointAddress(endpointAddress + EndpointSuffix);
             _client = new ServiceReference.CommonClient(GetBinding(endpointAddress), endpointAdress);
 
-            if (_usingProxyCreds)
+            if (_usingProxy)
             {
                 var webProxy = new WebProxy(_proxyAddress, _proxyPort);
                 if (_usingProxyCreds)
