@@ -237,6 +237,7 @@ namespace Zennelia.Webservice.Controller.Clients
             var available = false;
             
             var endpointAdress = new EndpointAddress(endpointAddress + EndpointSuffix);
+            _client?.Abort();
             _client = new ServiceReference.CommonClient(GetBinding(endpointAddress), endpointAdress);
 
             if (_usingProxy)
