@@ -15,8 +15,8 @@ namespace Zennelia.Webservice.Client
         /// <returns>The messages, or null if the webservice is not reachable</returns>
         public List<ClientMessageData> GetClientMessages(int customerNumber, bool english)
         {
-            var client = Client2Service.GetClient(ClientServiceType.ClientMessage) as ClientMessage;
-            return client?.GetClientMessages(customerNumber, english);
+            using (var client = Client2Service.GetClient(ClientServiceType.ClientMessage) as ClientMessage)
+                return client?.GetClientMessages(customerNumber, english);
         }
     }
 }

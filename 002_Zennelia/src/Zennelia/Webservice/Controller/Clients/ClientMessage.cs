@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using Zennelia.Common;
@@ -10,7 +11,7 @@ namespace Zennelia.Webservice.Controller.Clients
     /// client to handle client message related stuff
     /// </summary>
     /// <seealso cref="Zennelia.Webservice.Controller.Clients.IClient" />
-    public class ClientMessage : IClient
+    public class ClientMessage : IClient, IDisposable
     {
         #region constants
 
@@ -102,6 +103,28 @@ namespace Zennelia.Webservice.Controller.Clients
         public int GetCustomerNumber()
         {
             return _customerNumber;
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed)
+            {
+                if (disposing)
+                    _client.Close();
+
+                _disposed = true;
+            }
+        }
+
+        private bool _disposed = false;
+
+        /// <summary>
+        /// Closes any opened webservice connections
+        /// </summary>
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         #endregion public methods
