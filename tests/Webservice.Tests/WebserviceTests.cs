@@ -135,7 +135,7 @@ namespace Webservice.Tests
 
             contact.ContactId = id.Value;
             contact.LastName = "Mustermann";
-            client.EditContactData(client.GetCustomerNumber(), contact);
+            Assert.True(client.EditContactData(client.GetCustomerNumber(), contact));
 
             Assert.Equal("Mustermann", client.GetContacts().Single(c => c.ContactId == id).LastName);
             var edit = client.GetEditContactData(id.Value);
@@ -145,6 +145,9 @@ namespace Webservice.Tests
             var unknown = client.GetEditContactData(99999);
             Assert.Equal(false, unknown.Value);
             Assert.Null(unknown.Key.LastName);
+
+            // the service refuses to edit a contact that does not exist
+            Assert.False(client.EditContactData(client.GetCustomerNumber(), new ContactData { ContactId = 99999, LastName = "Niemand" }));
         }
 
         [Fact]

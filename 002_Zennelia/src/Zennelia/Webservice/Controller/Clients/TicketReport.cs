@@ -346,9 +346,9 @@ namespace Zennelia.Webservice.Controller.Clients
             return number;
         }
         /// <summary>
-        /// Faults are logged and swallowed, so the caller cannot tell whether the edit took place.
+        /// Faults are logged and give false, so the caller can tell whether the edit took place.
         /// </summary>
-        public void EditContactData(int contactNumber, ContactData contactData) {
+        public bool EditContactData(int contactNumber, ContactData contactData) {
             try {
                 var contactDataNameSpace = new ServiceReference.ContactData {
                     ContactId = contactData.ContactId,
@@ -369,7 +369,10 @@ namespace Zennelia.Webservice.Controller.Clients
             catch (FaultException fex)
             {
                 WebserviceLogger.Log(LogType.Error, fex.ToString());
+                return false;
             }
+
+            return true;
         }
 
         /// <summary>
