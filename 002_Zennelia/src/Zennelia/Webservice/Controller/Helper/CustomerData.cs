@@ -257,7 +257,7 @@ namespace Zennelia.Webservice.Controller.Helper
             {
                 OperatingSystem = GetOperatingSystem(),
                 Is64Bit = Is64BitOperationSystem(),
-                VideoCard = GetVideoCards().Replace("; ", System.Environment.NewLine),
+                VideoCard = GetVideoCards().Replace("|", System.Environment.NewLine),
                 Antivirus = GetAntivirus(),
                 Printer = GetPrinter(),
                 BasePath = Zennelia.Environment.BasePath,
