@@ -173,10 +173,11 @@ namespace Zennelia.Webservice.Controller.Clients
             if (additionalCustomerInfo != null)
             {
                 var myci = new ComputerInfo();
-                var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
+                using var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
+                using var processors = bigySearch.Get();
                 // Only the first processor WMI reports is listed. The CPU line is left out when
                 // the query returns none.
-                var firstPU = bigySearch.Get().Cast<ManagementObject>().FirstOrDefault();
+                using var firstPU = processors.Cast<ManagementObject>().FirstOrDefault();
 
                 result =
                     $"{result}Releaseversion: {additionalCustomerInfo.ReleaseVersion}{System.Environment.NewLine}" +
@@ -243,8 +244,9 @@ namespace Zennelia.Webservice.Controller.Clients
             aci.DbAdministration = CustomerData.GetDataAdministration();
 
             var myci = new ComputerInfo();
-            var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
-            var firstPU = bigySearch.Get().Cast<ManagementObject>().FirstOrDefault();
+            using var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
+            using var processors = bigySearch.Get();
+            using var firstPU = processors.Cast<ManagementObject>().FirstOrDefault();
 
             actiontext +=
                 $"{actiontext}Releaseversion: {aci.ReleaseVersion}{System.Environment.NewLine}" +

@@ -298,8 +298,8 @@ namespace Zennelia.Webservice.Controller.Helper
 
             try
             {
-                var searcher = new ManagementObjectSearcher(wmipathstr, "SELECT * FROM AntivirusProduct");
-                var instances = searcher.Get();
+                using var searcher = new ManagementObjectSearcher(wmipathstr, "SELECT * FROM AntivirusProduct");
+                using var instances = searcher.Get();
                 // From here on, a successful query with no products returns an empty string rather
                 // than "Nicht gefunden". Several products are joined with ", ", for example "A,
                 // B".
@@ -326,7 +326,9 @@ namespace Zennelia.Webservice.Controller.Helper
         {
             try
             {
-                foreach (var item in new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get())
+                using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using var instances = searcher.Get();
+                foreach (var item in instances)
                 {
                     if (item != null)
                     {
@@ -392,12 +394,13 @@ namespace Zennelia.Webservice.Controller.Helper
             var result = new List<string>();
             try
             {
-                var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+                using var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+                using var instances = searcher.Get();
                 var name = "";
                 var version = "";
                 // Each card adds "Description (DriverVersion)". If an exception occurs partway,
                 // the cards collected so far are still returned.
-                foreach (var item in searcher.Get())
+                foreach (var item in instances)
                 {
                     if (item != null)
                     {

@@ -21,7 +21,7 @@ namespace Zennelia.Webservice.Controller.Helper
             // The key is checked first and then opened again for reading.
             if (SubKeyExist(HovaSubKey, RegistryLocation.CurrentUser))
             {
-                var openSubKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(HovaSubKey);
+                using var openSubKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(HovaSubKey);
 
                 if (openSubKey != null)
                 {
@@ -49,7 +49,7 @@ namespace Zennelia.Webservice.Controller.Helper
 
             if (SubKeyExist(MotherBoardInfoSubKey, RegistryLocation.LocalMachine))
             {
-                var openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MotherBoardInfoSubKey);
+                using var openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(MotherBoardInfoSubKey);
 
                 if (openSubKey != null)
                 {
@@ -64,7 +64,7 @@ namespace Zennelia.Webservice.Controller.Helper
 
             if (SubKeyExist(CpuInfoSubKey, RegistryLocation.LocalMachine))
             {
-                var openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(CpuInfoSubKey);
+                using var openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(CpuInfoSubKey);
 
                 if (openSubKey != null)
                 {
@@ -98,7 +98,10 @@ namespace Zennelia.Webservice.Controller.Helper
                 sk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey);
             }
 
-            return sk != null;
+            using (sk)
+            {
+                return sk != null;
+            }
         }
 
         private enum RegistryLocation
