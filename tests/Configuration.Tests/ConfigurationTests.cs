@@ -228,7 +228,7 @@ namespace Configuration.Tests
         }
 
         [Fact]
-        public void ServiceTab_CreateReport_SendsItToTheWebService_WithTheProtocolOfTheDefaultCache()
+        public void ServiceTab_CreateReport_SendsItToTheWebService_WithTheProtocolOfTheDefaultCache_ElseSaysItWasNotSent()
         {
             var reports = Path.Combine(WebServiceData, "Reports");
             var before = Directory.Exists(reports) ? Directory.GetFileSystemEntries(reports).Length : 0;
@@ -244,6 +244,11 @@ namespace Configuration.Tests
                 Answer(IsMessageBox, form => form.DialogResult = DialogResult.Yes);
                 ClickLink(dialog, "Report erstellen und an ZENNELIA senden");
                 Pump(() => Messages(dialog).Contains("Report erfolgreich gesendet"), 60000);
+                // the web service not reached: the messages say that it was not sent
+                SetValue(Registry.CurrentUser, Settings, "FavConnectionWebService", "http://localhost:1/ZenneliaWebservice.svc");
+                Answer(IsMessageBox, form => form.DialogResult = DialogResult.Yes);
+                ClickLink(dialog, "Report erstellen und an ZENNELIA senden");
+                Pump(() => Messages(dialog).Contains("Report konnte nicht gesendet werden"), 60000);
             });
             var stored = Directory.GetFiles(reports);
             Assert.True(stored.Length > before);

@@ -795,14 +795,14 @@ namespace SelroVo.TabViews
                     }
                 }
                 var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
-                client.SendFSOreport(ticketAttachments);
+                args.Result = client.SendFSOreport(ticketAttachments);
             };
             backroundworker.RunWorkerCompleted += (sender, args) =>
             {
                 Invoke(
                     new MethodInvoker(() =>
                     {
-                        AddMessage("Report erfolgreich gesendet");
+                        AddMessage(args.Error == null && (bool)args.Result ? "Report erfolgreich gesendet" : "Report konnte nicht gesendet werden");
                         _loadingWindow.Loading = false;
                         _loadingWindow.Visible = false;
                     }));
