@@ -1065,6 +1065,12 @@ namespace SelroVo.TabViews
         }
         private void SetCategoryVisible(Category category)
         {
+            foreach (var control in _panelControls.Controls.Cast<Control>().ToList())
+            {
+                var font = control.Font;
+                control.Dispose();
+                font.Dispose();
+            }
             _panelControls.Controls.Clear();
             switch (category)
             {
