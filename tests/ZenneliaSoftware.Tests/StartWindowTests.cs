@@ -190,6 +190,8 @@ namespace ZenneliaSoftware.Tests
                 foreach (StartForm.UpdateCheckType type in Enum.GetValues(typeof(StartForm.UpdateCheckType)))
                     form.UpdateCheckCompleted(type);
                 Assert.Equal(new[] { "DC", "InternetCheckStatus" }, buttons.Cast<Control>().Select(c => c.Name).ToArray());
+                // after the one button the notice keeps its gap
+                Assert.StartsWith("  ", buttons["InternetCheckStatus"].Text);
             });
         }
 
@@ -243,6 +245,28 @@ namespace ZenneliaSoftware.Tests
                 ClickLink(rtb, "Jetzt löschen#/deletefrilotemp");
                 Assert.Empty(Directory.GetFileSystemEntries(tmp));
                 Assert.Single(Messages(form));
+            });
+        }
+
+        [Fact]
+        public void InfoTile_MoreThanFourTestInstallations_AddTheHintToRemoveThem()
+        {
+            var install = Path.GetDirectoryName(InstallRelease());
+            foreach (var name in new[] { "R-2024-1-Alpha", "R-2024-2-alpha", "R-2025-1-Prerelease", "R-2025-2-prerelease", "R-2026-1-finalrelease" })
+                File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(install, name)).FullName, "Label.ID"), name);
+
+            RunWindow((string)null, form => Pump(() => Messages(form).Cast<object>().Any(m => Convert.ToInt64(m.GetType().GetProperty("Id").GetValue(m)) == 1340)));
+        }
+
+        [Fact]
+        public void InternetCheckReducedToPatches_TheNoticeSaysSo()
+        {
+            SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 1);
+            RunWindow((string)null, form =>
+            {
+                var buttons = Find<FlowLayoutPanel>(form, "stackpanel").Controls;
+                Pump(() => buttons.ContainsKey("InternetCheckStatus"));
+                Assert.Equal(Resource("RemarkInternetCheckReducedToPatches"), buttons["InternetCheckStatus"].Text.Trim());
             });
         }
 

@@ -256,7 +256,7 @@ namespace SelroVo.Dialogs
                     stackpanel.Controls.Remove(control);
                 }
             }
-            if (Settings.GetInternetCheckStatus() == InternetCheckStatus.InternetCheckOff)
+            if (Settings.GetInternetCheckStatus() != InternetCheckStatus.InternetCheckFull)
             {
                 SetInternetCheckStatus(init);
             }
@@ -749,7 +749,7 @@ namespace SelroVo.Dialogs
                 }
                 // With at least one other control already in the panel, two spaces are prefixed as
                 // a gap before the notice.
-                if (stackpanel.Controls.Count > 1)
+                if (stackpanel.Controls.Count > 0)
                 {
                     label.Text = "  " + label.Text;
                 }
@@ -850,40 +850,40 @@ namespace SelroVo.Dialogs
                 // formatted with one decimal, so 2.37 GB appears as "2.4".
                 if (Directories.GetDirectorySizeInGB(Zennelia.Environment.TmpPath) > .5)
                 {
-                    _messages.Add(new ClientMessageData
+                    Invoke(new Action(() => _messages.Add(new ClientMessageData
                     {
                         Id = DeleteTempDirId,
                         Title = Resources.CleanZenneliaTempDir,
                         Message = Resources.CleanZenneliaTempDirMessage,
                         Link = DeleteZenneliaTemp
-                    });
+                    })));
                 }
                 var cacheDirectorySize = Directories.GetDirectorySizeInGB(Directories.GetZenneliaCachePath());
                 if (cacheDirectorySize > 2)
                 {
-                    _messages.Add(new ClientMessageData
+                    Invoke(new Action(() => _messages.Add(new ClientMessageData
                     {
                         Id = DeleteCacheDirId,
                         Title = Resources.CleanZenneliaCacheDir,
                         Message = string.Format(Resources.CleanZenneliaCacheDirMessage, cacheDirectorySize.ToString("0.0")),
                         Link = DeleteZenneliaCache
-                    });
+                    })));
                 }
                 var whitelist = new List<string> { "alpha", "prerelease", "finalrelease" };
-                // A release counts only when its lower-cased name equals one of the whitelist
-                // entries exactly. More than four matches add the hint linking to the release tab.
+                // A release counts when its lower-cased folder name contains one of the whitelist
+                // entries. More than four matches add the hint linking to the release tab.
                 var installedReleaseList = InstallationsView.GetInstalledReleaseList(false)
-                    .Where(c => whitelist.Contains(c.ToLower())).ToList();
+                    .Where(c => whitelist.Any(r => System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(c)).ToLower().Contains(r))).ToList();
                 installedReleaseList.Sort();
                 if (installedReleaseList.Count > 4)
                 {
-                    _messages.Add(new ClientMessageData
+                    Invoke(new Action(() => _messages.Add(new ClientMessageData
                     {
                         Id = 1340,
                         Title = Resources.OldInstallationsFound,
                         Message = Resources.OldInstallationsFoundMessage,
                         Link = DeleteZenneliaReleases
-                    });
+                    })));
                 }
             }).ContinueWith(c => Invoke(new Action(() => _pageIndicator.Init(_messages.Count))));
         }
