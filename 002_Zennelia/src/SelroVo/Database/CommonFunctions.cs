@@ -122,7 +122,7 @@ namespace SelroVo.Database
 			// Problem beim ersten Benutzen, da der Datensatz noch nicht da ist
 
 			var dbProvider = cn.UseAlias ? db.AliasName : GetDataBaseFileForDb(cn, db);
-			if (!CheckDatabaseFileExist(cn, dbProvider, db))
+			if (!cn.UseAlias && !CheckDatabaseFileExist(cn, dbProvider, db))
 			{
 				return;
 			}
@@ -418,28 +418,30 @@ namespace SelroVo.Database
 					cn.User, cn.Password, cn.UseAlias, cn.Port);
 				try
 				{
-					// A failed upgrade is only logged as a warning; the connection is switched
-					// anyway.
+					// A failed upgrade is only logged as a warning; the connection stays as it
+					// is.
 					provider.Upgrade();
 				}
 				catch (Exception ex)
 				{
 					Default.Warning(ex.Message);
+					return;
 				}
 
 				// Changing connection to new CE4 database
 				cn.Provider = cn.Provider + "4";
 				cn.PublicName = "SQLCE 4.0 (3.5 upgraded)";
+				cn.DbFileExtension = cn.DbFileExtension.Replace(".CE", ".4.CE");
 				XmlFunctions.SaveConnectionsAndDatabasesToXml(cnList, dbList);
 
 				// Upgarde other databases
-				var dbOtherList = dbList.Where(c => !c.IsZenneliaProjectDb()).ToList();
+				var dbOtherList = dbList.Where(c => !c.IsZenneliaProjectDb() && c.ConnectionGuid == cn.Guid).ToList();
 				foreach (var db in dbOtherList)
 				{
-					// Paths come from the unchanged connection settings, so file names still end
-					// in ".CE" and map to the same ".4.CE" names.
-					var dbFile = GetDataBaseFileForDb(cn, db);
-					newFile = dbFile.Replace(".CE", ".4.CE");
+					// Only the databases on the switched connection; it now names the ".4.CE"
+					// files, the old ".CE" file is copied to that name.
+					newFile = GetDataBaseFileForDb(cn, db);
+					var dbFile = newFile.Replace(".4.CE", ".CE");
 					File.Copy(dbFile, newFile, true);
 					provider = FldbProviderFactory.Create(newFile, cn.ServerName, "SQLCE4",
 						cn.User, cn.Password, cn.UseAlias, cn.Port);
