@@ -223,8 +223,8 @@ namespace SelroVo.IO
     #endregion
 
     /// <summary>
-    /// Subfolders are copied before files. A failed subfolder copy does not stop the outer copy,
-    /// but a file copy exception returns false after a message box.
+    /// Subfolders are copied before files. A failed subfolder or file copy returns false, a file
+    /// copy exception after a message box.
     /// </summary>
     public static bool CopyDirectory(string source, string dest)
     {
@@ -238,7 +238,8 @@ namespace SelroVo.IO
         // Takes the last path segment after a backslash, so source paths are expected to use
         // backslashes.
         var dest2 = System.IO.Path.Combine(dest, directory.Substring(directory.LastIndexOf(@"\", StringComparison.InvariantCulture) + 1));
-        CopyDirectory(directory, dest2);
+        if (!CopyDirectory(directory, dest2))
+          return false;
       }
 
       // Dateien in das Ziel kopieren
@@ -249,8 +250,9 @@ namespace SelroVo.IO
           var source1 = file1;
           var dest1 = System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file1));
           // Files.CopyFile overwrites existing targets and reports failure through its return
-          // value, which is ignored here, so an unsuccessful copy still counts as copied.
-          Files.CopyFile(source1, dest1);
+          // value.
+          if (!Files.CopyFile(source1, dest1))
+            return false;
         }
         catch (Exception ex)
         {

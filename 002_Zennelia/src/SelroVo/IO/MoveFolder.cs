@@ -176,7 +176,8 @@ namespace SelroVo.IO
           if (sourceRoot != destRoot)
           {
             Progress?.Invoke(this, new MoveFolderProgressEventArgs(Resources.FolderIsMoving));
-            Directories.CopyDirectory(source, dest);
+            if (!Directories.CopyDirectory(source, dest))
+              throw new IOException(string.Format(Resources.FolderMoveError2, dest));
 
             // Versuch zu löschen
             Directories.DeleteDirectory(source);
@@ -209,7 +210,7 @@ namespace SelroVo.IO
           // Das Warten anpassen, da wir scheinbar doch länger brauchen
           if (retry > maxTries)
           {
-            var msg = new StringBuilder(string.Format("Das Verzeichnis {0} konnte nicht", source));
+            var msg = new StringBuilder(string.Format("Das Verzeichnis {0} konnte nicht ", source));
             msg.AppendLine(string.Format("in der Verzeichnis {0} verschoben werden", dest));
             msg.AppendLine(innerEx.Message);
             if (MessageBox.Show(msg.ToString(), Resources.Acknowledge, MessageBoxButtons.RetryCancel) == DialogResult.Retry)
