@@ -70,6 +70,10 @@ namespace SelroVo.IO
       catch
       {
       }
+      finally
+      {
+        proc.Dispose();
+      }
 
       MessageBox.Show(string.Format(Resources.DeleteFileFailed1, filename) + Environment.NewLine + Resources.DeleteFileFailed2 + Environment.NewLine + Resources.DeleteFileFailed3);
       var folder = Path.GetDirectoryName(filename);
@@ -82,6 +86,7 @@ namespace SelroVo.IO
         }
       };
       proc.Start();
+      proc.Dispose();
       MessageBox.Show(Resources.WaitingForFileDelete);
       return !System.IO.File.Exists(filename);
     }
