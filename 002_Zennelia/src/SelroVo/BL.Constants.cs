@@ -560,13 +560,12 @@ namespace SelroVo
 			{
 				xmlDocument.Load(connectionlistPath);
 			}
-			catch
+			catch (Exception ex)
 			{
-				// nop
+				System.Windows.Forms.MessageBox.Show(Properties.Resources.ErrorsDuringUpdateOfServerConfiguration + Environment.NewLine + ex.Message);
+				return;
 			}
 			string dbPathXPath = "//ConnectionsAndDatabases/connection/path2DB";
-			// If the file failed to load, the document is empty and the query finds no nodes, so
-			// nothing is changed or saved.
 			System.Xml.XmlNodeList dbPathNodes = xmlDocument.SelectNodes(dbPathXPath);
 			if (dbPathNodes == null)
 			{
