@@ -295,9 +295,12 @@ namespace SelroVo.Registry
 
             foreach (var subKey in rkey.GetSubKeyNames())
             {
-                if (rkey.OpenSubKey(subKey + "\\" + zenneliaKey, true) != null)
+                using (var key = rkey.OpenSubKey(subKey + "\\" + zenneliaKey, true))
                 {
-                    rkey.DeleteSubKeyTree(subKey + "\\" + zenneliaKey, false);
+                    if (key != null)
+                    {
+                        rkey.DeleteSubKeyTree(subKey + "\\" + zenneliaKey, false);
+                    }
                 }
             }
         }
