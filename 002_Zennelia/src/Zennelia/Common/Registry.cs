@@ -440,7 +440,7 @@ namespace Zennelia.Common
         private static object GetLmValue(string regKey, string regValue, object preset)
         {
             // A missing key returns the preset instead of throwing.
-            using RegistryKey key = GetLmSubKey(regKey, false);
+            RegistryKey key = GetLmSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue, preset);
             else
@@ -448,7 +448,7 @@ namespace Zennelia.Common
         }
         private static object GetCuValue(string regKey, string regValue, object preset)
         {
-            using RegistryKey key = GetCuSubKey(regKey, false);
+            RegistryKey key = GetCuSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue, preset);
             else
@@ -461,7 +461,7 @@ namespace Zennelia.Common
         /// </summary>
         private static object GetCuValue(string regKey, string regValue)
         {
-            using RegistryKey key = GetCuSubKey(regKey, false);
+            RegistryKey key = GetCuSubKey(regKey, false);
             if (key != null)
                 return key.GetValue(regValue);
             else
@@ -472,14 +472,14 @@ namespace Zennelia.Common
         {
             // Creates the CurrentUser key path on the first write, so a user with no keys yet can
             // still store values.
-            using RegistryKey baseKey = GetCuSubKey(regKey, true) ?? CreateCuSubKey(regKey);
+            RegistryKey baseKey = GetCuSubKey(regKey, true) ?? CreateCuSubKey(regKey);
             if (baseKey != null)
                 baseKey.SetValue(regValue, value, kind);
         }
 
         private static void DeleteCuValue(string regKey, string regValue)
         {
-            using RegistryKey baseKey = GetCuSubKey(regKey, true);
+            RegistryKey baseKey = GetCuSubKey(regKey, true);
             // A missing key or value is ignored, since throwOnMissingValue is false.
             if (baseKey != null)
                 baseKey.DeleteValue(regValue, false);
@@ -488,7 +488,7 @@ namespace Zennelia.Common
         private static void SetLmValue(string regKey, string regValue, object value, RegistryValueKind kind)
         {
             // The fallback creates the key under CurrentUser, not LocalMachine.
-            using RegistryKey baseKey = GetLmSubKey(regKey, true) ?? CreateCuSubKey(regKey);
+            RegistryKey baseKey = GetLmSubKey(regKey, true) ?? CreateCuSubKey(regKey);
             if (baseKey != null)
                 baseKey.SetValue(regValue, value, kind);
         }
@@ -526,36 +526,30 @@ namespace Zennelia.Common
             RegistryKey proxyKey = baseKey.OpenSubKey(KeySettings);
             if (proxyKey?.GetValue(key) == null)
             {
-                proxyKey?.Dispose();
-                using (baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                {
-                    proxyKey = baseKey.OpenSubKey(KeySettings);
-                }
+                baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+                proxyKey = baseKey.OpenSubKey(KeySettings);
             }
-            using (proxyKey)
+            if (proxyKey?.GetValue(key) != null)
             {
-                if (proxyKey?.GetValue(key) != null)
+                string retVal = proxyKey.GetValue(key).ToString();
+                // Only the password is decrypted, and only when DownloadProxyPWCoded reads "1".
+                if (key == DownloadProxyPassword)
                 {
-                    string retVal = proxyKey.GetValue(key).ToString();
-                    // Only the password is decrypted, and only when DownloadProxyPWCoded reads "1".
-                    if (key == DownloadProxyPassword)
+                    if (IsDownloadProxyPwCoded())
                     {
-                        if (IsDownloadProxyPwCoded())
+                        // If decryption fails, the stored text is returned unchanged.
+                        try
                         {
-                            // If decryption fails, the stored text is returned unchanged.
-                            try
-                            {
-                                Encrypter encrypter = new Encrypter();
-                                return encrypter.Decrypt(retVal);
-                            }
-                            catch (Exception)
-                            {
+                            Encrypter encrypter = new Encrypter();
+                            return encrypter.Decrypt(retVal);
+                        }
+                        catch (Exception)
+                        {
                             
-                            }
                         }
                     }
-                    return retVal;
                 }
+                return retVal;
             }
 
             return "";
@@ -580,7 +574,7 @@ namespace Zennelia.Common
             // we always want to check for the 32bit registry, as we are a 32 bit app host
             // and old values might have been written in the 32bit space
             using RegistryKey oldKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            using RegistryKey classKey = oldKey.OpenSubKey(registryPath32Bit);
+            RegistryKey classKey = oldKey.OpenSubKey(registryPath32Bit);
             if (classKey != null)
             {
                 // The default applies when the Name value is missing; a found value of any type is
