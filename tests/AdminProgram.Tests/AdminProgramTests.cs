@@ -106,6 +106,10 @@ namespace AdminProgram.Tests
                 Assert.Equal("patched 1", File.ReadAllText(Path.Combine(m.ReleaseFolder, "Zennelia.txt")));
                 Assert.Equal(Release + " [P01]", m.GetLm(NemGroup, "ZenneliaReleaseWithPatch"));
 
+                // a listed patch that is missing fails the installation
+                File.AppendAllText(Path.Combine(m.Download, Release, "Patchlist2_z.txt"), Release + "/Patch02.zip\n");
+                Assert.Equal(1, m.Run("-release", Release, "-patch", "-autoexec"));
+
                 // patches go only into the active release
                 Assert.Equal(1, m.Run("-release", "R-2023-1", "-patch", "-autoexec"));
             }

@@ -249,7 +249,7 @@ namespace ElriDex.Tests
         }
 
         [Fact]
-        public void Patches_ChangedUnpackedPatchFailsTheIntegrityCheckAndIsNotInstalled()
+        public void Patches_ChangedUnpackedPatchFailsTheIntegrityCheck_TheRetryInstallsItAfresh()
         {
             using (var inst = new Installation())
             {
@@ -264,10 +264,11 @@ namespace ElriDex.Tests
                 inst.WriteIni();
 
                 Assert.Equal(0, inst.Run());
-                Assert.Equal("v1", File.ReadAllText(Path.Combine(inst.ReleaseFolder, "FCC.exe")));
                 Assert.Contains("Integrity check for patch Patch01.z failed.", inst.CodeProtocol);
-                Assert.False(Directory.Exists(unpacked));
-                Assert.Equal("R-2024-2", inst.GetRegistry("LocalMachine", @"Software\Dormebex Engineering Group\Zennelia", "ZenneliaReleaseWithPatch"));
+                // the failed installation is tried again with the patch unpacked anew
+                Assert.Equal("v2", File.ReadAllText(Path.Combine(unpacked, "FCC.exe")));
+                Assert.Equal("v2", File.ReadAllText(Path.Combine(inst.ReleaseFolder, "FCC.exe")));
+                Assert.Equal("R-2024-2 [P01]", inst.GetRegistry("LocalMachine", @"Software\Dormebex Engineering Group\Zennelia", "ZenneliaReleaseWithPatch"));
             }
         }
 

@@ -122,7 +122,10 @@ namespace SelroVo.Installation
                 Logging.Default.Info("PreparePatches");
                 var availablePatches = PreparePatches(releaseName, patchFolder, fromLocalDir);
                 if (availablePatches == null)
-                    return ExecutePatchCheckAndInstallationCompleted(PatchCheckResult.Okay, Resources.NoPatchesAvailable);
+                {
+                    Functions.SetPatchResultToRegistry("PatchesResult", ((int)PatchCheckResult.PatchesInCompleteFilesMissing) * (-1));
+                    return ExecutePatchCheckAndInstallationCompleted(PatchCheckResult.PatchesInCompleteFilesMissing, Resources.PatchCheckNotDone);
+                }
 
                 var patchListInstallationName = Path.Combine(releaseFolder, PatchListInstallationName);
                 Logging.Default.Info("GetAvailablePatchFiles");
@@ -242,7 +245,8 @@ namespace SelroVo.Installation
                 var availablePatches = PreparePatches(releaseName, patchFolder,LocalServer.IsEnabled());
                 if (availablePatches == null)
                 {
-                    ExecutePatchCheckAndInstallationCompleted(PatchCheckResult.Okay, Resources.NoPatchesAvailable);
+                    Functions.SetPatchResultToRegistry("PatchesResult", ((int)PatchCheckResult.PatchesInCompleteFilesMissing) * (-1));
+                    ExecutePatchCheckAndInstallationCompleted(PatchCheckResult.PatchesInCompleteFilesMissing, Resources.PatchCheckNotDone);
                     return;
                 }
 
