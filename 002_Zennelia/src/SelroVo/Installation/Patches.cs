@@ -80,7 +80,12 @@ namespace SelroVo.Installation
         public static PatchCheckResult ExecuteInstallation(string releaseName, bool fromLocalDir)
         {
             if (MyGlobals.PatchCheckRunning)
-                return ExecutePatchCheckAndInstallationCompleted(PatchCheckResult.PatchCheckNotDone, Resources.PatchInstallationRunning);
+            {
+                // The running check or installation resets the flag when it ends, not this call
+                Logging.Default.Warning(Resources.PatchInstallationRunning);
+                OnPatchCompleted?.Invoke(null, new PatchCompletedEventArgs(PatchCheckResult.PatchCheckNotDone, Resources.PatchInstallationRunning));
+                return PatchCheckResult.PatchCheckNotDone;
+            }
             MyGlobals.PatchCheckRunning = true;
             Logging.Default.Info("ExecuteInstallation");
             if (releaseName == null)
