@@ -644,11 +644,15 @@ namespace SelroVo.Installation
                 var patchedFile = uninstalledFile + "_" + patch.PatchFolder;
                 try
                 {
-                    if (File.Exists(uninstalledFile))
-                        MoveFileTillWriteable(uninstalledFile, checkFile);
+                    var movedAside = File.Exists(uninstalledFile) && MoveFileTillWriteable(uninstalledFile, checkFile);
                     
                     if (!MoveFileTillWriteable(patchedFile, uninstalledFile))
+                    {
+                        // The original goes back into place
+                        if (movedAside)
+                            MoveFileTillWriteable(checkFile, uninstalledFile);
                         return false;
+                    }
 
                     if (File.Exists(checkFile))
                     {
