@@ -116,6 +116,25 @@ namespace AdminProgram.Tests
         }
 
         [Fact]
+        public void Patch_OlderUnpackedPatchInTheCacheWithoutItsCheckHash_IsReplacedByTheDownloadedOne()
+        {
+            using (var m = new Machine())
+            {
+                m.PrepareDownload();
+                var patch = Path.Combine(m.Download, Release, "Patch01.zip");
+                File.WriteAllText(patch + ".hash", SelroVo.Helper.HashCheck.GetMd5FromFile(patch));
+                // an older Patch01 unpacked in the cache, without the check hash that a preparation here leaves
+                Machine.Zip(Path.Combine(m.Cache, Release, "Patch01.zip"), ("Zennelia.txt", "patched 0"));
+                Directory.CreateDirectory(Path.Combine(m.Cache, Release, "Patch01"));
+                File.WriteAllText(Path.Combine(m.Cache, Release, "Patch01", "Zennelia.txt"), "patched 0");
+                m.SetLm(Machine.Directories, "current", m.PrepareReleaseFolder(Release, "a.dll"));
+
+                Assert.Equal(0, m.Run("-release", Release, "-patch", "-autoexec"));
+                Assert.Equal("patched 1", File.ReadAllText(Path.Combine(m.ReleaseFolder, "Zennelia.txt")));
+            }
+        }
+
+        [Fact]
         public void FailingStep_IsReported_PreviousProgressContinues()
         {
             using (var m = new Machine())

@@ -19,7 +19,7 @@ namespace SelroVo.Helper
 
             if (!File.Exists(localHash))
             {
-                DownloadFunctions.FileDownload(hashWebAddress, localHash, true, false, null, null);
+                File.WriteAllText(localHash, GetMd5FromFile(filenameForCheck));
             }
 
             var downloadHash = filenameForCheck + HashExtension;
