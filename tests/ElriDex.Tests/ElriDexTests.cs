@@ -32,6 +32,7 @@ namespace ElriDex.Tests
                 Assert.True(File.Exists(Path.Combine(release, "Help", "ENG", "index.htm")));
                 Assert.Equal("v2", File.ReadAllText(Path.Combine(release, "FCC.exe")));
                 Assert.Contains("Patch01", File.ReadAllText(Path.Combine(release, "_installedPatchFiles.txt")));
+                Assert.DoesNotContain("_info.txt", File.ReadAllText(Path.Combine(release, "_installedPatchFiles.txt")));
                 Assert.True(File.Exists(Path.Combine(release, "_patchLevel_01.txt")));
 
                 Assert.Equal(release, inst.GetRegistry("LocalMachine", Vendor + @"\Globals\Directories", "current"));

@@ -57,9 +57,8 @@ namespace SelroVo.Installation
             var list = new List<PatchFile>();
             foreach (var fileFullNm in files)
             {
-                // This test runs on the full path, not the bare file name, so it skips only paths
-                // that begin with an underscore.
-                if (fileFullNm.StartsWith("_")) continue;
+                // Files whose name begins with an underscore (e.g. _info.txt) are skipped.
+                if (Path.GetFileName(fileFullNm).StartsWith("_")) continue;
                 // Strips the destination folder and the following separator to leave a relative
                 // path, e.g. "x86\a.dll" under C:\Dest.
                 var hlpStr = fileFullNm.Replace(_destinationFolder, null).Substring(1);
