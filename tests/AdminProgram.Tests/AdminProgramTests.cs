@@ -63,11 +63,14 @@ namespace AdminProgram.Tests
             using (var m = new Machine())
             {
                 var folder = m.PrepareReleaseFolder(Release, "a.dll");
+                File.AppendAllText(Path.Combine(folder, "DLLRegister.txt"), "\nmissing.dll");
                 Assert.Equal(0, m.Run("-release", Release, "-register", "-autoexec"));
                 Assert.Equal(folder, m.GetLm(Machine.Directories, "current"));
                 Assert.Equal(folder, m.GetLm(Machine.Directories, "ExePath"));
                 Assert.Equal(Release, m.GetLm(NemGroup, "ZenneliaReleaseWithPatch"));
                 Assert.Contains("regsvr32.exe /s " + Path.Combine(folder, "a.dll"), m.StubCalls);
+                // the file that could not be registered is counted
+                Assert.Equal("1", m.GetLm(Machine.Vendor + @"\Management", "RegisterFailed"));
 
                 var side = m.PrepareReleaseFolder(Release + "-Beta", "b.dll");
                 Assert.Equal(0, m.Run("-release", Release + "-Beta", "-folder", side, "-registersiderelease", "-autoexec"));

@@ -266,17 +266,13 @@ namespace SelroVo.Installation
                 PostRegister(new PostRegisterEventargs(this));
             }
 
-            // With no completion handler the run ends here, so the RegisterFailed value keeps the
-            // 0 written at the start of this method.
-            if (Completed == null) return;
-            Completed?.Invoke();
-
             Functions.SetRegValue(@"Software\Valsatec + Beldevan GmbH\Management",
                 "RegisterFailed",
                 RegistryHive.LocalMachine,
                 notRegisteredCount,
                 true);
 
+            Completed?.Invoke();
         }
 
         private int DoAsmRegistration(bool regOption, List<string> files, bool useGac, int registerCount, int totalFileCount)
