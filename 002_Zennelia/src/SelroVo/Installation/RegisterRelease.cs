@@ -350,7 +350,7 @@ namespace SelroVo.Installation
             if (!File.Exists(assemblyFileName)) return false;
             var regasm = GetRegAsmUtility();
             if (string.IsNullOrEmpty(regasm)) return false;
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -414,7 +414,7 @@ namespace SelroVo.Installation
         {
             try
             {
-                var process = new Process();
+                using var process = new Process();
                 if (!File.Exists(filename))
                 {
                     return false;
