@@ -149,6 +149,36 @@ namespace ZenneliaSoftware.Tests
         }
 
         [Fact]
+        public void UpdateCheck_UnreadableDcVersionAndMissingPatch_EndAndThePatchCheckFails()
+        {
+            InstallRelease();
+            SetValue(Registry.LocalMachine, Directories, "ZenneliaCache", Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName);
+            var download = Directory.CreateDirectory(Path.Combine(_work, "download", "R-2025-1")).FullName;
+            File.WriteAllText(Path.Combine(download, "DC-Grundbaustatik.version"), "2025-1");
+            File.WriteAllText(Path.Combine(download, "Patchlist2_z.txt"), "R-2025-1/Patch01.zip\n");
+            SetValue(Registry.CurrentUser, Management, "DownloadLocalEnabled", 1);
+            SetValue(Registry.CurrentUser, Management, "DownloadLocal", Path.GetDirectoryName(download));
+            SetValue(Registry.CurrentUser, Settings, "InternetCheckStatus", 2);
+            const string dc = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\DC-Test";
+            SetValue(Registry.LocalMachine, dc, "DisplayName", "DC-Grundbaustatik");
+            SetValue(Registry.LocalMachine, dc, "DisplayVersion", "1.0");
+            try
+            {
+                // both checks end: DC without an update, the patch check with its failure
+                RunWindow((string)null, form =>
+                {
+                    var management = Registry.CurrentUser.OpenSubKey(Management);
+                    Pump(() => "0".Equals(management.GetValue("DCFoundationStatus")?.ToString())
+                               && ((int)PatchCheckResult.PatchesInCompleteFilesMissing).ToString().Equals(management.GetValue("PatchStatus")?.ToString()));
+                });
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(dc, false);
+            }
+        }
+
+        [Fact]
         public void PatchInstallation_FurtherCallsWhileOneRuns_AreRefused()
         {
             InstallRelease();

@@ -48,16 +48,23 @@ namespace SelroVo.Installation
             Task.Factory.StartNew(() =>
             {
                 var args = new DCCheckCompletedEventArgs();
-                if (IsDcInstalled(true, out Version version))
+                try
                 {
-                    var name = "DC-Grundbaustatik.version";
-                    args.FoundationInstallationStatus = GetDcVersionStatus(name, version);
-                }
+                    if (IsDcInstalled(true, out Version version))
+                    {
+                        var name = "DC-Grundbaustatik.version";
+                        args.FoundationInstallationStatus = GetDcVersionStatus(name, version);
+                    }
 
-                if (IsDcInstalled(false, out version))
+                    if (IsDcInstalled(false, out version))
+                    {
+                        var name = "DC-Bodenmechanik.version";
+                        args.SoilInstallationStatus = GetDcVersionStatus(name, version);
+                    }
+                }
+                catch (Exception ex)
                 {
-                    var name = "DC-Bodenmechanik.version";
-                    args.SoilInstallationStatus = GetDcVersionStatus(name, version);
+                    Logging.Default.Error(ex.ToString());
                 }
 
                 OnDcUpdateCheckCompleted?.Invoke(this, args);
