@@ -295,7 +295,7 @@ namespace SelroVo.Installation
         {
             try
             {
-                var versionCurrent = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                var versionCurrent = AssemblyName.GetAssemblyName(Assembly.GetExecutingAssembly().Location).Version.ToString();
                 if (string.IsNullOrEmpty(versionCurrent))
                     return new FsoCheckResult(InstallationStatus.MsiNotFound);
                 var content = File.ReadAllLines(versionFile);
