@@ -95,7 +95,7 @@ namespace SelroVo.Installation
         public static bool IsDcInstalled(bool foundation, out Version version)
         {
             version = null;
-            var key = Functions.GetRegistryBaseKey(
+            using var key = Functions.GetRegistryBaseKey(
                 @"Software\Microsoft\Windows\CurrentVersion\Uninstall",
                 false, RegistryHive.LocalMachine, RegistryView.Registry32);
 
@@ -103,7 +103,7 @@ namespace SelroVo.Installation
             var keyNames = key.GetSubKeyNames();
             foreach (var keyName in keyNames)
             {
-                var subKey = key.OpenSubKey(keyName);
+                using var subKey = key.OpenSubKey(keyName);
                 if (subKey == null) continue;
                 var displayName = subKey.GetValue("DisplayName");
                 if (displayName == null) continue;
@@ -533,6 +533,7 @@ namespace SelroVo.Installation
             Marshal.StructureToPtr(cds, cdsIntPtr, false);
 
             NativeMethods.SendMessage(hWnd, NativeMethods.WM_COPYDATA, IntPtr.Zero, cdsIntPtr);
+            Marshal.FreeCoTaskMem(cdsIntPtr);
         }
 
         #endregion
