@@ -130,10 +130,10 @@ namespace SelroVo.Helper
                         Client.DownloadProgressChanged += (sender, args) => { dialog.SetProgress(args.ProgressPercentage, 100, null); };
                         Client.DownloadFileCompleted += (sender, args) =>
                         {
-                            if (!File.Exists(tvPath))
+                            if (args.Error != null || !File.Exists(tvPath))
                             {
                                 dialog.SetInfoLabel(@"Teamviewer konnte nicht installiert werden.");
-                                dialog.ShowDialogSeconds(3);
+                                dialog.SetClosedDelayed();
                             }
                             else
                             {
@@ -148,8 +148,11 @@ namespace SelroVo.Helper
                             Client.DownloadFileAsync(new Uri(teamViewerDownloadPath), tvPath);
                             dialog.ShowDialog();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Logging.Default.Error(ex);
+                            dialog.SetInfoLabel(@"Teamviewer konnte nicht installiert werden.");
+                            dialog.ShowDialogSeconds(3);
                         }
                     }
                 }
@@ -352,8 +355,8 @@ namespace SelroVo.Helper
 
             try
             {
-                var uninstallKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32)
-                    .OpenSubKey(@"Installer\Products\");
+                using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
+                using var uninstallKey = baseKey.OpenSubKey(@"Installer\Products\");
 
                 if (uninstallKey == null)
                 {
@@ -362,7 +365,7 @@ namespace SelroVo.Helper
 
                 foreach (var subKeyValue in uninstallKey.GetSubKeyNames())
                 {
-                    var sk1 = uninstallKey.OpenSubKey(subKeyValue);
+                    using var sk1 = uninstallKey.OpenSubKey(subKeyValue);
                     if (sk1 == null) continue;
                     {
                         var subKeyValueNames = sk1.GetValueNames();
