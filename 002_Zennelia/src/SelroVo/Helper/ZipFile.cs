@@ -153,6 +153,7 @@ namespace SelroVo.Helper
 				else
 				{
 					// Asynchroner unpack
+					string unpackError = null;
 					var unpackTask = Task.Factory.StartNew(() =>
 					     {
 						     try
@@ -168,6 +169,7 @@ namespace SelroVo.Helper
 						     {
 							     Console.WriteLine(iex);
 							     Default.Error(iex);
+							     unpackError = iex.Message;
 						     }
 
 					     });
@@ -175,7 +177,7 @@ namespace SelroVo.Helper
 					// The continuation runs on a thread-pool thread, so OnUnpackCompleted handlers
 					// touching controls must marshal to the UI thread.
 					var completedArgs = new UnpackCompletedEventargs(true, "unpack running", destinationFolder, _zipFileName);
-					unpackTask.ContinueWith(t => UnpackCompleted(completedArgs));
+					unpackTask.ContinueWith(t => UnpackCompleted(unpackError == null ? completedArgs : new UnpackCompletedEventargs(false, unpackError, destinationFolder, _zipFileName)));
 				}
 			}
 			catch ( Exception ex )
@@ -198,8 +200,8 @@ namespace SelroVo.Helper
 			}
 			string msg;
 			bool isSuccess;
-			// Success is judged only by whether the destination folder exists, not by the files
-			// extracted.
+			// Without a failure passed in, success is judged by whether the destination folder
+			// exists, not by the files extracted.
 			if (!Directory.Exists(_destinationFolder))
 			{
 				msg = "Zielverzeichnis nicht gefunden";
@@ -211,11 +213,11 @@ namespace SelroVo.Helper
 				isSuccess = true;
 			}
 
-			// A failure passed in keeps its own message, but isSuccess still comes from the folder
-			// check.
+			// A failure passed in keeps its own message and stays a failure.
 			if (!e.Successful)
 			{
 				msg = e.Message;
+				isSuccess = false;
 			}
 
 			var args = new UnpackCompletedEventargs(isSuccess, msg, e.Folder, e.ZipFile);
