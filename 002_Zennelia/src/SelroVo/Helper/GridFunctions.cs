@@ -163,13 +163,13 @@ namespace SelroVo.Helper
 				}
 
 				// Ordinal comparison sorts by character code, so "10" comes before "9". A null
-				// cell value throws here.
-				var result = string.CompareOrdinal(dataGridViewRow1.Cells[RowIndexFirst].Value.ToString(), dataGridViewRow2.Cells[RowIndexFirst].Value.ToString());
+				// cell value counts as less than any text.
+				var result = string.CompareOrdinal(dataGridViewRow1.Cells[RowIndexFirst].Value?.ToString(), dataGridViewRow2.Cells[RowIndexFirst].Value?.ToString());
 
 				// If the cells are equal, sort based on the ID column.
 				if (result == 0 && RowIndexSecond >= 0)
 				{
-					result = string.CompareOrdinal(dataGridViewRow1.Cells[RowIndexSecond].Value.ToString(), dataGridViewRow2.Cells[RowIndexSecond].Value.ToString());
+					result = string.CompareOrdinal(dataGridViewRow1.Cells[RowIndexSecond].Value?.ToString(), dataGridViewRow2.Cells[RowIndexSecond].Value?.ToString());
 				}
 				return result * _sortOrderModifier;
 			}
