@@ -54,9 +54,9 @@ namespace SelroVo.Helper
                         }
                     });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Logging.Default.Warning(ex.ToString());
             }
         }
     }
