@@ -66,7 +66,7 @@ namespace SelroVo.Installation
                 try
                 {
                     Logging.Default.Info("Check Zennelia PDF");
-                    var checkProcess = System.Diagnostics.Process.Start(tempInfo);
+                    using var checkProcess = System.Diagnostics.Process.Start(tempInfo);
                     checkProcess.WaitForExit();
 
                     if (checkProcess.HasExited)
@@ -135,7 +135,7 @@ namespace SelroVo.Installation
                     tempInfo.UseShellExecute = true;
 
                     Logging.Default.Info("installEdoc: " + install);
-                    var installProcess = System.Diagnostics.Process.Start(tempInfo);
+                    using var installProcess = System.Diagnostics.Process.Start(tempInfo);
                     installProcess.WaitForExit();
 
                     if (installProcess.HasExited && installProcess.ExitCode != 0)
@@ -158,7 +158,7 @@ namespace SelroVo.Installation
                     tempInfo.UseShellExecute = true;
 
                     Logging.Default.Info("installPrinter: " + installPdfPrinter);
-                    var installPdfProcess = System.Diagnostics.Process.Start(tempInfo);
+                    using var installPdfProcess = System.Diagnostics.Process.Start(tempInfo);
                     installPdfProcess.WaitForExit();
 
                     Logging.Default.Info("installPrinter: " + (installPdfProcess.ExitCode == 0 ? "OK" : "FAILED"));
@@ -269,7 +269,7 @@ namespace SelroVo.Installation
 
             try
             {
-                var reinstallProcess = System.Diagnostics.Process.Start(reinstallSettings);
+                using var reinstallProcess = System.Diagnostics.Process.Start(reinstallSettings);
 
                 Logging.Default.Info("WaitForExit");
                 if (reinstallProcess != null)
