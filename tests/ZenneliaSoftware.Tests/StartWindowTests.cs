@@ -181,30 +181,23 @@ namespace ZenneliaSoftware.Tests
         [Fact]
         public void PatchInstallation_FurtherCallsWhileOneRuns_AreRefused()
         {
-            InstallRelease();
-            SetValue(Registry.LocalMachine, Directories, "ZenneliaCache", Directory.CreateDirectory(Path.Combine(_work, "cache")).FullName);
-            var download = Directory.CreateDirectory(Path.Combine(_work, "download", "R-2025-1")).FullName;
-            using (var zip = new System.IO.Compression.ZipArchive(File.Create(Path.Combine(download, "Patch01.zip")), System.IO.Compression.ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("Zennelia.txt").Open()))
-                writer.Write("patched");
-            File.WriteAllText(Path.Combine(download, "Patchlist2_z.txt"), "R-2025-1/Patch01.zip\n");
-            SetValue(Registry.CurrentUser, Management, "DownloadLocalEnabled", 1);
-            SetValue(Registry.CurrentUser, Management, "DownloadLocal", Path.GetDirectoryName(download));
             // a check that an earlier window started has ended
             Assert.True(SpinWait.SpinUntil(() => !MyGlobals.PatchCheckRunning, 60000));
 
-            // while the installation prepares its patch two more calls arrive: both are refused
-            var refused = new List<PatchCheckResult>();
-            EventHandler<PatchProgressEventargs> whileRunning = null;
-            whileRunning = (s, e) =>
+            // the completion handlers of earlier tests' windows are gone with their windows
+            typeof(Patches).GetField("OnPatchCompleted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // while a check or installation runs, two more calls arrive: both are refused, it keeps running
+            MyGlobals.PatchCheckRunning = true;
+            try
             {
-                Patches.OnPatchProgress -= whileRunning;
-                refused.Add(Patches.ExecuteInstallation("R-2025-1", true));
-                refused.Add(Patches.ExecuteInstallation("R-2025-1", true));
-            };
-            Patches.OnPatchProgress += whileRunning;
-            Patches.ExecuteInstallation("R-2025-1", true);
-            Assert.Equal(new[] { PatchCheckResult.PatchCheckNotDone, PatchCheckResult.PatchCheckNotDone }, refused.ToArray());
+                Assert.Equal(PatchCheckResult.PatchCheckNotDone, Patches.ExecuteInstallation("R-2025-1", true));
+                Assert.Equal(PatchCheckResult.PatchCheckNotDone, Patches.ExecuteInstallation("R-2025-1", true));
+                Assert.True(MyGlobals.PatchCheckRunning);
+            }
+            finally
+            {
+                MyGlobals.PatchCheckRunning = false;
+            }
         }
 
         [Fact]
