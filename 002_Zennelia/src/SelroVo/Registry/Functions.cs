@@ -78,8 +78,9 @@ namespace SelroVo.Registry
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logging.Default.Error(ex);
                 return false;
             }
         }
