@@ -152,25 +152,23 @@ namespace Zennelia.Common
                     throw new OperationFailedException(Resources.MSG_DoFileFailed, ex);
                 }
 
-                using (process)
+                if (waitFor)
                 {
-                    if (waitFor)
+                    Thread.Sleep(1000);
+                    // Process.Start returns null when the shell hands the file to an already
+                    // running process, so there may be nothing to wait for.
+                    if (process != null && process.Handle != IntPtr.Zero)
                     {
-                        Thread.Sleep(1000);
-                        // Process.Start returns null when the shell hands the file to an already
-                        // running process, so there may be nothing to wait for.
-                        if (process != null && process.Handle != IntPtr.Zero)
-                        {
-                            process.WaitForExit();
-                        }
-                    }
-                    else if (process != null)
-                    {
-                        // The process id is returned only when not waiting. The result is 0 when
-                        // waiting or when no new process was started.
-                        retval = process.Id;
+                        process.WaitForExit();
                     }
                 }
+                else if (process != null)
+                {
+                    // The process id is returned only when not waiting. The result is 0 when
+                    // waiting or when no new process was started.
+                    retval = process.Id;
+                }
+                process?.Dispose();
             }
             else
             {

@@ -105,26 +105,12 @@ namespace Zennelia.Webservice.Controller.Clients
             return _customerNumber;
         }
 
-        protected virtual void Dispose(bool disposing)
-        {
-            if (!_disposed)
-            {
-                if (disposing)
-                    _client.Close();
-
-                _disposed = true;
-            }
-        }
-
-        private bool _disposed = false;
-
         /// <summary>
-        /// Closes any opened webservice connections
+        /// Closes the opened webservice connection
         /// </summary>
         public void Dispose()
         {
-            Dispose(true);
-            GC.SuppressFinalize(this);
+            _client.Close();
         }
 
         #endregion public methods

@@ -98,10 +98,8 @@ namespace Zennelia.Webservice.Controller.Helper
                 sk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey);
             }
 
-            using (sk)
-            {
-                return sk != null;
-            }
+            sk?.Dispose();
+            return sk != null;
         }
 
         private enum RegistryLocation
