@@ -68,8 +68,8 @@ namespace JALDERO.PDFPrinterConfig
                     System.Threading.Thread.Sleep(1000);
                     // Settings are written only if the recheck finds the printer. Otherwise the
                     // exit code is the result of the add.
-                    State toDos = set.CheckExist();
-                    if (toDos == State.OK)
+                    State recheck = set.CheckExist();
+                    if (recheck == State.OK)
                     {
                         Logger.Info("Printer Add Check");
                         result = WriteZenneliaSettings(set);
@@ -118,7 +118,7 @@ namespace JALDERO.PDFPrinterConfig
                 Logger.Info("Printer Init Excecute");
                 // Only these two COM-related exceptions become ActionFailed. Any other exception
                 // ends the process before the exit state is logged.
-                result = settings.SetZenneliaState() == true ? State.OK : State.ActionFailed;
+                result = settings.SetZenneliaState() ? State.OK : State.ActionFailed;
             }
             catch (AccessViolationException ex)
             {

@@ -97,7 +97,7 @@ namespace JALDERO.PDFPrinterConfig
                         settings.PrinterName = printer;
                         // IsValid checks the name against the printers Windows knows, separately
                         // from the port's own list.
-                        result = settings.IsValid == true ? State.OK : State.PrinterInvalid;
+                        result = settings.IsValid ? State.OK : State.PrinterInvalid;
                         if (Logger.IsInfoEnabled)
                         {
                             // The XML is fetched and reformatted only for the log. Malformed XML
