@@ -11,6 +11,7 @@ using Zennelia;
 using Zennelia.Webservice.Client;
 using Zennelia.Webservice.Controller;
 using SelroVo.Controls;
+using SelroVo.Enums;
 using SelroVo.Helper;
 using SelroVo.Installation;
 using SelroVo.IO;
@@ -999,7 +1000,7 @@ namespace SelroVo.Dialogs
                 // newest-release hint, but not for internal users.
                 if (type == UpdateCheckType.Release)
                 {
-                    if (releaseUpdateStatus == 2)
+                    if (releaseUpdateStatus == (int)ReleaseCheckStatus.UpdateAvailable)
                     {
                         SetReleaseNotification();
                     }
@@ -1011,25 +1012,25 @@ namespace SelroVo.Dialogs
                         }
                     }
                 }
-                if (type == UpdateCheckType.Patch && patchUpdateStatus == 3)
+                if (type == UpdateCheckType.Patch && patchUpdateStatus == (int)PatchCheckResult.PatchesPreparedForInstallation)
                 {
                     SetPatchNotification();
                 }
-                if (type == UpdateCheckType.Fso && fsoUpdateStatus == 2)
+                if (type == UpdateCheckType.Fso && fsoUpdateStatus == (int)InstallationStatus.UpdateRequired)
                 {
                     SetFsoNotification();
                 }
 
                 if (type == UpdateCheckType.DC)
                 {
-                    if (dcFoundationUpdateStatus == 2)
+                    if (dcFoundationUpdateStatus == (int)InstallationStatus.UpdateRequired)
                     {
                         SetDCNotification();
                     }
                     // Both DC components share one button. A second call finds "DC" already
                     // present and adds nothing, and StartDCInstallation reads both statuses
                     // itself.
-                    if (dcSoilUpdateStatus == 2)
+                    if (dcSoilUpdateStatus == (int)InstallationStatus.UpdateRequired)
                     {
                         SetDCNotification();
                     }                        
@@ -1082,13 +1083,13 @@ namespace SelroVo.Dialogs
             
             // Each component is downloaded and then installed, in that order. Either, both or
             // neither pair is queued according to its stored status.
-            if (frFoundationStatus == 2)
+            if (frFoundationStatus == (int)InstallationStatus.UpdateRequired)
             {
                 actionList.Add(Release.GetInstallAction(ActionType.DownloadDcFoundation));
                 actionList.Add(Release.GetInstallAction(ActionType.InstallDcFoundation));
             }
 
-            if (soilFoundationStatus == 2)
+            if (soilFoundationStatus == (int)InstallationStatus.UpdateRequired)
             {
                 actionList.Add(Release.GetInstallAction(ActionType.DownloadDcSoil));
                 actionList.Add(Release.GetInstallAction(ActionType.InstallDcSoil));
