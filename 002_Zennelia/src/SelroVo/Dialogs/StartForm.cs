@@ -134,7 +134,7 @@ namespace SelroVo.Dialogs
         private void CheckForDCUpdate()
         {
             // Status 0 skips the DC check and leaves the stored DC statuses as they are.
-            if (Settings.GetInternetCheckStatus() == 0)
+            if (Settings.GetInternetCheckStatus() == InternetCheckStatus.InternetCheckOff)
                 return;
             // Both DC statuses are set to -1 before the asynchronous check, so a 2 stored earlier
             // cannot produce a DC button before this check completes.
@@ -1470,7 +1470,7 @@ namespace SelroVo.Dialogs
                 {
                     var strMsg = "";
                     var cOpyData = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(message.LParam, typeof(NativeMethods.COPYDATASTRUCT));
-                    if (cOpyData.dwData == 1337)
+                    if (cOpyData.dwData == Constants.UpdateCheckerRemoteUpdateMessageId)
                     {
                        strMsg = Marshal.PtrToStringAnsi(cOpyData.lpData);
                        if (string.IsNullOrEmpty(strMsg)) return;
