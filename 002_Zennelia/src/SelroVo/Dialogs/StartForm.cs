@@ -782,7 +782,7 @@ namespace SelroVo.Dialogs
                     // SSV messages are shown only to licences with customer service, and messages
                     // with a CustomerNumber only to that customer; a null CustomerNumber targets
                     // everyone.
-                    if (message.SSV && customerService == false)
+                    if (message.SSV && !customerService)
                     {
                         continue;
                     }
