@@ -141,11 +141,11 @@ namespace SelroVo.Dialogs
             Functions.SetZenneliaCuManagement("DCFoundationStatus", -1);
             Functions.SetZenneliaCuManagement("DCSoilStatus", -1);
             var updateFunctions = new UpdateFunctions();
-            updateFunctions.OnDcUpdateCheckCompleted += InstallationCheckerOnOnDcUpdateCheckCompleted;
+            updateFunctions.OnDcUpdateCheckCompleted += UpdateFunctionsOnDcUpdateCheckCompleted;
             updateFunctions.CheckDCUpdateAvailable();
         }
 
-        private void InstallationCheckerOnOnDcUpdateCheckCompleted(object sender, DCCheckCompletedEventArgs e)
+        private void UpdateFunctionsOnDcUpdateCheckCompleted(object sender, DCCheckCompletedEventArgs e)
         {
             Functions.SetZenneliaCuManagement("DCFoundationStatus", (int) e.FoundationInstallationStatus);
             Functions.SetZenneliaCuManagement("DCSoilStatus", (int) e.SoilInstallationStatus);
@@ -1077,19 +1077,19 @@ namespace SelroVo.Dialogs
 
         private void StartDCInstallation()
         {
-            var frFoundationStatus = Functions.GetZenneliaCuManagementInt("DCFoundationStatus");
-            var soilFoundationStatus = Functions.GetZenneliaCuManagementInt("DCSoilStatus");
+            var dcFoundationStatus = Functions.GetZenneliaCuManagementInt("DCFoundationStatus");
+            var dcSoilStatus = Functions.GetZenneliaCuManagementInt("DCSoilStatus");
             var actionList = new List<InstallAction>();
             
             // Each component is downloaded and then installed, in that order. Either, both or
             // neither pair is queued according to its stored status.
-            if (frFoundationStatus == (int)InstallationStatus.UpdateRequired)
+            if (dcFoundationStatus == (int)InstallationStatus.UpdateRequired)
             {
                 actionList.Add(Release.GetInstallAction(ActionType.DownloadDcFoundation));
                 actionList.Add(Release.GetInstallAction(ActionType.InstallDcFoundation));
             }
 
-            if (soilFoundationStatus == (int)InstallationStatus.UpdateRequired)
+            if (dcSoilStatus == (int)InstallationStatus.UpdateRequired)
             {
                 actionList.Add(Release.GetInstallAction(ActionType.DownloadDcSoil));
                 actionList.Add(Release.GetInstallAction(ActionType.InstallDcSoil));
@@ -1469,10 +1469,10 @@ namespace SelroVo.Dialogs
                 try
                 {
                     var strMsg = "";
-                    var cOpyData = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(message.LParam, typeof(NativeMethods.COPYDATASTRUCT));
-                    if (cOpyData.dwData == Constants.UpdateCheckerRemoteUpdateMessageId)
+                    var copyData = (NativeMethods.COPYDATASTRUCT)Marshal.PtrToStructure(message.LParam, typeof(NativeMethods.COPYDATASTRUCT));
+                    if (copyData.dwData == Constants.UpdateCheckerRemoteUpdateMessageId)
                     {
-                       strMsg = Marshal.PtrToStringAnsi(cOpyData.lpData);
+                       strMsg = Marshal.PtrToStringAnsi(copyData.lpData);
                        if (string.IsNullOrEmpty(strMsg)) return;
                     }
 
