@@ -667,12 +667,12 @@ namespace SelroVo.TabViews
             {
                 return;
             }
-            var backroundworker = new BackgroundWorker();
+            var backgroundWorker = new BackgroundWorker();
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = "Report wird generiert und an ZENNELIA gesendet.";
             _loadingWindow.Visible = true;
 
-            backroundworker.DoWork += (sender, args) =>
+            backgroundWorker.DoWork += (sender, args) =>
             {
                 var overview = new StringBuilder();
 
@@ -797,7 +797,7 @@ namespace SelroVo.TabViews
                 var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
                 args.Result = client.SendFSOreport(ticketAttachments);
             };
-            backroundworker.RunWorkerCompleted += (sender, args) =>
+            backgroundWorker.RunWorkerCompleted += (sender, args) =>
             {
                 Invoke(
                     new MethodInvoker(() =>
@@ -807,7 +807,7 @@ namespace SelroVo.TabViews
                         _loadingWindow.Visible = false;
                     }));
             };
-            backroundworker.RunWorkerAsync();
+            backgroundWorker.RunWorkerAsync();
         }
         private void BackupRelease()
         {
@@ -958,9 +958,9 @@ namespace SelroVo.TabViews
                 MessageBox.Show(Properties.Resources.FSOVersionCheckFileIsEmpty);
                 return;
             }
-            var assemplyVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            var assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             var serverVersion = lines[0];
-            var clientVersion = new Version(assemplyVersion);
+            var clientVersion = new Version(assemblyVersion);
             var fsoVersion = new Version(serverVersion);
             if (clientVersion >= fsoVersion)
             {
