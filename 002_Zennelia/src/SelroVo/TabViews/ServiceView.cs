@@ -36,7 +36,7 @@ namespace SelroVo.TabViews
         {
             Patches,
             Installation,
-            Maintainance,
+            Maintenance,
             StaticsToGo
         }
         public enum FunctionIndex
@@ -1049,9 +1049,9 @@ namespace SelroVo.TabViews
             _btnInstallation.Font = new Font(_btnInstallation.Font, category == Category.Installation ? FontStyle.Bold : FontStyle.Regular);
             _btnInstallation.BackColor = category == Category.Installation ? Color.White : Color.WhiteSmoke;
 
-            _btnMaintainance.ForeColor = category == Category.Maintainance ? Constants.ZenneliaOrange : Color.Black;
-            _btnMaintainance.Font = new Font(_btnMaintainance.Font, category == Category.Maintainance ? FontStyle.Bold : FontStyle.Regular);
-            _btnMaintainance.BackColor = category == Category.Maintainance ? Color.White : Color.WhiteSmoke;
+            _btnMaintainance.ForeColor = category == Category.Maintenance ? Constants.ZenneliaOrange : Color.Black;
+            _btnMaintainance.Font = new Font(_btnMaintainance.Font, category == Category.Maintenance ? FontStyle.Bold : FontStyle.Regular);
+            _btnMaintainance.BackColor = category == Category.Maintenance ? Color.White : Color.WhiteSmoke;
 
             _btnStaticsToGo.ForeColor = category == Category.StaticsToGo ? Constants.ZenneliaOrange : Color.Black;
             _btnStaticsToGo.Font = new Font(_btnStaticsToGo.Font, category == Category.StaticsToGo ? FontStyle.Bold : FontStyle.Regular);
@@ -1080,7 +1080,7 @@ namespace SelroVo.TabViews
                 case Category.Installation:
                     AddInstallationFunctions();
                     break;
-                case Category.Maintainance:
+                case Category.Maintenance:
                     AddMaintenanceFunctions();
                     break;
                 case Category.StaticsToGo:
@@ -1095,8 +1095,8 @@ namespace SelroVo.TabViews
         }
         private void _btnMaintainance_Click(object sender, EventArgs e)
         {
-            SetCategoryVisible(Category.Maintainance);
-            SetCategorySelected(Category.Maintainance);
+            SetCategoryVisible(Category.Maintenance);
+            SetCategorySelected(Category.Maintenance);
         }
 
         private void _btnStaticsToGo_Click(object sender, EventArgs e)
