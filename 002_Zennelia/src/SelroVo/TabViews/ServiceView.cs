@@ -494,8 +494,8 @@ namespace SelroVo.TabViews
             {
                 StartInfo = { FileName = Admin.Commands.GetAdminProgram(), Arguments = arguments }
             };
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
                 {
                     proc.Start();
                     proc.WaitForExit();
@@ -516,8 +516,8 @@ namespace SelroVo.TabViews
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = Properties.Resources.CheckZenneliaPDF;
             _loadingWindow.Visible = true;
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
                 {
                     proc.Start();
                     proc.WaitForExit();
@@ -539,8 +539,8 @@ namespace SelroVo.TabViews
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = Properties.Resources.AddZenneliaPDF;
             _loadingWindow.Visible = true;
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
                 {
                     proc.Start();
                     proc.WaitForExit();
@@ -562,8 +562,8 @@ namespace SelroVo.TabViews
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = Properties.Resources.RemoveZenneliaPDF;
             _loadingWindow.Visible = true;
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
                 {
                     proc.Start();
                     proc.WaitForExit();
@@ -623,8 +623,8 @@ namespace SelroVo.TabViews
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = Properties.Resources.InstallZenneliaPDF;
             _loadingWindow.Visible = true;
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
             {
                 proc.Start();
                 proc.WaitForExit();
@@ -646,8 +646,8 @@ namespace SelroVo.TabViews
             _loadingWindow.Loading = true;
             _loadingWindow.LoadingText = Properties.Resources.InstallEdocAndZenneliaPDF;
             _loadingWindow.Visible = true;
-            var task = new TaskFactory();
-            task.StartNew(() =>
+            var taskFactory = new TaskFactory();
+            taskFactory.StartNew(() =>
             {
                 proc.Start();
                 proc.WaitForExit();
@@ -867,18 +867,18 @@ namespace SelroVo.TabViews
             var progressResultWindow = new ProgressResultWindow();
 
             var task = new Task<Tuple<bool, Result>>(() => new Tuple<bool, Result>(checker.TryCheckValidityForActiveRelease(out Result result), result));
-            task.ContinueWith(result =>
+            task.ContinueWith(checkTask =>
             {
                 Invoke(new MethodInvoker(() =>
                 {
                     string progressInfo;
                     bool isFailure;
-                    if (result.Result.Item1)
+                    if (checkTask.Result.Item1)
                     {
-                        progressInfo = result.Result.Item2.ValidityResult == ValidityResult.Valid
+                        progressInfo = checkTask.Result.Item2.ValidityResult == ValidityResult.Valid
                             ? Properties.Resources.IntegrityCheckOK
-                            : checker.GetInvalidIntegrityCheckMessage(result.Result.Item2.InvalidityResults);
-                        isFailure = result.Result.Item2.ValidityResult != ValidityResult.Valid;
+                            : checker.GetInvalidIntegrityCheckMessage(checkTask.Result.Item2.InvalidityResults);
+                        isFailure = checkTask.Result.Item2.ValidityResult != ValidityResult.Valid;
                     }
                     else
                     {
@@ -893,9 +893,9 @@ namespace SelroVo.TabViews
         }
         private void ShowStaticsToGoLoginData()
         {
-            using (var StaticsToGo = new StaticsToGoLoginData())
+            using (var staticsToGoLoginData = new StaticsToGoLoginData())
             {
-                StaticsToGo.ShowDialog(this);
+                staticsToGoLoginData.ShowDialog(this);
             }
         }
         private void ReInstallPatches()
