@@ -101,7 +101,7 @@ namespace Webservice.Tests
         [Fact]
         public void Ticket_AddEditSolve_ShowsInHistory()
         {
-            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
+            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TicketReport);
             var reason = "Installation " + Guid.NewGuid();
             var program = new ProgramData { ProgramKey = 1, ProgramName = "Statik", ProgramVersion = "25.1" };
             var license = new LicenseData { FileName = "lic.ccr", FileContent = new byte[] { 1, 2 } };
@@ -128,7 +128,7 @@ namespace Webservice.Tests
         [Fact]
         public void Contacts_AddEditList()
         {
-            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
+            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TicketReport);
             var contact = new ContactData { FirstName = "Max", LastName = "Muster", EMail = "max@example.org", City = "Ulm" };
             var id = client.AddContactData(client.GetCustomerNumber(), contact);
             Assert.NotNull(id);
@@ -156,7 +156,7 @@ namespace Webservice.Tests
             File.WriteAllText(DataFile("ContactReasons.1033.xml"), "<ContactReasons OtherId='9'><Reason Id='1'>Installation</Reason><Reason Id='9'>Other</Reason></ContactReasons>");
             File.WriteAllText(DataFile("ContactReasons.1031.xml"), "<ContactReasons OtherId='9'><Reason Id='1'>Installation</Reason><Reason Id='9'>Sonstiges</Reason></ContactReasons>");
             Registry.SetSettings("LanguageShell", 1033);
-            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
+            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TicketReport);
 
             var reasons = client.GetContactReasons();
             Assert.Equal(9, reasons.OtherId);
@@ -170,7 +170,7 @@ namespace Webservice.Tests
         [Fact]
         public void FsoReport_SendsMachineDataAndAttachments()
         {
-            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
+            var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TicketReport);
             Assert.True(client.SendFSOreport(new List<AttachmentData> { Attachment("protocol.log", "P"), Attachment("EventLog.log", "E") }));
 
             var report = LastReport("Reports").ToString();
@@ -291,7 +291,7 @@ namespace Webservice.Tests
             listener.Stop();
             Registry.SetSettings("FavConnectionWebService", deadAddress);
 
-            Assert.Null(Client2Service.GetClient(ClientServiceType.TickerReport));
+            Assert.Null(Client2Service.GetClient(ClientServiceType.TicketReport));
             Assert.Equal(string.Empty, Registry.GetSettings("FavConnectionWebService", "unset"));
             Assert.NotEqual(string.Empty, Registry.GetSettings("FavConnectionResetDate", string.Empty));
             Assert.Null(new ClientMessages().GetClientMessages(0, false));

@@ -794,7 +794,7 @@ namespace SelroVo.TabViews
                         ticketAttachments.Add(attachment);
                     }
                 }
-                var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TickerReport);
+                var client = (TicketReport)Client2Service.GetClient(ClientServiceType.TicketReport);
                 args.Result = client.SendFSOreport(ticketAttachments);
             };
             backgroundWorker.RunWorkerCompleted += (sender, args) =>

@@ -6,7 +6,7 @@ namespace Zennelia.Webservice.Controller
     public enum ClientServiceType
     {
         Common = 0,
-        TickerReport = 1,
+        TicketReport = 1,
         Licence = 2,
         BugReport = 3,
         ClientMessage = 4,

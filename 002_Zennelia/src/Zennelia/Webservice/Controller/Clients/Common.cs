@@ -196,7 +196,7 @@ namespace Zennelia.Webservice.Controller.Clients
         {
             var binding = GetBinding(endpointAddress);
             IClient client;
-            if (type == ClientServiceType.TickerReport)
+            if (type == ClientServiceType.TicketReport)
             {
                 client = new TicketReport(_customerNumber, binding, endpointAddress);
             }

@@ -40,7 +40,7 @@ namespace Zennelia.Webservice.Controller.Clients
             // Attachments and Actions start non-null so the send methods can add to them without
             // null checks.
             _ticket = new TicketData { Attachments = new List<ServiceReference.AttachmentData>(), Actions = new List<ActionData>() };
-            Client2Service.SetNlogConfigPath(ClientServiceType.TickerReport);
+            Client2Service.SetNlogConfigPath(ClientServiceType.TicketReport);
         }
 
         private void SetProgramData(ProgramData program) {
