@@ -38,7 +38,7 @@ namespace Zennelia.Webservice.Controller.Clients
                 {
                     TransferMode = TransferMode.Streamed,
                     MaxBufferSize = Int32.MaxValue,
-                    MaxReceivedMessageSize = 2147483647,
+                    MaxReceivedMessageSize = Int32.MaxValue,
                     SendTimeout = new TimeSpan(0, 10, 0),
                     ReceiveTimeout = new TimeSpan(0, 10, 0),
                     UseDefaultWebProxy = false,
@@ -71,7 +71,7 @@ namespace Zennelia.Webservice.Controller.Clients
                 {
                     TransferMode = TransferMode.Streamed,
                     MaxBufferSize = Int32.MaxValue,
-                    MaxReceivedMessageSize = 2147483647,
+                    MaxReceivedMessageSize = Int32.MaxValue,
                     SendTimeout = new TimeSpan(0, 10, 0),
                     ReceiveTimeout = new TimeSpan(0, 10, 0),
                     UseDefaultWebProxy = false,
