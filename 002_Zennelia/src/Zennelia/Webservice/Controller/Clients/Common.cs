@@ -376,7 +376,7 @@ namespace Zennelia.Webservice.Controller.Clients
                 _client.SendGraphicsInfo(new ServiceReference.GraphicsInfo
                 {
                     ZenneliaId = Zennelia.Security.UniqueIdentifier.GetValue(),
-                    SoftwareMode = Registry.GetSettings("UseOpenGlHwA", 1) == 0 ? true : false,
+                    SoftwareMode = Registry.GetSettings("UseOpenGlHwA", 1) == 0,
                     Base64GraphisInfoString = content,
                     AvailableAdapters = CustomerData.GetVideoCards()
                 });
