@@ -114,11 +114,11 @@ namespace Zennelia.Webservice.Controller.Clients
                         _proxyPw = proxyPw;
                     }
 
-                    var array = addressPort.Split(':');
-                    if (array.Length == 2)
+                    var addressParts = addressPort.Split(':');
+                    if (addressParts.Length == 2)
                     {
-                        _proxyAddress = array[0];
-                        _proxyPort = Int32.Parse(array[1]);
+                        _proxyAddress = addressParts[0];
+                        _proxyPort = Int32.Parse(addressParts[1]);
 
                         return true;
                     }
@@ -227,18 +227,18 @@ namespace Zennelia.Webservice.Controller.Clients
             return client;
         }
 
-        private BasicHttpBinding GetBinding(string endpointAdress)
+        private BasicHttpBinding GetBinding(string endpointAddress)
         {
-            return endpointAdress.Contains("https") ? BindingHttps : Binding;
+            return endpointAddress.Contains("https") ? BindingHttps : Binding;
         }
 
         private bool Available(string endpointAddress)
         {
             var available = false;
             
-            var endpointAdress = new EndpointAddress(endpointAddress + EndpointSuffix);
+            var endpoint = new EndpointAddress(endpointAddress + EndpointSuffix);
             _client?.Abort();
-            _client = new ServiceReference.CommonClient(GetBinding(endpointAddress), endpointAdress);
+            _client = new ServiceReference.CommonClient(GetBinding(endpointAddress), endpoint);
 
             if (_usingProxy)
             {
