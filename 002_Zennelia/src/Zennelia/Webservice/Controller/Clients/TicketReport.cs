@@ -172,9 +172,9 @@ namespace Zennelia.Webservice.Controller.Clients
 
             if (additionalCustomerInfo != null)
             {
-                var myci = new ComputerInfo();
-                using var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
-                using var processors = bigySearch.Get();
+                var computerInfo = new ComputerInfo();
+                using var processorSearcher = new ManagementObjectSearcher("select * from Win32_Processor");
+                using var processors = processorSearcher.Get();
                 // Only the first processor WMI reports is listed. The CPU line is left out when
                 // the query returns none.
                 using var firstPU = processors.Cast<ManagementObject>().FirstOrDefault();
@@ -187,7 +187,7 @@ namespace Zennelia.Webservice.Controller.Clients
                     $"Drucker: {additionalCustomerInfo.Printer}{System.Environment.NewLine}" +
                     $"Grafikkarte: {additionalCustomerInfo.VideoCard}{System.Environment.NewLine}" +
                     $"{(firstPU != null ? $"CPU: {firstPU["Name"]}{System.Environment.NewLine}" : "")}" +
-                    $"Arbeitsspeicher: {myci.TotalPhysicalMemory}{System.Environment.NewLine}" +
+                    $"Arbeitsspeicher: {computerInfo.TotalPhysicalMemory}{System.Environment.NewLine}" +
                     $"Hardware-Beschleuning: {CustomerData.GetHwAcceleration()}{System.Environment.NewLine}" +
                     $"Anzahl Monitore: {Screen.AllScreens.Length}({string.Join(", ", Screen.AllScreens.Select(c => c.Bounds.Width + "/" + c.Bounds.Height))}){System.Environment.NewLine}" +
                     $"Antivirus: {additionalCustomerInfo.Antivirus}";
@@ -243,9 +243,9 @@ namespace Zennelia.Webservice.Controller.Clients
             aci.Provider = $"{CustomerData.GetProvider()}/{CustomerData.GetServerName()}";
             aci.DbAdministration = CustomerData.GetDataAdministration();
 
-            var myci = new ComputerInfo();
-            using var bigySearch = new ManagementObjectSearcher("select * from Win32_Processor");
-            using var processors = bigySearch.Get();
+            var computerInfo = new ComputerInfo();
+            using var processorSearcher = new ManagementObjectSearcher("select * from Win32_Processor");
+            using var processors = processorSearcher.Get();
             using var firstPU = processors.Cast<ManagementObject>().FirstOrDefault();
 
             actiontext +=
@@ -256,7 +256,7 @@ namespace Zennelia.Webservice.Controller.Clients
                 $"Drucker: {aci.Printer}{System.Environment.NewLine}" +
                 $"Grafikkarte: {aci.VideoCard}{System.Environment.NewLine}" +
                 $"{(firstPU != null ? $"CPU: {firstPU["Name"]}{System.Environment.NewLine}" : "")}" +
-                $"Arbeitsspeicher: {myci.TotalPhysicalMemory}{System.Environment.NewLine}" +
+                $"Arbeitsspeicher: {computerInfo.TotalPhysicalMemory}{System.Environment.NewLine}" +
                 $"Hardware-Beschleunigung: {CustomerData.GetHwAcceleration()}{System.Environment.NewLine}" +
                 $"Anzahl Monitore: {Screen.AllScreens.Length}({string.Join(", ", Screen.AllScreens.Select(c => c.Bounds.Width + "/" + c.Bounds.Height))}){System.Environment.NewLine}" +
                 $"Antivirus: {aci.Antivirus}";
@@ -449,12 +449,12 @@ namespace Zennelia.Webservice.Controller.Clients
                 });
             }
 
-            foreach(var attachement in attachments)
+            foreach(var attachment in attachments)
             {
                 ticket.Attachments.Add(new ServiceReference.AttachmentData()
                 {
-                    FileContent = attachement.FileData,
-                    FileName = attachement.FileName
+                    FileContent = attachment.FileData,
+                    FileName = attachment.FileName
                 });
             }
 
