@@ -409,8 +409,7 @@ namespace Zennelia.Webservice.Controller.Clients
             }
             catch (FaultException fex) {
                 WebserviceLogger.Log(LogType.Error, fex.ToString());
-                bool? result = null;
-                return new KeyValuePair<ContactData, bool?>(null, result);
+                return new KeyValuePair<ContactData, bool?>(null, null);
             }
         }
 
