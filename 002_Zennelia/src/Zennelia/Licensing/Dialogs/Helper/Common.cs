@@ -21,7 +21,7 @@ namespace Zennelia.Licensing.Dialogs.Helper
         {
             // Shell language 1031 selects the German PDF; every other language gets the
             // international one.
-            string language = Tools.GetLanguageShellId() == 1031 ? "Zennelia_German" : "INTERNATIONAL";
+            string language = Tools.GetLanguageShellId() == Environment.GermanLanguage ? "Zennelia_German" : "INTERNATIONAL";
             // Failures to launch the browser or PDF viewer are swallowed so a help click never
             // throws into the dialog.
             try
