@@ -48,7 +48,7 @@ namespace Zennelia.Webservice.Controller.Helper
         /// <summary>
         /// Returns the file path to the Connections.xml file.
         /// </summary>
-        private static string GetServerList()
+        private static string GetServerListPath()
         {
             return Path.Combine(Common.Registry.UserPathCU, "Connections.XML");
         }
@@ -63,7 +63,7 @@ namespace Zennelia.Webservice.Controller.Helper
             // DBStatus is not read. Without it, DBStatus 1, 2 and 3 map to PRO, FLDB and SQL, and
             // any other value, including the default 0, gives an empty string.
             var result = "";
-            if (!File.Exists(GetServerList()))
+            if (!File.Exists(GetServerListPath()))
             {
                 var dataAdministration = Common.Registry.GetSettings("DBStatus", 0);
                 if (dataAdministration == 1)
@@ -106,10 +106,10 @@ namespace Zennelia.Webservice.Controller.Helper
         /// <returns>The value saved under the given key in the xml file. If no value is found or the file does not exist, an empty string is returned.</returns>
         private static string GetServerlistItem(string key)
         {
-            if (File.Exists(GetServerList()))
+            if (File.Exists(GetServerListPath()))
             {
                 // A malformed Connections.xml throws here; nothing in this method catches it.
-                var xDocument = XDocument.Load(GetServerList());
+                var xDocument = XDocument.Load(GetServerListPath());
                 // Two-step lookup: take the dbConnection GUID of the database named ZenneliaDB,
                 // then take the connection whose GUID matches it. If any link in the chain is
                 // missing, the null-conditional operators turn the result into an empty string.
