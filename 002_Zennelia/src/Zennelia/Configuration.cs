@@ -78,7 +78,7 @@ namespace Zennelia
         {
             try
             {
-                StartZenneliaApplication(10176, arguments);
+                StartZenneliaApplication(ProgramKey.FCC, arguments);
             }
             catch (OperationFailedException ex)
             {
