@@ -399,14 +399,14 @@ namespace Zennelia.Common
          // This is notified before GetIcon runs, including when the file turns out to be missing.
          iconmgr.SomeProgramIconWasLoaded();
 
-         _iconSmall = GetIcon(new Size(16, 16));
+         _iconSmall = GetIcon(new Size(ProgramIconManager.IconSizeSmall, ProgramIconManager.IconSizeSmall));
          if (_iconSmall == null)
          {
             // file is missing
             return;
          }
 
-         _iconLarge = GetIcon(new Size(32, 32));
+         _iconLarge = GetIcon(new Size(ProgramIconManager.IconSizeLarge, ProgramIconManager.IconSizeLarge));
 
          _iconScaledSmall = iconmgr.AutoScaleImage(_iconSmall);
          _iconScaledLarge = iconmgr.AutoScaleImage(_iconLarge);
