@@ -11,7 +11,7 @@ namespace Zennelia.Tests
         {
             public int Initialized;
 
-            protected override void OnIntialize()
+            protected override void OnInitialize()
             {
                 Initialized++;
                 Add(1, "eins");

@@ -6,7 +6,7 @@ namespace Zennelia.Collections
 {
     /// <summary>
     /// Key-sorted dictionary that raises before and after events on each change unless a batch is
-    /// open, and fills itself through OnIntialize on first read.
+    /// open, and fills itself through OnInitialize on first read.
     /// </summary>
     public class EventList<TKey, TData> : IDictionary<TKey, TData>, Interfaces.IEventContainer<TData>
     {
@@ -103,16 +103,16 @@ namespace Zennelia.Collections
         public bool Modified { get; set; }
 
         /// <summary>
-        /// IsInit is set only after OnIntialize returns, so an override that reads through Count,
+        /// IsInit is set only after OnInitialize returns, so an override that reads through Count,
         /// Keys or the indexer calls Initialize again.
         /// </summary>
         public void Initialize()
         {
-            OnIntialize();
+            OnInitialize();
             IsInit = true;
         }
 
-        protected virtual void OnIntialize()
+        protected virtual void OnInitialize()
         { }
 
         /// <summary>
