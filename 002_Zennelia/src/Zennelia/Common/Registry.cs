@@ -36,7 +36,7 @@ namespace Zennelia.Common
         /// <summary>
         /// GetUnits appends one more level per unit, giving KeySettings + "\Units\" + unitName.
         /// </summary>
-        private static readonly string KeyUnints = KeySettings + "\\Units";
+        private static readonly string KeyUnits = KeySettings + "\\Units";
 
         public const string ValueReleasePath = "current";
         public const string ValueExePath = "ExePath";
@@ -291,7 +291,7 @@ namespace Zennelia.Common
 
         public static string GetUnits(string unitName, string keyName, string defaultValue)
         {
-            string key = KeyUnints + "\\" + unitName;
+            string key = KeyUnits + "\\" + unitName;
             object value = GetCuValue(key, keyName);
             if (value != null)
                 return (string)value;
