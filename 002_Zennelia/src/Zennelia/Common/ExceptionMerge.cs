@@ -34,8 +34,3 @@ namespace Zennelia.Common
         }
     }
 }
-
-namespace Zennelia.Exceptions
-{
-    // Der Namensraum wird von Profile, Registry und ShellExecute importiert; er enthält keine Typen.
-}

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
-using Zennelia.Exceptions;
 using Zennelia.Interfaces;
 using Zennelia.Properties;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
-using Zennelia.Exceptions;
 using Zennelia;
 using Zennelia.Security;
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Security.Permissions;
 using System.Threading;
 using System.Timers;
-using Zennelia.Exceptions;
 using Zennelia.FileSystem;
 using Zennelia.Interfaces;
 using Zennelia.Properties;
