@@ -555,11 +555,10 @@ namespace Zennelia.Common
             {
                 foreach (var program in programDic.Values)
                 {
-                    int key = program.Key;
                     // Images are keyed by the program key as a decimal string, e.g. "287", so
                     // callers look them up by that key. ImageList resizes each added image to its
                     // ImageSize.
-                    string programKey = key.ToString();
+                    string programKey = program.Key.ToString();
                     regularLargeImages.Add(programKey, program.IconScaledLarge);
                     regularSmallImages.Add(programKey, program.IconScaledSmall);
                 }
@@ -568,8 +567,7 @@ namespace Zennelia.Common
             {
                 foreach (var program in programDic.Values)
                 {
-                    int key = program.Key;
-                    string programKey = key.ToString();
+                    string programKey = program.Key.ToString();
                     regularLargeImages.Add(programKey, program.IconLarge);
                     regularSmallImages.Add(programKey, program.IconSmall);
                 }
@@ -582,8 +580,7 @@ namespace Zennelia.Common
             var size = image.Size;
             // Returns a new Bitmap the caller owns, with truncated sizes, e.g. 1.5 turns 16x16
             // into 24x24. When not scaling, the same instance comes back.
-            var result = new Bitmap(image, (int)(size.Width * _autoScale), (int)(size.Height * _autoScale));
-            return result;
+            return new Bitmap(image, (int)(size.Width * _autoScale), (int)(size.Height * _autoScale));
         }
 
         public ImageList ScaledImageListSmall

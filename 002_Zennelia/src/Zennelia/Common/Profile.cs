@@ -280,8 +280,7 @@ namespace Zennelia.Common
         {
             // keyName must be non-empty and Load must have run, because a null section makes this
             // throw.
-            XElement element = XElement.Parse(Select(keyName).XmlNode.OuterXml );
-            return element;
+            return XElement.Parse(Select(keyName).XmlNode.OuterXml);
         }
 
         public void SetXElement(XElement element)

@@ -313,8 +313,7 @@ namespace Zennelia.Common
         public static object GetSettings(string keyName)
         {
             // Returns the raw registry object, or null when neither hive has the value.
-            var retval = GetCuValue(KeySettings, keyName) ?? GetLmValue(KeySettings, keyName, null);
-            return retval;
+            return GetCuValue(KeySettings, keyName) ?? GetLmValue(KeySettings, keyName, null);
         }
 
         public static string GetSettingsLM(string keyName, string defaultValue)
@@ -388,9 +387,8 @@ namespace Zennelia.Common
         {
             // CurrentUser first, so a per-user value overrides the machine value. This also picks
             // up values that SetLmValue wrote under CurrentUser.
-            var retval = GetCuValue(KeyServer, valueName, null) 
+            return GetCuValue(KeyServer, valueName, null) 
                         ?? GetLmValue(KeyServer, valueName, defaultValue); 
-            return retval;
         }
 
         public const string ValueLocalComputer = "localComputer";
