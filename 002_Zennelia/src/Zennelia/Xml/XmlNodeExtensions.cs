@@ -13,7 +13,7 @@ namespace Zennelia.Xml
         /// </summary>
         public static int GetChildNodeValue(this XmlNode node, string childName, int preset)
         {
-            var text = node.GetChildNodeValue(childName, (string)null);
+            var text = node.GetChildNodeValue(childName, null);
             return int.TryParse(text, out var value) ? value : preset;
         }
 
