@@ -55,10 +55,10 @@ namespace Zennelia
             {
                 using (TextReader textReader = new StreamReader(filePath, true))
                 {
-                    var obj = (InstallationConfiguration)deserializer.Deserialize(textReader);
-                    obj.Initialized = true;
+                    var configuration = (InstallationConfiguration)deserializer.Deserialize(textReader);
+                    configuration.Initialized = true;
 
-                    return obj;
+                    return configuration;
                 }
             }
             catch (Exception) // any exception results in an error-free new object

@@ -88,11 +88,11 @@ namespace Zennelia.Common
                 // Each missing step returns null.
                 string keyPath = docId + @"\protocol\StdFileEditing\server";
 
-                using (RegistryKey key2 = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(keyPath))
+                using (RegistryKey serverKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(keyPath))
                 {
-                    if (key2 == null) return null;
+                    if (serverKey == null) return null;
 
-                    string executable = key2.GetValue("") as string;
+                    string executable = serverKey.GetValue("") as string;
                     return string.IsNullOrEmpty(executable) ? null : executable;
                 }
             }

@@ -361,14 +361,14 @@ namespace Zennelia.Common
         {
             // A missing value defaults to enabled (1). A value stored as a string is not an int
             // and reads as disabled.
-            object obj = GetCuValue(KeySettings, ValueCheckExecutablePath, 1);
-            return (obj is int) && ((int)obj == 1);
+            object value = GetCuValue(KeySettings, ValueCheckExecutablePath, 1);
+            return (value is int) && ((int)value == 1);
         }
 
         public static bool IsInstallZennelia()
         {
-            object obj = GetCuValue(KeySettings, ValueInstallZennelia, 1);
-            return (obj is int) && ((int)obj == 1);
+            object value = GetCuValue(KeySettings, ValueInstallZennelia, 1);
+            return (value is int) && ((int)value == 1);
         }
 
         public static void SetServerValue(string valueName, int value)
