@@ -241,15 +241,15 @@ namespace Zennelia
         private static string GetManagementProgram()
         {
             const string keyName = "FSN";
-            string releasePath = Registry.GetDormebexGroup(keyName);
+            string programPath = Registry.GetDormebexGroup(keyName);
 
-            if (string.IsNullOrEmpty(releasePath))
+            if (string.IsNullOrEmpty(programPath))
             {
                 string message = string.Format(Resources.MSG_KeyDormebexMissing, Registry.KeyDormebex);
                 throw new OperationFailedException(message);
             }
 
-            return releasePath;
+            return programPath;
         }
 
         private static void AssureSetting(string keyName, int preset)

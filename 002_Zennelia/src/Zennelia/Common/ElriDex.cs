@@ -546,10 +546,10 @@ namespace Zennelia.Common
             var programDic = programList.Programms;
 
             _scaledImageListLarge = CreateImageList((int)(IconSizeLarge * _autoScale));
-            var regularLargeImages = _scaledImageListLarge.Images;
+            var largeImages = _scaledImageListLarge.Images;
 
             _scaledImageListSmall = CreateImageList((int)(IconSizeSmall * _autoScale));
-            var regularSmallImages = _scaledImageListSmall.Images;
+            var smallImages = _scaledImageListSmall.Images;
 
             if (_isAutoScale)
             {
@@ -559,8 +559,8 @@ namespace Zennelia.Common
                     // callers look them up by that key. ImageList resizes each added image to its
                     // ImageSize.
                     string programKey = program.Key.ToString();
-                    regularLargeImages.Add(programKey, program.IconScaledLarge);
-                    regularSmallImages.Add(programKey, program.IconScaledSmall);
+                    largeImages.Add(programKey, program.IconScaledLarge);
+                    smallImages.Add(programKey, program.IconScaledSmall);
                 }
             }
             else
@@ -568,8 +568,8 @@ namespace Zennelia.Common
                 foreach (var program in programDic.Values)
                 {
                     string programKey = program.Key.ToString();
-                    regularLargeImages.Add(programKey, program.IconLarge);
-                    regularSmallImages.Add(programKey, program.IconSmall);
+                    largeImages.Add(programKey, program.IconLarge);
+                    smallImages.Add(programKey, program.IconSmall);
                 }
             }
         }

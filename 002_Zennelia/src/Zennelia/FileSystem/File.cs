@@ -240,8 +240,8 @@ namespace Zennelia.FileSystem
         {
             // Each pattern is a regular expression, not a wildcard, matched without regard to case
             // anywhere in the name.
-            return patterns.Any(extension =>
-                Regex.IsMatch(name, extension, RegexOptions.IgnoreCase));
+            return patterns.Any(pattern =>
+                Regex.IsMatch(name, pattern, RegexOptions.IgnoreCase));
         }
 
         public static byte[] ComputeHash(string file)
