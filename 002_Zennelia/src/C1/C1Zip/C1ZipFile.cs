@@ -506,18 +506,18 @@ namespace C1.C1Zip
 			}
 		}
 
-		internal void AddFile(string fileName, string prefix, DateTime date)
+		internal void AddFile(string fileName, string entryName, DateTime date)
 		{
 			if (File.Exists(fileName))
 			{
 				using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
-					AddStream(fs, prefix, date);
+					AddStream(fs, entryName, date);
 				}
 			}
 			else if (Directory.Exists(fileName))
 			{
-				FileStreamForWriting(fileName, prefix, date, true).Close();
+				FileStreamForWriting(fileName, entryName, date, true).Close();
 			}
 			else
 			{
@@ -525,7 +525,7 @@ namespace C1.C1Zip
 			}
 		}
 
-		internal void AddStream(Stream stream, string archiveName, DateTime date)
+		internal void AddStream(Stream stream, string entryName, DateTime date)
 		{
 			// check Zip file
 			if ((FileName == null || FileName.Length == 0)
@@ -550,10 +550,10 @@ namespace C1.C1Zip
 			bool useMemory = stream.Length < _memThreshold;
 
 			// open stream in the Zip file
-			using (Stream dst = this.FileStreamForWriting(fileName, archiveName, date, useMemory))
+			using (Stream dst = this.FileStreamForWriting(fileName, entryName, date, useMemory))
 			{
 				// add content
-				if (!CopyStream(dst, stream, long.MaxValue, archiveName))
+				if (!CopyStream(dst, stream, long.MaxValue, entryName))
 				{ // cancelled?
 					((CStream)dst).Cancel();
 				}
@@ -809,14 +809,14 @@ namespace C1.C1Zip
             }
 		}
 
-        internal Stream FileStreamForWriting(string srcName, DateTime date, bool useMemory)
+        internal Stream FileStreamForWriting(string entryName, DateTime date, bool useMemory)
         {
-            return FileStreamForWriting(null, srcName, date, useMemory);
+            return FileStreamForWriting(null, entryName, date, useMemory);
         }
 
-		internal Stream FileStreamForWriting(string srcName, string archiveName, DateTime date, bool useMemory)
+		internal Stream FileStreamForWriting(string srcName, string entryName, DateTime date, bool useMemory)
 		{
-			Stream stream = new CStream(this, archiveName, srcName, date, useMemory);
+			Stream stream = new CStream(this, entryName, srcName, date, useMemory);
 			return stream;
 		}
 
