@@ -10,7 +10,6 @@ namespace C1.C1Zip
     [ComVisible(true)]
     public class C1ZipEntry
     {
-        internal const int CM_SIZE = 46;
         internal const int LH_SIZE = 30;
         internal const ushort ZIP64VERSIONMAJOR = 1;
         internal const ushort ZIP20VERSION = 20;
@@ -344,7 +343,7 @@ namespace C1.C1Zip
             {
                 writer.Write(this.Encoding.GetBytes(this.Comment));
             }
-            int num2 = CM_SIZE + this.GetStringByteCount(this.FileName) + this.GetStringByteCount(this.Comment);
+            int num2 = C1ZipFile.CDIR_HEADER_FIXED_SIZE + this.GetStringByteCount(this.FileName) + this.GetStringByteCount(this.Comment);
             if (zip64ExtraBlock != null)
             {
                 num2 += zip64ExtraBlock.Length;

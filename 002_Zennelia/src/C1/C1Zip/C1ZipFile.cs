@@ -1146,7 +1146,7 @@ namespace C1.C1Zip
 
         const int EOCD_MAX_BUFFER_SIZE = ushort.MaxValue + EOCD_FIXED_SIZE;
         const int ZIP64_EOCD_LOCATOR_SIZE = 20;
-        const int CDIR_HEADER_FIXED_SIZE = 46; // central directory file header fixed part size
+        internal const int CDIR_HEADER_FIXED_SIZE = 46; // central directory file header fixed part size
 
         private void ReadCentralDirectory(Stream stream)
 		{
