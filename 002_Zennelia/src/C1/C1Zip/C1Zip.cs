@@ -315,8 +315,8 @@ namespace C1.C1Zip
             byte[] zip64ExtraBlock = this.GetZip64ExtraBlock(true, out needSizes, out needOffset);
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write(CentralDirectoryEntryHeader);
-            writer.Write((ushort) 0x2d);
-            writer.Write(zip64ExtraBlock != null ? ((ushort) 0x2d) : ((ushort) 20));
+            writer.Write(ZIP64VERSION);
+            writer.Write(zip64ExtraBlock != null ? ZIP64VERSION : ZIP20VERSION);
             writer.Write(this._gflag);
             writer.Write(this._storageMethod);
             writer.Write(this._fileTime);
@@ -358,7 +358,7 @@ namespace C1.C1Zip
             byte[] zip64ExtraBlock = this.GetZip64ExtraBlock(false, out sres, out res);
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write(LocalFileHeader);
-            writer.Write(zip64ExtraBlock != null ? ((ushort) 0x2d) : ((ushort) 20));
+            writer.Write(zip64ExtraBlock != null ? ZIP64VERSION : ZIP20VERSION);
             writer.Write(this._gflag);
             writer.Write(this._storageMethod);
             writer.Write(this._fileTime);
@@ -376,7 +376,7 @@ namespace C1.C1Zip
             {
                 writer.Write(zip64ExtraBlock);
             }
-            int num = 30 + this.GetStringByteCount(this.FileName);
+            int num = LH_SIZE + this.GetStringByteCount(this.FileName);
             if (zip64ExtraBlock != null)
             {
                 num += zip64ExtraBlock.Length;
@@ -449,7 +449,7 @@ namespace C1.C1Zip
             {
                 if (this._sizeUncompressed > 0x7fffffffL)
                 {
-                    throw new ZipFileException(C1Localizer.GetString("Size is too large to be represented as an Int32, use SizeUncompressedLong instead."), this.FileName);
+                    throw new ZipFileException(C1Localizer.GetString(C1ZipFile.errSizeUncompressed), this.FileName);
                 }
                 return (int) this._sizeUncompressed;
             }
@@ -461,7 +461,7 @@ namespace C1.C1Zip
             {
                 if (this._sizeCompressed > 0x7fffffffL)
                 {
-                    throw new ZipFileException(C1Localizer.GetString("Size is too large to be represented as an Int32, use SizeCompressedLong instead."), this.FileName);
+                    throw new ZipFileException(C1Localizer.GetString(C1ZipFile.errSizeCompressed), this.FileName);
                 }
                 return (int) this._sizeCompressed;
             }
@@ -1022,8 +1022,8 @@ namespace C1.C1Zip
         {
             byte num = 0;
             byte[] buffer = new byte[0x40000];
-            this._underlyingStream.Read(buffer, 0, 0xc);
-            for (int i = 0; i < 12; i++)
+            this._underlyingStream.Read(buffer, 0, pwdByteCount);
+            for (int i = 0; i < pwdByteCount; i++)
             {
                 num = this.DecryptByte(buffer[i]);
             }

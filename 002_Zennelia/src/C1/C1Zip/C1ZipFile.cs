@@ -490,8 +490,8 @@ namespace C1.C1Zip
 				throw new FileNotFoundException("File not found.", fileName);
 			using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
-				if (fs.Length < 4) return false;
-				byte[] sig = new byte[4];
+				if (fs.Length < ZIP_FILE_SIGNATURE_LENGTH) return false;
+				byte[] sig = new byte[ZIP_FILE_SIGNATURE_LENGTH];
 				int count = sig.Length;
 				for (int i = 0; count > 0; )
 				{
