@@ -175,7 +175,7 @@ namespace C1.C1Zip
                 byte[] buffer = new byte[0x40000];
                 while (remaining > 0L)
                 {
-                    int count = (int) Math.Min((long) buffer.Length, remaining);
+                    int count = (int) Math.Min(buffer.Length, remaining);
                     int read = stream.Read(buffer, 0, count);
                     if (read == 0)
                     {

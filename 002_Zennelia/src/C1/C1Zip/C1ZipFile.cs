@@ -816,8 +816,7 @@ namespace C1.C1Zip
 
 		internal Stream FileStreamForWriting(string srcName, string entryName, DateTime date, bool useMemory)
 		{
-			Stream stream = new CStream(this, entryName, srcName, date, useMemory);
-			return stream;
+			return new CStream(this, entryName, srcName, date, useMemory);
 		}
 
         internal static bool CompareSignatures(byte[] buffer, byte[] signature, int offset)
@@ -1092,11 +1091,11 @@ namespace C1.C1Zip
 					// The 12 bytes skipped here are the encryption header that comes before the
 					// compressed data of an encrypted entry.
 					long count = entry.SizeCompressedLong - 12;
-					reader = new C1ZStreamReader(crypto, true, count, (int)entry._storageMethod);
+					reader = new C1ZStreamReader(crypto, true, count, entry._storageMethod);
 				}
 				else
 				{
-					reader = new C1ZStreamReader(stream, true, entry.SizeCompressedLong, (int)entry._storageMethod);
+					reader = new C1ZStreamReader(stream, true, entry.SizeCompressedLong, entry._storageMethod);
 				}
 			}
 			catch (Exception x)
@@ -1122,7 +1121,6 @@ namespace C1.C1Zip
 
 			// encrypted--check password
 			bool pass = true;
-			C1ZStreamReader stream = null;
 			Stream src = null;
 			try
 			{
@@ -1134,8 +1132,6 @@ namespace C1.C1Zip
 			finally
 			{
                 CloseStream(src);
-				if (stream != null)
-					stream.Close();
 			}
 			return pass;
 		}
@@ -1161,7 +1157,7 @@ namespace C1.C1Zip
                 C1ZipEntry readData = new C1ZipEntry(this);
                 if (!readData.CheckCentralDirectoryEntryHeader(stream))
                     break;
-                ((List<C1ZipEntry>)_entries).Add(readData);
+                _entries.Add(readData);
             }
 		}
 
@@ -1247,7 +1243,7 @@ namespace C1.C1Zip
             bw.Write((ushort)0); // disk where central directory starts
             bw.Write((UInt16)entriesCount); // number of central directory entries on this disk
             bw.Write((UInt16)entriesCount); // total number of central directory entries
-            bw.Write((UInt32)this._cdirSizeBytes);
+            bw.Write(this._cdirSizeBytes);
             bw.Write((UInt32)cdirOffsetBytes);
             bw.Write((UInt16)comments.Length); // length of comment
             bw.Write(comments); // variable-length comment
