@@ -37,26 +37,26 @@ namespace C1.C1Zip
 
         private static DateTime CalculateDateTime(int dateValue, int timeValue)
         {
-            ushort num = (ushort) timeValue;
-            ushort num2 = (ushort) dateValue;
-            int second = (num & 0x1f) << 1;
-            int minute = (num >> 5) & 0x3f;
-            int hour = (num >> 11) & 0x1f;
-            int day = num2 & 0x1f;
-            int month = (num2 >> 5) & 15;
-            int year = ((num2 >> 9) & 0x7f) + 0x7bc;
-            DateTime minValue = DateTime.MinValue;
+            ushort time = (ushort) timeValue;
+            ushort date = (ushort) dateValue;
+            int second = (time & 0x1f) << 1;
+            int minute = (time >> 5) & 0x3f;
+            int hour = (time >> 11) & 0x1f;
+            int day = date & 0x1f;
+            int month = (date >> 5) & 15;
+            int year = ((date >> 9) & 0x7f) + 0x7bc;
+            DateTime dateTime = DateTime.MinValue;
             if ((month > 0) && (day > 0))
             {
                 try
                 {
-                    minValue = new DateTime(year, month, day, hour, minute, second);
+                    dateTime = new DateTime(year, month, day, hour, minute, second);
                 }
                 catch
                 {
                 }
             }
-            return minValue;
+            return dateTime;
         }
 
         internal bool CheckCentralDirectoryEntryHeader(Stream stream)
@@ -76,33 +76,33 @@ namespace C1.C1Zip
             this._crc = reader.ReadInt32();
             this._sizeCompressed = reader.ReadUInt32();
             this._sizeUncompressed = reader.ReadUInt32();
-            short num = reader.ReadInt16();
-            short num2 = reader.ReadInt16();
-            ushort num3 = reader.ReadUInt16();
+            short nameLength = reader.ReadInt16();
+            short extraLength = reader.ReadInt16();
+            ushort commentLength = reader.ReadUInt16();
             reader.ReadInt16();
             this._internalAttributes = reader.ReadInt16();
             this._fileAttributes = reader.ReadInt32();
             this._offset = reader.ReadUInt32();
-            byte[] buffer2 = reader.ReadBytes(num);
-            if (buffer2.Length != num)
+            byte[] textBytes = reader.ReadBytes(nameLength);
+            if (textBytes.Length != nameLength)
             {
                 throw new ZipFileException(C1Localizer.GetString("Zip file is corrupted (wrong entry name size)."), this.FileName);
             }
-            this._name = this.Encoding.GetString(buffer2, 0, buffer2.Length);
-            if (num2 > 0)
+            this._name = this.Encoding.GetString(textBytes, 0, textBytes.Length);
+            if (extraLength > 0)
             {
-                byte[] extraBuffer = reader.ReadBytes(num2);
+                byte[] extraBuffer = reader.ReadBytes(extraLength);
                 this.ExtractFromZip64ExtraBlock(extraBuffer);
             }
             this._comment = string.Empty;
-            if (num3 > 0)
+            if (commentLength > 0)
             {
-                buffer2 = reader.ReadBytes(num3);
-                if (buffer2.Length != num3)
+                textBytes = reader.ReadBytes(commentLength);
+                if (textBytes.Length != commentLength)
                 {
                     throw new ZipFileException(C1Localizer.GetString("Zip file is corrupted (wrong entry comment size)."), this.FileName);
                 }
-                this._comment = this.Encoding.GetString(buffer2, 0, buffer2.Length);
+                this._comment = this.Encoding.GetString(textBytes, 0, textBytes.Length);
             }
             return true;
         }
@@ -121,30 +121,30 @@ namespace C1.C1Zip
             this._storageMethod = reader.ReadInt16();
             this._fileTime = reader.ReadInt16();
             this._fileDate = reader.ReadInt16();
-            int num = reader.ReadInt32();
-            uint num2 = reader.ReadUInt32();
-            uint num3 = reader.ReadUInt32();
+            int crc = reader.ReadInt32();
+            uint sizeCompressed = reader.ReadUInt32();
+            uint sizeUncompressed = reader.ReadUInt32();
             short count = reader.ReadInt16();
-            short num5 = reader.ReadInt16();
+            short extraLength = reader.ReadInt16();
             if (!this.HasDataDescriptor)
             {
-                if (num != 0)
+                if (crc != 0)
                 {
-                    this._crc = num;
+                    this._crc = crc;
                 }
-                if (num2 != uint.MaxValue)
+                if (sizeCompressed != uint.MaxValue)
                 {
-                    this._sizeCompressed = num2;
+                    this._sizeCompressed = sizeCompressed;
                 }
-                if (num3 != uint.MaxValue)
+                if (sizeUncompressed != uint.MaxValue)
                 {
-                    this._sizeUncompressed = num3;
+                    this._sizeUncompressed = sizeUncompressed;
                 }
             }
             reader.ReadBytes(count);
-            if (num5 > 0)
+            if (extraLength > 0)
             {
-                byte[] extraBuffer = reader.ReadBytes(num5);
+                byte[] extraBuffer = reader.ReadBytes(extraLength);
                 this.ExtractFromZip64ExtraBlock(extraBuffer);
             }
             return true;
@@ -207,34 +207,34 @@ namespace C1.C1Zip
                 {
                     while (reader.PeekChar() > -1)
                     {
-                        ushort num = reader.ReadUInt16();
-                        ushort num2 = reader.ReadUInt16();
-                        if (num == 1)
+                        ushort headerId = reader.ReadUInt16();
+                        ushort dataSize = reader.ReadUInt16();
+                        if (headerId == 1)
                         {
-                            if (num2 > 0x1c)
+                            if (dataSize > 0x1c)
                             {
                                 throw new ZipFileException(C1Localizer.GetString("Inconsistent datasize for ZIP64 extra field."), this.FileName);
                             }
                             if (this._sizeUncompressed == 0xffffffffL)
                             {
-                                this.EnsureZip64DataSize(num2);
+                                this.EnsureZip64DataSize(dataSize);
                                 this._sizeUncompressed = reader.ReadInt64();
-                                num2 = (ushort) (num2 - 8);
+                                dataSize = (ushort) (dataSize - 8);
                             }
                             if (this._sizeCompressed == 0xffffffffL)
                             {
-                                this.EnsureZip64DataSize(num2);
+                                this.EnsureZip64DataSize(dataSize);
                                 this._sizeCompressed = reader.ReadInt64();
-                                num2 = (ushort) (num2 - 8);
+                                dataSize = (ushort) (dataSize - 8);
                             }
                             if (this._offset == 0xffffffffL)
                             {
-                                this.EnsureZip64DataSize(num2);
+                                this.EnsureZip64DataSize(dataSize);
                                 this._offset = reader.ReadInt64();
-                                num2 = (ushort) (num2 - 8);
+                                dataSize = (ushort) (dataSize - 8);
                             }
                         }
-                        stream.Position += num2;
+                        stream.Position += dataSize;
                     }
                 }
             }
@@ -343,19 +343,19 @@ namespace C1.C1Zip
             {
                 writer.Write(this.Encoding.GetBytes(this.Comment));
             }
-            int num2 = C1ZipFile.CDIR_HEADER_FIXED_SIZE + this.GetStringByteCount(this.FileName) + this.GetStringByteCount(this.Comment);
+            int size = C1ZipFile.CDIR_HEADER_FIXED_SIZE + this.GetStringByteCount(this.FileName) + this.GetStringByteCount(this.Comment);
             if (zip64ExtraBlock != null)
             {
-                num2 += zip64ExtraBlock.Length;
+                size += zip64ExtraBlock.Length;
             }
-            return (uint) num2;
+            return (uint) size;
         }
 
         internal int WriteLocalFileHeader(Stream stream)
         {
-            bool sres = false;
-            bool res = false;
-            byte[] zip64ExtraBlock = this.GetZip64ExtraBlock(false, out sres, out res);
+            bool needSizes = false;
+            bool needOffset = false;
+            byte[] zip64ExtraBlock = this.GetZip64ExtraBlock(false, out needSizes, out needOffset);
             BinaryWriter writer = new BinaryWriter(stream);
             writer.Write(LocalFileHeader);
             writer.Write(zip64ExtraBlock != null ? ZIP64VERSION : ZIP20VERSION);
@@ -364,8 +364,8 @@ namespace C1.C1Zip
             writer.Write(this._fileTime);
             writer.Write(this._fileDate);
             writer.Write(this._crc);
-            writer.Write(FixZip64Value(this._sizeCompressed, sres));
-            writer.Write(FixZip64Value(this._sizeUncompressed, sres));
+            writer.Write(FixZip64Value(this._sizeCompressed, needSizes));
+            writer.Write(FixZip64Value(this._sizeUncompressed, needSizes));
             writer.Write(this.GetStringByteCount(this.FileName));
             writer.Write((short) (zip64ExtraBlock != null ? zip64ExtraBlock.Length : 0));
             if (!string.IsNullOrEmpty(this.FileName))
@@ -376,12 +376,12 @@ namespace C1.C1Zip
             {
                 writer.Write(zip64ExtraBlock);
             }
-            int num = LH_SIZE + this.GetStringByteCount(this.FileName);
+            int size = LH_SIZE + this.GetStringByteCount(this.FileName);
             if (zip64ExtraBlock != null)
             {
-                num += zip64ExtraBlock.Length;
+                size += zip64ExtraBlock.Length;
             }
-            return num;
+            return size;
         }
 
         private static uint FixZip64Value(long val, bool isNeed)
@@ -549,8 +549,8 @@ namespace C1.C1Zip
 
         private void SetAndCalculateDateTime(DateTime date)
         {
-            int num = Math.Max(date.Year - 0x7bc, 0);
-            this._fileDate = (short) ((date.Day + (date.Month << 5)) + (num << 9));
+            int dosYear = Math.Max(date.Year - 0x7bc, 0);
+            this._fileDate = (short) ((date.Day + (date.Month << 5)) + (dosYear << 9));
             this._fileTime = (short) (((date.Second >> 1) + (date.Minute << 5)) + (date.Hour << 11));
         }
 
@@ -605,9 +605,9 @@ namespace C1.C1Zip
 
         public void Add(string[] fileNames)
         {
-            foreach (string str in fileNames)
+            foreach (string fileName in fileNames)
             {
-                this.Add(str, 0);
+                this.Add(fileName, 0);
             }
         }
 
@@ -629,9 +629,9 @@ namespace C1.C1Zip
             {
                 throw new ArgumentException(C1Localizer.GetString("Can't add a zip file to itself."));
             }
-            bool flag = File.Exists(fileName);
-            bool flag2 = !flag && Directory.Exists(fileName);
-            if (!flag && !flag2)
+            bool isFile = File.Exists(fileName);
+            bool isFolder = !isFile && Directory.Exists(fileName);
+            if (!isFile && !isFolder)
             {
                 throw new FileNotFoundException(string.Format(C1Localizer.GetString("File not found: '{0}'."), fileName));
             }
@@ -686,15 +686,15 @@ namespace C1.C1Zip
             {
                 this.Add(path, level - 1);
             }
-            foreach (string str in files)
+            foreach (string fileName in files)
             {
-                this.Add(str, level);
+                this.Add(fileName, level);
             }
             if (includeSubfolders)
             {
-                foreach (string str2 in directories)
+                foreach (string folder in directories)
                 {
-                    this.AddFolder(str2, searchPattern, true, level + 1);
+                    this.AddFolder(folder, searchPattern, true, level + 1);
                 }
             }
         }
@@ -741,12 +741,12 @@ namespace C1.C1Zip
 
         public void Remove(string[] entryNames)
         {
-            int[] numArray = new int[entryNames.Length];
+            int[] indices = new int[entryNames.Length];
             for (int i = 0; i < entryNames.Length; i++)
             {
-                numArray[i] = this.IndexOf(entryNames[i]);
+                indices[i] = this.IndexOf(entryNames[i]);
             }
-            this.Remove(numArray);
+            this.Remove(indices);
         }
 
         public void Extract(int index, string destFileName)
@@ -956,9 +956,9 @@ namespace C1.C1Zip
 
         internal byte EncryptByte(byte value)
         {
-            byte num = this.DecryptByte();
+            byte keyByte = this.DecryptByte();
             this.UpdateCryptKeys((char) value);
-            return (byte) (value ^ num);
+            return (byte) (value ^ keyByte);
         }
 
         internal void Encrypt(byte[] buffer, int offset, int count)
@@ -978,19 +978,19 @@ namespace C1.C1Zip
                 for (int i = 0; i < 10; i++)
                 {
                     random.GetBytes(randomBytes);
-                    int num2 = BitConverter.ToInt32(randomBytes, 0) & int.MaxValue;
-                    byte num3 = (byte) (num2 >> 6);
-                    if (num3 == 0)
+                    int randomValue = BitConverter.ToInt32(randomBytes, 0) & int.MaxValue;
+                    byte headerByte = (byte) (randomValue >> 6);
+                    if (headerByte == 0)
                     {
-                        num3 = (byte) num2;
+                        headerByte = (byte) randomValue;
                     }
-                    crypthead[i] = this.EncryptByte(num3);
+                    crypthead[i] = this.EncryptByte(headerByte);
                 }
             }
-            byte num4 = (byte) ((crcForCrypting >> 0x10) & 0xffL);
-            crypthead[10] = this.EncryptByte(num4);
-            num4 = (byte) ((crcForCrypting >> 0x18) & 0xffL);
-            crypthead[11] = this.EncryptByte(num4);
+            byte checkByte = (byte) ((crcForCrypting >> 0x10) & 0xffL);
+            crypthead[10] = this.EncryptByte(checkByte);
+            checkByte = (byte) ((crcForCrypting >> 0x18) & 0xffL);
+            crypthead[11] = this.EncryptByte(checkByte);
         }
 
         private void InitCryptKeys()
@@ -1020,24 +1020,24 @@ namespace C1.C1Zip
 
         private bool ReadCryptHeader()
         {
-            byte num = 0;
+            byte lastByte = 0;
             byte[] buffer = new byte[0x40000];
             this._underlyingStream.Read(buffer, 0, pwdByteCount);
             for (int i = 0; i < pwdByteCount; i++)
             {
-                num = this.DecryptByte(buffer[i]);
+                lastByte = this.DecryptByte(buffer[i]);
             }
             if (this._entry.HasDataDescriptor)
             {
-                return (((byte) (this._entry._fileTime >> 8)) == num);
+                return (((byte) (this._entry._fileTime >> 8)) == lastByte);
             }
-            return (((byte) (this._entry._crc >> 0x18)) == num);
+            return (((byte) (this._entry._crc >> 0x18)) == lastByte);
         }
 
         private byte DecryptByte()
         {
-            uint num = (this._zipCryptKeys[2] & 0xffff) | 2;
-            return (byte) ((num * (num ^ 1)) >> 8);
+            uint key = (this._zipCryptKeys[2] & 0xffff) | 2;
+            return (byte) ((key * (key ^ 1)) >> 8);
         }
 
         private byte DecryptByte(byte abyte)
