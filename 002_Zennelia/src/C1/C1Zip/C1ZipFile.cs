@@ -35,7 +35,7 @@ namespace C1.C1Zip
 		internal string _fileName;
 		internal string _comment;
 		internal string _password;
-		internal bool _overwrite;
+		internal bool _overwriteReadOnly;
 		internal bool _overwriteHidden;
 		internal bool _overwriteSystem;
 
@@ -47,7 +47,7 @@ namespace C1.C1Zip
 		internal int _memThreshold;
 		internal string _tempFile;
 
-		private ZipProgressEventHandler _writeProgressHandlers;
+		private ZipProgressEventHandler _progressHandlers;
 
 	    private bool _utf8Encoding;
 
@@ -65,25 +65,25 @@ namespace C1.C1Zip
             {
                 // Lock-free add and remove: the new delegate is stored only if the field hasn't
                 // changed since it was read. Otherwise the loop retries with the current value.
-                ZipProgressEventHandler handlers = _writeProgressHandlers;
+                ZipProgressEventHandler handlers = _progressHandlers;
                 ZipProgressEventHandler oldValue;
                 do
                 {
                     oldValue = handlers;
                     ZipProgressEventHandler newValue = (ZipProgressEventHandler)Delegate.Combine(oldValue, value);
-                    handlers = System.Threading.Interlocked.CompareExchange<ZipProgressEventHandler>(ref _writeProgressHandlers, newValue, oldValue);
+                    handlers = System.Threading.Interlocked.CompareExchange<ZipProgressEventHandler>(ref _progressHandlers, newValue, oldValue);
                 }
                 while ((object)handlers != (object)oldValue);
             }
             remove
             {
-                ZipProgressEventHandler handlers = _writeProgressHandlers;
+                ZipProgressEventHandler handlers = _progressHandlers;
                 ZipProgressEventHandler oldValue;
                 do
                 {
                     oldValue = handlers;
                     ZipProgressEventHandler newValue = (ZipProgressEventHandler)Delegate.Remove(oldValue, value);
-                    handlers = System.Threading.Interlocked.CompareExchange<ZipProgressEventHandler>(ref _writeProgressHandlers, newValue, oldValue);
+                    handlers = System.Threading.Interlocked.CompareExchange<ZipProgressEventHandler>(ref _progressHandlers, newValue, oldValue);
                 }
                 while ((object)handlers != (object)oldValue);
             }
@@ -402,8 +402,8 @@ namespace C1.C1Zip
 		/// </summary>
 		public bool OverwriteReadOnly
 		{
-			get { return _overwrite; }
-			set { _overwrite = value; }
+			get { return _overwriteReadOnly; }
+			set { _overwriteReadOnly = value; }
 		}
 
         /// <summary>
@@ -1008,18 +1008,18 @@ namespace C1.C1Zip
         /// returns false as soon as a handler sets Cancel, leaving dst partly written. When count
         /// is long.MaxValue, the progress length is taken as the bytes left in src.
         /// </summary>
-        internal bool CopyStream(Stream dst, Stream src, long count, string s)
+        internal bool CopyStream(Stream dst, Stream src, long count, string fileName)
         {
             ZipProgressEventArgs e = null;
-            if (s != null && _writeProgressHandlers != null)
+            if (fileName != null && _progressHandlers != null)
             {
-                long n = count;
+                long length = count;
                 if (count == long.MaxValue)
                 {
-                    n = src.Length - src.Position;
+                    length = src.Length - src.Position;
                 }
-                e = new ZipProgressEventArgs(s, n);
-                _writeProgressHandlers(this, e);
+                e = new ZipProgressEventArgs(fileName, length);
+                _progressHandlers(this, e);
                 if (e.Cancel) return false;
             }
 
@@ -1034,7 +1034,7 @@ namespace C1.C1Zip
                 if (e != null)
                 {
                     e._position += read;
-                    _writeProgressHandlers(this, e);
+                    _progressHandlers(this, e);
                     if (e.Cancel) return false;
                 }
             }
@@ -1154,10 +1154,10 @@ namespace C1.C1Zip
 
             while (true)
             {
-                C1ZipEntry readData = new C1ZipEntry(this);
-                if (!readData.CheckCentralDirectoryEntryHeader(stream))
+                C1ZipEntry entry = new C1ZipEntry(this);
+                if (!entry.CheckCentralDirectoryEntryHeader(stream))
                     break;
-                _entries.Add(readData);
+                _entries.Add(entry);
             }
 		}
 
