@@ -963,7 +963,7 @@ namespace ElriDex
             // The release name must be known before the download addresses and admin settings are
             // set. Side release lookup depends on it.
             SetReleaseName();
-            SetDownloadAdress();
+            SetDownloadAddress();
             SetAdminSettings();
             // The update keys are also reset during parameter setup, before anything is installed.
             // StartInstallation resets them again at the end.
@@ -1161,7 +1161,7 @@ namespace ElriDex
         /// <summary>
         /// All download sources point at the installation source folder.
         /// </summary>
-        private static void SetDownloadAdress()
+        private static void SetDownloadAddress()
         {
             DownloadFunctions.ExternalDownloadAddressRelease = _installationFrom;
             DownloadFunctions.ExternalDownloadAddressData = _installationFrom;
@@ -1206,7 +1206,7 @@ namespace ElriDex
 
         #region Helpers
         //##############################  Output #################################
-        private static void WriteToProtocol(LogType type, string message, bool exit = false, bool showballonTip = false, int progress = 0)
+        private static void WriteToProtocol(LogType type, string message, bool exit = false, bool showBalloonTip = false, int progress = 0)
         {
             string typeString = "[INFO]";
             ToolTipIcon tipIcon = ToolTipIcon.Info;
@@ -1228,7 +1228,7 @@ namespace ElriDex
             {
                 _notifyIcon.Text = "Fortschritt bei: " + progress + "%";
             }
-            if (showballonTip && _notifyIcon != null)
+            if (showBalloonTip && _notifyIcon != null)
             {
                 _notifyIcon.ShowBalloonTip(1500, "", message, tipIcon);
             }
