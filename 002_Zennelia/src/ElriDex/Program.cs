@@ -1049,17 +1049,17 @@ namespace ElriDex
                 // HKEY_USERS lists only the loaded hives. Their SIDs are recorded so the unloaded
                 // pass skips users who have already been cleaned.
                 using var users = RegistryKey.OpenBaseKey(RegistryHive.Users, RegistryView.Registry32);
-                foreach (string userName in users.GetSubKeyNames())
+                foreach (string userId in users.GetSubKeyNames())
                 {
                     //RegKeys under HKU:
-                    using var adminKey = users.OpenSubKey(userName + @"\Software\Valsatec + Beldevan GmbH\Management", true);
+                    using var adminKey = users.OpenSubKey(userId + @"\Software\Valsatec + Beldevan GmbH\Management", true);
                     if (adminKey != null)
                     {
                         foreach (string key in keys)
                         {
                             adminKey.DeleteValue(key, false);
                         }
-                        deletedUserIds.Add(userName);
+                        deletedUserIds.Add(userId);
                     }
                 }
                 DeleteRegistryKeysFromUnloadedUsers(deletedUserIds, keys);
@@ -1080,19 +1080,19 @@ namespace ElriDex
             var users = new Dictionary<string, string>();
 
             using var accounts = searcher.Get();
-            foreach (ManagementBaseObject envVar in accounts)
+            foreach (ManagementBaseObject account in accounts)
             {
-                string userID = envVar["SID"].ToString();
-                string userName = envVar.GetPropertyValue("Name").ToString();
+                string userID = account["SID"].ToString();
+                string userName = account.GetPropertyValue("Name").ToString();
                 // Dictionary.Add throws if a SID appears twice. ResetUpdateRegKeys catches that
                 // and logs it.
                 users.Add(userID, userName);
             }
 
             //remove already edited users from unloaded users
-            foreach (string key in users.Keys.Where(c => !deletedUserIds.Contains(c)))
+            foreach (string sid in users.Keys.Where(c => !deletedUserIds.Contains(c)))
             {
-                var loadRegistry = new LoadRegistryFromUser(key, users[key]);
+                var loadRegistry = new LoadRegistryFromUser(sid, users[sid]);
                 loadRegistry.DeleteRegistryKeys(keys);
             }
         }
