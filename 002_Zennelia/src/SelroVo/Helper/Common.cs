@@ -49,7 +49,7 @@ namespace SelroVo.Helper
 
         
 
-        public static string GetZenneliaPDFOrinterConfigPath()
+        public static string GetZenneliaPDFPrinterConfigPath()
         {
             string filepath = Path.Combine(Application.StartupPath, "FL.PdfPrinterConfig.exe");
             if (File.Exists(filepath))

@@ -45,7 +45,7 @@ namespace SelroVo.Installation
             Logging.Default.Info("InstallEdocAndPdfPrinter");
 
             var installEdocCommand = System.IO.Path.Combine(Directories.GetZenneliaCachePath(), "eDocPrintPro.exe");
-            var frilopdfconfig = Helper.Common.GetZenneliaPDFOrinterConfigPath();
+            var frilopdfconfig = Helper.Common.GetZenneliaPDFPrinterConfigPath();
 
             if (string.IsNullOrEmpty(frilopdfconfig))
             {
@@ -253,7 +253,7 @@ namespace SelroVo.Installation
         /// <returns>0 = OK, 1 = frilopdfconfig nott found, 3 = Start fril0pdf failed</returns>
         private static int ExecuteFRILOPDFAction(string parameter)
         {
-            string frilopdfconfig = Helper.Common.GetZenneliaPDFOrinterConfigPath();
+            string frilopdfconfig = Helper.Common.GetZenneliaPDFPrinterConfigPath();
 
             Logging.Default.Info("frilopdfconfig: " + frilopdfconfig);
             if (string.IsNullOrEmpty(frilopdfconfig))
