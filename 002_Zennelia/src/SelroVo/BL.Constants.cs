@@ -138,8 +138,8 @@ namespace SelroVo
 		public const string FSOArgumentService = "/service";
 		public const string FSOArgumentDownloadDemo = "/downloaddemoprojects";
 		public const string FSOArgumentDownloadDemoFolders = "/downloaddemoprojectsfolders";
-		public const string FSOArgumenInstallEdocWithZenneliaPDF = "/installedocfrilopdf";
-		public const string FSOArgumenInstallFRILOPDFOnly = "/installfrilopdf";
+		public const string FSOArgumentInstallEdocWithZenneliaPDF = "/installedocfrilopdf";
+		public const string FSOArgumentInstallFRILOPDFOnly = "/installfrilopdf";
 
 		//Registry
 		public const string RegItemNemGroup = "Dormebex Engineering Group";

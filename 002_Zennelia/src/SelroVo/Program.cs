@@ -43,9 +43,9 @@ namespace SelroVo
                 case Constants.FSOArgumentTeamviewer:
                     Common.StartTeamViewerWithDialog();
                     return 0;
-                case Constants.FSOArgumenInstallEdocWithZenneliaPDF:
+                case Constants.FSOArgumentInstallEdocWithZenneliaPDF:
                     return Common.InstallEdocWithZenneliaPDF();
-                case Constants.FSOArgumenInstallFRILOPDFOnly:
+                case Constants.FSOArgumentInstallFRILOPDFOnly:
                     return Common.InstallFRILOPDFOnly();
                 case Constants.FSOArgumentDownloadDemo:
                 case Constants.FSOArgumentDownloadDemoFolders:
