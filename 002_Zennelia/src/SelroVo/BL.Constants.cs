@@ -222,7 +222,7 @@ namespace SelroVo
 		/// Separates key, value name and data in action list entries, so none of these parts may
 		/// contain '%'.
 		/// </summary>
-		public const char AlternateSeperator = '%';
+		public const char AlternateSeparator = '%';
 		public const char SeparatorBlank = ' ';
 		public const char SeparatorMinus = '-';
 		public const char SeparatorSemicolon = ';';
@@ -515,7 +515,7 @@ namespace SelroVo
 			// The new root is packed as key, value name and data joined by '%', e.g.
 			// "...\Directories%RootPath%D:\NewRoot", so a root path containing '%' would split
 			// into extra fields.
-			string setRootPath = Constants.KeyZenneliaDirectories + Constants.AlternateSeperator + Constants.RegItemRootPath + Constants.AlternateSeperator + newZenneliaRootPath;
+			string setRootPath = Constants.KeyZenneliaDirectories + Constants.AlternateSeparator + Constants.RegItemRootPath + Constants.AlternateSeparator + newZenneliaRootPath;
 			var actionlist = new List<InstallAction>();
 			InstallAction action = new InstallAction(setRootPath, ActionType.SetHklm, true, true);
 			actionlist.Add(action);
@@ -523,7 +523,7 @@ namespace SelroVo
 			// placed elsewhere is left untouched.
 			if (Registry.Functions.GetZenneliaLmDirectories(Constants.RegItemLayoutPath).Contains(zenneliaRootPath))
             {
-				string setLayoutPath = Constants.KeyZenneliaDirectories + Constants.AlternateSeperator + Constants.RegItemLayoutPath + Constants.AlternateSeperator + Path.Combine(newZenneliaRootPath, Constants.FolderLayouts);
+				string setLayoutPath = Constants.KeyZenneliaDirectories + Constants.AlternateSeparator + Constants.RegItemLayoutPath + Constants.AlternateSeparator + Path.Combine(newZenneliaRootPath, Constants.FolderLayouts);
 				action = new InstallAction(setLayoutPath, ActionType.SetHklm, true, true);
 				actionlist.Add(action);
 			}

@@ -85,7 +85,7 @@ namespace SelroVo.Admin
             var layout = Settings.GetZenneliaLayoutPathCu();
             if (string.IsNullOrEmpty(layout))
                 return;
-            var data = Constants.KeyZenneliaDirectories + Constants.AlternateSeperator + Constants.RegItemLayoutPath + Constants.AlternateSeperator + layout;
+            var data = Constants.KeyZenneliaDirectories + Constants.AlternateSeparator + Constants.RegItemLayoutPath + Constants.AlternateSeparator + layout;
             var actionlistPath = SaveActionlistForAdmin(new List<InstallAction> { new InstallAction(data, ActionType.SetHklm, true, true) });
             StartAdminProgram(null, null, Command.Actionlist + " " + Constants.PathApostrophe + actionlistPath + Constants.PathApostrophe, null, null, false);
         }

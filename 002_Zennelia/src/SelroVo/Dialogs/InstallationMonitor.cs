@@ -754,11 +754,11 @@ namespace SelroVo.Dialogs
         }
 
         /// <summary>
-        /// Data = "Schlüssel%Wertname%Wert" (Constants.AlternateSeperator), geschrieben unter HKLM.
+        /// Data = "Schlüssel%Wertname%Wert" (Constants.AlternateSeparator), geschrieben unter HKLM.
         /// </summary>
         private bool SetHklm(string data)
         {
-            var parts = (data ?? string.Empty).Split(new[] { Constants.AlternateSeperator }, 3);
+            var parts = (data ?? string.Empty).Split(new[] { Constants.AlternateSeparator }, 3);
             if (parts.Length != 3 || string.IsNullOrEmpty(parts[0]) || string.IsNullOrEmpty(parts[1]))
                 return Fail("HKLM: " + data);
             return Functions.SetRegValue(parts[0], parts[1], RegistryHive.LocalMachine, parts[2], false) || Fail("HKLM: " + data);
