@@ -736,7 +736,7 @@ namespace ElriDex
             // Post-registration order: the qualified release name is set first, then native image
             // optimisation, then the two adaptations, and finally the licence file is written to
             // the program directory.
-            Release.NGEN_Opimization();
+            Release.NGEN_Optimization();
             Release.InstallationAdaptation("/registerDone", releaseFolder);
             Release.InstallationAdaptation("/sendreleaseinformation", releaseFolder);
             Bautext.WriteLicenceFileToProgramDir();

@@ -661,7 +661,7 @@ namespace SelroVo.Dialogs
                 return true;
             register.ActivateRelease(Directories.GetInstallationPath());
             Release.SetQualifiedReleaseName(releaseName);
-            Release.NGEN_Opimization();
+            Release.NGEN_Optimization();
             Release.InstallationAdaptation("/registerDone", releaseFolder);
             Release.InstallationAdaptation("/sendreleaseinformation", releaseFolder);
             Bautext.WriteLicenceFileToProgramDir();

@@ -165,7 +165,7 @@ namespace SelroVo.Installation
         /// <summary>
         /// Lässt die Native Images der .NET-Assemblies nach einer Installation erneuern (ngen.exe des Frameworks).
         /// </summary>
-        public static void NGEN_Opimization()
+        public static void NGEN_Optimization()
         {
             var ngen = Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "ngen.exe");
             if (!File.Exists(ngen))
