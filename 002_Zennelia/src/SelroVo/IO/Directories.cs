@@ -76,8 +76,8 @@ namespace SelroVo.IO
       string workFolder,
       string layoutFolder,
       int lcid,
-      string seperateTempFolder = "",
-      string seperateUserDir = "")
+      string separateTempFolder = "",
+      string separateUserDir = "")
     {
       if (!CreateDirectory(workFolder))
         return false;
@@ -87,10 +87,10 @@ namespace SelroVo.IO
       // D:\Work\Tmp\<user>; a non-empty separate folder replaces the default.
       var path1 = System.IO.Path.Combine(workFolder, "User", Common.GetUserName());
       var path2 = System.IO.Path.Combine(workFolder, "Tmp", Common.GetUserName());
-      if (!string.IsNullOrEmpty(seperateUserDir))
-        path1 = seperateUserDir;
-      if (!string.IsNullOrEmpty(seperateTempFolder))
-        path2 = seperateTempFolder;
+      if (!string.IsNullOrEmpty(separateUserDir))
+        path1 = separateUserDir;
+      if (!string.IsNullOrEmpty(separateTempFolder))
+        path2 = separateTempFolder;
       CreateDirectory(path1);
       CreateDirectory(path2);
       CreateDirectory(System.IO.Path.Combine(workFolder, "Projekte"));
@@ -396,7 +396,7 @@ namespace SelroVo.IO
     /// UNC paths are rejected first; the folder must then lie on a fixed drive and must not be a
     /// drive root. A null argument throws.
     /// </summary>
-    public static bool IsValidWorkdingDir(string dir)
+    public static bool IsValidWorkingDir(string dir)
     {
       if (dir.StartsWith(@"\\"))
         return false;
