@@ -85,14 +85,14 @@ namespace SelroVo.IO
         return false;
       // Defaults are per user, for example work folder D:\Work gives D:\Work\User\<user> and
       // D:\Work\Tmp\<user>; a non-empty separate folder replaces the default.
-      var path1 = System.IO.Path.Combine(workFolder, "User", Common.GetUserName());
-      var path2 = System.IO.Path.Combine(workFolder, "Tmp", Common.GetUserName());
+      var userPath = System.IO.Path.Combine(workFolder, "User", Common.GetUserName());
+      var tempPath = System.IO.Path.Combine(workFolder, "Tmp", Common.GetUserName());
       if (!string.IsNullOrEmpty(separateUserDir))
-        path1 = separateUserDir;
+        userPath = separateUserDir;
       if (!string.IsNullOrEmpty(separateTempFolder))
-        path2 = separateTempFolder;
-      CreateDirectory(path1);
-      CreateDirectory(path2);
+        tempPath = separateTempFolder;
+      CreateDirectory(userPath);
+      CreateDirectory(tempPath);
       CreateDirectory(System.IO.Path.Combine(workFolder, "Projekte"));
       CreateDirectory(System.IO.Path.Combine(workFolder, "FBData"));
       // The same LCID is written for shell, output and admin languages.
@@ -100,8 +100,8 @@ namespace SelroVo.IO
       Functions.SetZenneliaCuSettings("LanguageOut", lcid);
       Functions.SetZenneliaCuSettings("LanguageAdmin", lcid);
       Functions.SetZenneliaCuDirectories("BasePath", layoutFolder);
-      Functions.SetZenneliaCuDirectories("UserPath", path1);
-      Functions.SetZenneliaCuDirectories("TmpPath", path2);
+      Functions.SetZenneliaCuDirectories("UserPath", userPath);
+      Functions.SetZenneliaCuDirectories("TmpPath", tempPath);
       return true;
     }
 
@@ -237,21 +237,20 @@ namespace SelroVo.IO
       {
         // Takes the last path segment after a backslash, so source paths are expected to use
         // backslashes.
-        var dest2 = System.IO.Path.Combine(dest, directory.Substring(directory.LastIndexOf(@"\", StringComparison.InvariantCulture) + 1));
-        if (!CopyDirectory(directory, dest2))
+        var destDirectory = System.IO.Path.Combine(dest, directory.Substring(directory.LastIndexOf(@"\", StringComparison.InvariantCulture) + 1));
+        if (!CopyDirectory(directory, destDirectory))
           return false;
       }
 
       // Dateien in das Ziel kopieren
-      foreach (var file1 in Directory.GetFiles(source))
+      foreach (var file in Directory.GetFiles(source))
       {
         try
         {
-          var source1 = file1;
-          var dest1 = System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file1));
+          var destFile = System.IO.Path.Combine(dest, System.IO.Path.GetFileName(file));
           // Files.CopyFile overwrites existing targets and reports failure through its return
           // value.
-          if (!Files.CopyFile(source1, dest1))
+          if (!Files.CopyFile(file, destFile))
             return false;
         }
         catch (Exception ex)
