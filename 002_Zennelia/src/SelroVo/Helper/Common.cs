@@ -64,7 +64,7 @@ namespace SelroVo.Helper
 
         public static void StartExplorer(string p)
         {
-            if (Directory.Exists(p) == false)
+            if (!Directory.Exists(p))
             {
                 MessageBox.Show(String.Format(Properties.Resources.DirectoryNotFound, p));
                 return;

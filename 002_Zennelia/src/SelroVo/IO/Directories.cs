@@ -228,9 +228,9 @@ namespace SelroVo.IO
     /// </summary>
     public static bool CopyDirectory(string source, string dest)
     {
-      if (Directory.Exists(source) == false)
+      if (!Directory.Exists(source))
         return false;
-      if (Directory.Exists(dest) == false)
+      if (!Directory.Exists(dest))
         Directory.CreateDirectory(dest);
       // Wenn es Unterverzeichnisse gibt, rekursiv die Funktion aufrufen
       foreach (var directory in Directory.GetDirectories(source))

@@ -264,7 +264,7 @@ namespace SelroVo.Registry
             }
 
             // Wenn noch kein Wert vorhanden ist -> NULL
-            if (regSoftware.GetValueNames().Any(n => String.Equals(n.ToString(), valueName, StringComparison.InvariantCultureIgnoreCase)) == false)
+            if (!regSoftware.GetValueNames().Any(n => String.Equals(n.ToString(), valueName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 return null;
             }
