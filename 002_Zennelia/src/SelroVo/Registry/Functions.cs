@@ -239,8 +239,7 @@ namespace SelroVo.Registry
             {
                 case RegistryHive.CurrentUser:
                     // Wenn in der HKLM ein Sperrwert angelegt ist, wird immer dieser genommen!
-                    var key1 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
-                    key = key1;
+                    key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 
                     string valueFromHKLM;
                     if (CheckLockValue(valueName, out valueFromHKLM))
@@ -264,7 +263,7 @@ namespace SelroVo.Registry
             }
 
             // Wenn noch kein Wert vorhanden ist -> NULL
-            if (!regSoftware.GetValueNames().Any(n => String.Equals(n.ToString(), valueName, StringComparison.InvariantCultureIgnoreCase)))
+            if (!regSoftware.GetValueNames().Any(n => String.Equals(n, valueName, StringComparison.InvariantCultureIgnoreCase)))
             {
                 return null;
             }
