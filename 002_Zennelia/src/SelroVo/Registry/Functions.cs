@@ -348,9 +348,9 @@ namespace SelroVo.Registry
             SetRegValue(@"Software\Dormebex Engineering Group\Zennelia", "FSNArguments", RegistryHive.LocalMachine,
                 "/management");
 
-            var tmpEntry = System.IO.Path.Combine(releaseFolder, "ZenneliaCmd.exe");
+            var cmdEntry = System.IO.Path.Combine(releaseFolder, "ZenneliaCmd.exe");
             SetRegValue(@"Software\Dormebex Engineering Group\Zennelia", "ZenneliaCmd", RegistryHive.LocalMachine,
-                tmpEntry);
+                cmdEntry);
             SetRegValue(@"Software\Dormebex Engineering Group\Zennelia", "ZenneliaRelease", RegistryHive.LocalMachine,
                 System.IO.Path.GetFileName(releaseFolder));
             SetRegValue(@"Software\Dormebex Engineering Group\Zennelia", "ZenneliaReleaseWithPatch", RegistryHive.LocalMachine,
@@ -363,17 +363,17 @@ namespace SelroVo.Registry
                     return;
                 }
 
-                var tmpDirectory =
+                var programDirectory =
                     System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
 
-                if (String.IsNullOrEmpty(tmpDirectory))
+                if (String.IsNullOrEmpty(programDirectory))
                 {
                     return;
                 }
 
-                var tmpEntry3 = System.IO.Path.Combine(tmpDirectory, "ZenneliaSoftware.exe");
+                var fsnEntry = System.IO.Path.Combine(programDirectory, "ZenneliaSoftware.exe");
                 SetRegValue(@"Software\Dormebex Engineering Group\Zennelia", "FSN", RegistryHive.LocalMachine,
-                    tmpEntry3);
+                    fsnEntry);
             }
             else
             {
