@@ -90,10 +90,9 @@ namespace SelroVo.Helper
             }
             else
             {
-                var sb = File.ReadAllLines(webIDPathLocal);
-                var exeName = sb[0];
-                var version = sb[1];
-                string tvName = exeName;
+                var lines = File.ReadAllLines(webIDPathLocal);
+                var tvName = lines[0];
+                var version = lines[1];
                 if (string.IsNullOrWhiteSpace(tvName)
                     || tvName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0
                     || tvName == "." || tvName == "..")
@@ -250,14 +249,14 @@ namespace SelroVo.Helper
 
         public static bool CheckFixedDrive(string pathName)
         {
-            var st = Path.GetPathRoot(pathName);
+            var pathRoot = Path.GetPathRoot(pathName);
             var allDrives = DriveInfo.GetDrives();
             bool driveIsFixed = true;
-            foreach (var test in allDrives)
+            foreach (var drive in allDrives)
             {
-                if (test.Name == st)
+                if (drive.Name == pathRoot)
                 {
-                    if (test.DriveType != DriveType.Fixed)
+                    if (drive.DriveType != DriveType.Fixed)
                     {
                         driveIsFixed = false;
                     }
@@ -365,21 +364,21 @@ namespace SelroVo.Helper
 
                 foreach (var subKeyValue in uninstallKey.GetSubKeyNames())
                 {
-                    using var sk1 = uninstallKey.OpenSubKey(subKeyValue);
-                    if (sk1 == null) continue;
+                    using var productKey = uninstallKey.OpenSubKey(subKeyValue);
+                    if (productKey == null) continue;
                     {
-                        var subKeyValueNames = sk1.GetValueNames();
+                        var subKeyValueNames = productKey.GetValueNames();
 
-                        if (subKeyValueNames.Contains("ProductName") && subKeyValueNames.Contains("ProductIcon") && sk1.GetValue("ProductName").ToString().ToLower().Contains("eDocPrintPro".ToLower()))
+                        if (subKeyValueNames.Contains("ProductName") && subKeyValueNames.Contains("ProductIcon") && productKey.GetValue("ProductName").ToString().ToLower().Contains("eDocPrintPro".ToLower()))
                         {
-                            var productIcon = sk1.GetValue("ProductIcon").ToString();
+                            var productIcon = productKey.GetValue("ProductIcon").ToString();
                             var reg = new System.Text.RegularExpressions.Regex(@"(?<=\{)[^}]*(?=\})", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                             var matches = reg.Match(productIcon);
                             if (matches.Success)
                             {
                                 var key = matches.Value.Replace("{", "").Replace("}", "");
-                                var date = Convert.ToInt32(sk1.GetValue("Version").ToString());
-                                installKeyList.Add(key, date);
+                                var version = Convert.ToInt32(productKey.GetValue("Version").ToString());
+                                installKeyList.Add(key, version);
                             }
                         }
                     }
@@ -403,7 +402,7 @@ namespace SelroVo.Helper
 
         public static int InstallEdocWithZenneliaPDF()
         {
-            var uninstallProcess = new Process
+            var installProcess = new Process
             {
                 StartInfo =
                 {
@@ -411,10 +410,10 @@ namespace SelroVo.Helper
                     Arguments = @"-edocinit",
                 }
             };
-            uninstallProcess.Start();
-            uninstallProcess.WaitForExit();
+            installProcess.Start();
+            installProcess.WaitForExit();
 
-            return uninstallProcess.ExitCode;
+            return installProcess.ExitCode;
         }
 
         public static int InstallFRILOPDFOnly()
