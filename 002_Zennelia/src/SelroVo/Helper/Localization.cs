@@ -47,7 +47,7 @@ namespace SelroVo.Helper
                 string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
                     // Any stored value other than 1033, including German or French, makes this
                     // false.
-                    result = o == 1033.ToString();
+                    result = o == Constants.LcidEnglish.ToString();
                 }
             return result;
         }
@@ -60,7 +60,7 @@ namespace SelroVo.Helper
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
                 string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
-                return o == 1031.ToString();
+                return o == Constants.LcidGerman.ToString();
             }
             // A missing setting yields true here and in IsFrenchAdminUI, so both can be true at
             // once for the same user.
@@ -75,7 +75,7 @@ namespace SelroVo.Helper
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
                 string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
-                return o == 1036.ToString();
+                return o == Constants.LcidFrench.ToString();
             }
             return true;
         }
@@ -85,15 +85,15 @@ namespace SelroVo.Helper
             int lcid;
              // English (1033) is the fallback when the OS UI language is neither German nor
              // French.
-             lcid = 1033;
+             lcid = Constants.LcidEnglish;
             // German is checked first, so it wins if both checks were ever true.
             if (Localization.IsGermanSystemUI())
             {
-                lcid = 1031;
+                lcid = Constants.LcidGerman;
             }
             else if (Localization.IsFrenchSystemUI())
             {
-                lcid = 1036;
+                lcid = Constants.LcidFrench;
             }
            
             

@@ -740,8 +740,8 @@ namespace SelroVo.Installation
                 return PatchInstallStatus.NothingToDo;
             }
 
-            if (Functions.GetZenneliaCuSettingsInt("LanguageShell", 0) != 1031 || 
-                Functions.GetZenneliaCuSettingsInt("LanguageAdmin", 0) != 1031)
+            if (Functions.GetZenneliaCuSettingsInt("LanguageShell", 0) != Constants.LcidGerman || 
+                Functions.GetZenneliaCuSettingsInt("LanguageAdmin", 0) != Constants.LcidGerman)
             {
                 infoFiles = GetPatchInfoEnglish(infoFiles);
             }

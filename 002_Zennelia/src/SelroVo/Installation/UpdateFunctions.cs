@@ -125,7 +125,7 @@ namespace SelroVo.Installation
 
         public void CheckFsnAsync(bool nextRelease = false)
         {
-            if (Functions.GetZenneliaCuSettingsInt("InternetCheckStatus", 0) == 0)
+            if (Functions.GetZenneliaCuSettingsInt("InternetCheckStatus", 0) == Constants.InternetCheckSuspended)
             {
                 OnFsoCheckCompleted?.Invoke(this, new FsoCheckCompletedEventArgs(
                     InstallationStatus.Ok,
@@ -435,7 +435,7 @@ namespace SelroVo.Installation
         /// </summary>
         public void CheckForNextRelease(Release.ReleaseCheckCompletedEventHandler releaseCheckCompleted)
         {
-            if (Functions.GetZenneliaCuSettingsInt("InternetCheckStatus", 0) != 2)
+            if (Functions.GetZenneliaCuSettingsInt("InternetCheckStatus", 0) != Constants.InternetCheckFull)
             {
                 releaseCheckCompleted(this,
                     new ReleaseCheckCompletedEventargs(ReleaseCheckStatus.Error,
@@ -525,7 +525,7 @@ namespace SelroVo.Installation
             if (hWnd == IntPtr.Zero) return;
             var cds = new NativeMethods.COPYDATASTRUCT
             {
-                dwData = new IntPtr(1339),
+                dwData = new IntPtr(Constants.UpdateCheckerCloseMessageId),
                 cbData = 0,
                 lpData = IntPtr.Zero
             };
