@@ -119,20 +119,20 @@ namespace SelroVo.Helper
 
         public static bool CheckHashAfterDownload(string filename)
         {
-            bool link = true;
+            bool isValid = true;
             string filenameHash = filename + HashExtension;
-            if (!File.Exists(filenameHash)) return link;
+            if (!File.Exists(filenameHash)) return isValid;
             if (File.ReadAllText(filenameHash) != GetMd5FromFile(filename))
             {
                 Logging.Default.Info(@"MD5 Missmatch.");
                 Files.DeleteFile(filename);
                 Files.DeleteFile(filenameHash);
-                link = false;
-                return link;
+                isValid = false;
+                return isValid;
             }
             Files.DeleteFile(filenameHash);
 
-            return link;
+            return isValid;
         }
     }
 }

@@ -44,10 +44,10 @@ namespace SelroVo.Helper
             Boolean result = !IsGermanSystemUI();
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
+                string languageAdmin = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
                     // Any stored value other than 1033, including German or French, makes this
                     // false.
-                    result = o == Constants.LcidEnglish.ToString();
+                    result = languageAdmin == Constants.LcidEnglish.ToString();
                 }
             return result;
         }
@@ -59,8 +59,8 @@ namespace SelroVo.Helper
         {
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
-                return o == Constants.LcidGerman.ToString();
+                string languageAdmin = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
+                return languageAdmin == Constants.LcidGerman.ToString();
             }
             // A missing setting yields true here and in IsFrenchAdminUI, so both can be true at
             // once for the same user.
@@ -74,8 +74,8 @@ namespace SelroVo.Helper
         {
             if (SelroVo.Registry.Functions.RegValueExists("LanguageAdmin", Microsoft.Win32.RegistryHive.CurrentUser))
             {
-                string o = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
-                return o == Constants.LcidFrench.ToString();
+                string languageAdmin = SelroVo.Registry.Functions.GetRegValueCU(@"Software\Valsatec + Beldevan GmbH\Globals\Settings", "LanguageAdmin");
+                return languageAdmin == Constants.LcidFrench.ToString();
             }
             return true;
         }

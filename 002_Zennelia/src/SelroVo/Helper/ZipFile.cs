@@ -240,8 +240,8 @@ namespace SelroVo.Helper
 				value = 100;
 			}
 
-			var amsArgs = new UnpackProgressEventargs(value, args.Name);
-			OnUnpackProgress(this, amsArgs);
+			var progressArgs = new UnpackProgressEventargs(value, args.Name);
+			OnUnpackProgress(this, progressArgs);
 
 		}
 	}
