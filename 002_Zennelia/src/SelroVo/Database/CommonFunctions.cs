@@ -61,12 +61,12 @@ namespace SelroVo.Database
 			DatabaseInfo db, ProgressChangedEventHandler progress = null)
 		{
 			// Prüfe Gültigkeit der Verbindung mit Probleminformation
-			var dbProvider = cn.UseAlias ? db.AliasName : GetDataBaseFileForDb(cn, db);
+			var dbFile = cn.UseAlias ? db.AliasName : GetDataBaseFileForDb(cn, db);
 			if (!cn.UseAlias)
 			{
 				if (db.DownloadAllowed)
 				{
-					if (!CheckDatabaseFileExist(cn, dbProvider, db, progress))
+					if (!CheckDatabaseFileExist(cn, dbFile, db, progress))
 					{
 						MessageBox.Show(string.Format(Resources.DatabaseMissing, db.DbName));
 						return Constants.EDatabaseCheck.FileNotFound;
@@ -77,9 +77,9 @@ namespace SelroVo.Database
 			IFldbProvider provider;
 			try
 			{
-				// With an alias, dbProvider is the alias name, so the directory part may be empty.
-				Directories.CreateDirectory(Path.GetDirectoryName(dbProvider));
-				provider = FldbProviderFactory.Create(dbProvider, cn.ServerName, cn.Provider, cn.User, cn.Password, cn.UseAlias, cn.Port);
+				// With an alias, dbFile is the alias name, so the directory part may be empty.
+				Directories.CreateDirectory(Path.GetDirectoryName(dbFile));
+				provider = FldbProviderFactory.Create(dbFile, cn.ServerName, cn.Provider, cn.User, cn.Password, cn.UseAlias, cn.Port);
 				provider.ServiceName = cn.ServiceName;
 				provider.IntegratedSecurity = cn.IntegratedSecurity;
 
@@ -121,16 +121,16 @@ namespace SelroVo.Database
 			// Erstelle die Indexttabellen für die eindeutigen Nummern
 			// Problem beim ersten Benutzen, da der Datensatz noch nicht da ist
 
-			var dbProvider = cn.UseAlias ? db.AliasName : GetDataBaseFileForDb(cn, db);
-			if (!cn.UseAlias && !CheckDatabaseFileExist(cn, dbProvider, db))
+			var dbFile = cn.UseAlias ? db.AliasName : GetDataBaseFileForDb(cn, db);
+			if (!cn.UseAlias && !CheckDatabaseFileExist(cn, dbFile, db))
 			{
 				return;
 			}
 
 			try
 			{
-				Directories.CreateDirectory(Path.GetDirectoryName(dbProvider));
-				var provider = FldbProviderFactory.Create(dbProvider, cn.ServerName, cn.Provider, cn.User, cn.Password, cn.UseAlias, cn.Port);
+				Directories.CreateDirectory(Path.GetDirectoryName(dbFile));
+				var provider = FldbProviderFactory.Create(dbFile, cn.ServerName, cn.Provider, cn.User, cn.Password, cn.UseAlias, cn.Port);
 				provider.ServiceName = cn.ServiceName;
 				provider.IntegratedSecurity = cn.IntegratedSecurity;
 				provider.CheckUsable();
@@ -186,8 +186,8 @@ namespace SelroVo.Database
 			}
 			// unzip
 
-			var zipPath = new ZipFile(file);
-			if (!zipPath.Unzip(destination))
+			var zipFile = new ZipFile(file);
+			if (!zipFile.Unzip(destination))
 			{
 				Default.Error("Unzipping " + file + " to " + destination + " failed");
 				return false;
@@ -221,9 +221,9 @@ namespace SelroVo.Database
 		/// </summary>
 		public static void SetConnectionToAllDatabases(string guid)
 		{
-			var tp = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
-			var cnList = tp.Item1;
-			var dbList = tp.Item2;
+			var connectionsAndDatabases = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
+			var cnList = connectionsAndDatabases.Item1;
+			var dbList = connectionsAndDatabases.Item2;
 			foreach (var db in dbList)
 			{
 				db.ConnectionGuid = guid;
@@ -284,8 +284,8 @@ namespace SelroVo.Database
 		public static Dictionary<string, int> ShowDatabaseVersionIndex(bool showall = false)
 		{
 			var lst = new Dictionary<string, int>();
-			var ableitungen = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
-			var dbList = ableitungen.Item2;
+			var connectionsAndDatabases = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
+			var dbList = connectionsAndDatabases.Item2;
 
 			foreach (var db in dbList)
 			{
@@ -296,7 +296,7 @@ namespace SelroVo.Database
 				{
 					continue;
 				}
-				var internalName = db.PublicName;
+				var displayName = db.PublicName;
 				if (!showall)
 				{
 					// Unless showall is set, only the DIN load library is listed, under the Loads
@@ -307,11 +307,11 @@ namespace SelroVo.Database
 					}
 					if (db.InternalName == "FLLOADLIBDIN")
 					{
-						internalName = Resources.Loads;
+						displayName = Resources.Loads;
 					}
 				}
 				// Add throws if two databases map to the same display name.
-				lst.Add(internalName, dbindex);
+				lst.Add(displayName, dbindex);
 			}
 			return lst;
 		}
@@ -398,9 +398,9 @@ namespace SelroVo.Database
 		{
 			try
 			{
-				var tp = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
-				var cnList = tp.Item1;
-				var dbList = tp.Item2;
+				var connectionsAndDatabases = XmlFunctions.ReadConnectionsAndDatabasesFromXml();
+				var cnList = connectionsAndDatabases.Item1;
+				var dbList = connectionsAndDatabases.Item2;
 				var fridb = GetZenneliaDb(dbList);
 				var cn = GetConnectionFromDatabase(fridb, cnList, false);
 				// Only connections still on the plain SQLCE provider are upgraded, so a second run
@@ -409,11 +409,11 @@ namespace SelroVo.Database
 				{
 					return;
 				}
-				var db1 = GetDataBaseFileForDb(cn, fridb);
+				var oldFile = GetDataBaseFileForDb(cn, fridb);
 
 				// in allen ableitungen für die alte sqlce 3.5 datenbank anlegen, upgraden.
-				var newFile = db1.Replace(".CE", ".4.CE");
-				File.Copy(db1, newFile, true);
+				var newFile = oldFile.Replace(".CE", ".4.CE");
+				File.Copy(oldFile, newFile, true);
 				var provider = FldbProviderFactory.Create(newFile, cn.ServerName, "SQLCE4",
 					cn.User, cn.Password, cn.UseAlias, cn.Port);
 				try
