@@ -61,8 +61,8 @@ namespace SelroVo.Installation
                 if (Path.GetFileName(fileFullNm).StartsWith("_")) continue;
                 // Strips the destination folder and the following separator to leave a relative
                 // path, e.g. "x86\a.dll" under C:\Dest.
-                var hlpStr = fileFullNm.Replace(_destinationFolder, null).Substring(1);
-                list.Add(new PatchFile(hlpStr, _patchFolder));
+                var relativePath = fileFullNm.Replace(_destinationFolder, null).Substring(1);
+                list.Add(new PatchFile(relativePath, _patchFolder));
             }
             return list;
         }
@@ -113,14 +113,14 @@ namespace SelroVo.Installation
 
         public bool SourceAndTargetFileMatching(bool sideRelease)
         {
-            var sourceFileMd5Dest = HashCheck.GetMd5FromFile(GetFullSourceFilePath());
+            var sourceFileMd5 = HashCheck.GetMd5FromFile(GetFullSourceFilePath());
             string targetFile = GetFullTargetFilePath();
             if (sideRelease)
                 targetFile = GetFullSideReleaseTargetFilePath();
-            var targetFileMd5Dest = HashCheck.GetMd5FromFile(targetFile);
+            var targetFileMd5 = HashCheck.GetMd5FromFile(targetFile);
             // The files match when both MD5 values are equal, as compared by the string ==
             // operator.
-            return (sourceFileMd5Dest == targetFileMd5Dest);
+            return (sourceFileMd5 == targetFileMd5);
         }
     }
 }

@@ -173,8 +173,8 @@ namespace SelroVo.Installation
 
                 var installed = patchFilesAvailable.Select(pf => Path.Combine(patchFolder, pf.PatchFolder, pf.Patchfile)).ToList();
                 File.WriteAllLines(patchListInstallationName, installed);
-                var installedPatchLevel2 = GetInstalledPatchLevel(availablePatches);
-                Release.SetQualifiedReleaseName(releaseName, releaseFolder, installedPatchLevel2);
+                var patchLevel = GetInstalledPatchLevel(availablePatches);
+                Release.SetQualifiedReleaseName(releaseName, releaseFolder, patchLevel);
                 Functions.SetPatchResultToRegistry("PatchesResult",(int)PatchCheckResult.Okay);
                 Functions.DeleteEntryCU("Software\\Valsatec + Beldevan GmbH\\Management", "PatchesAvailableSince");
 
@@ -564,8 +564,8 @@ namespace SelroVo.Installation
         public static bool CheckWriteAccessForPatches(string releaseName, List<PatchFile> missingPatchFiles, string installationFolder, string patchFolder)
         {
             var index = 0;
-            IEnumerable<string> _Ourside = new List<string>();
-            var sideInst = Zennelia.SideInstallation.HasSideInstallation(releaseName) && Zennelia.SideInstallation.GetSideInstallationsForReleaseName(releaseName, out _Ourside);
+            IEnumerable<string> sideInstallationDirs = new List<string>();
+            var sideInst = Zennelia.SideInstallation.HasSideInstallation(releaseName) && Zennelia.SideInstallation.GetSideInstallationsForReleaseName(releaseName, out sideInstallationDirs);
 
 
             foreach (var patch in missingPatchFiles)
@@ -576,7 +576,7 @@ namespace SelroVo.Installation
                 if (sideInst && uninstalledFile.Contains(@"x86\"))
                 {
                     uninstalledFile = uninstalledFile.Replace("x86\\", "");
-                    uninstalledFile = uninstalledFile.Replace(releaseName, _Ourside.First());
+                    uninstalledFile = uninstalledFile.Replace(releaseName, sideInstallationDirs.First());
                 }
 
                 var patchFile = Path.Combine(patchFolder, patch.GetDirAndFileName());
@@ -620,8 +620,8 @@ namespace SelroVo.Installation
         public static bool CopyPatchFilesToInstallation(string releaseName, List<PatchFile> missingPatchFiles,
             string installationFolder)
         {
-            IEnumerable<string> _Ourside = new List<string>();
-            var sideInst = Zennelia.SideInstallation.HasSideInstallation(releaseName) && Zennelia.SideInstallation.GetSideInstallationsForReleaseName(releaseName, out _Ourside);
+            IEnumerable<string> sideInstallationDirs = new List<string>();
+            var sideInst = Zennelia.SideInstallation.HasSideInstallation(releaseName) && Zennelia.SideInstallation.GetSideInstallationsForReleaseName(releaseName, out sideInstallationDirs);
 
             var index = 0;
             foreach (var patch in missingPatchFiles)
@@ -637,7 +637,7 @@ namespace SelroVo.Installation
                 if (sideInst && uninstalledFile.Contains(@"x86\"))
                 {
                     uninstalledFile = uninstalledFile.Replace("x86\\", "");
-                    uninstalledFile = uninstalledFile.Replace(releaseName, _Ourside.First());
+                    uninstalledFile = uninstalledFile.Replace(releaseName, sideInstallationDirs.First());
                 }
                 //Process Patches
                 var checkFile = uninstalledFile + "_replacedByPatch";
