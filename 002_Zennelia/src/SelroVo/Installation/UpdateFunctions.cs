@@ -207,16 +207,16 @@ namespace SelroVo.Installation
                     {
                         var fileName = fsoFileName.Replace(".msi",
                             !Localization.IsFrenchAdminUI() ? "_en.msi" : "_fr.msi");
-                        var frenchFilename =
+                        var localizedMsiAddress =
                             Common.WebAddressCombine(new[]
                             {
                                 DownloadFunctions.GetDownLoadAddress(DownloadFunctions.DownLoadBasePath.None), fileName
                             });
-                        if (DownloadFunctions.DownloadExists(frenchFilename))
+                        if (DownloadFunctions.DownloadExists(localizedMsiAddress))
                         {
                             msiFilePath =
                                 msiFilePath.Replace(".msi", !Localization.IsFrenchAdminUI() ? "_en.msi" : "_fr.msi");
-                            downLoadAddressMsi = frenchFilename;
+                            downLoadAddressMsi = localizedMsiAddress;
                         }
                     }
 
