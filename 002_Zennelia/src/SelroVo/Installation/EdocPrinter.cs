@@ -140,8 +140,7 @@ namespace SelroVo.Installation
 
                     if (installProcess.HasExited && installProcess.ExitCode != 0)
                     {
-                        int processCode = installProcess.ExitCode;
-                        return processCode;
+                        return installProcess.ExitCode;
                     }
 
                     Logging.Default.Info("installEdoc: OK");

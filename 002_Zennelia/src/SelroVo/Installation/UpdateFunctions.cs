@@ -389,7 +389,7 @@ namespace SelroVo.Installation
                 DownloadFunctions.FileDownload(downLoadAddress, tempLocalFile, true, false);
 
 
-                return File.Exists(tempLocalFile) ? tempLocalFile : tempLocalFile;
+                return tempLocalFile;
             }
 
             return Path.Combine(fsoMsiDir, fileName);
