@@ -410,7 +410,7 @@ namespace SelroVo.Installation
         /// <summary>
         /// Register/Unregister the passed filename.
         /// </summary>
-        private static bool RegisterOneFile(string filename, bool status)
+        private static bool RegisterOneFile(string filename, bool register)
         {
             try
             {
@@ -421,13 +421,13 @@ namespace SelroVo.Installation
                 }
                 process.StartInfo.FileName = "regsvr32.exe";
 
-                if (status)
+                if (register)
                 {
                     // /s keeps regsvr32 silent so no dialog blocks the wait below; /u unregisters.
                     process.StartInfo.Arguments = "/s \"" + filename + "\"";
                 }
 
-                if (!status)
+                if (!register)
                 {
                     process.StartInfo.Arguments = "/u /s \"" + filename + "\"";
                 }
