@@ -340,7 +340,7 @@ namespace SelroVo.Database
         /// <summary>
         /// any result object we need f.e. a connection object or dataset
         /// </summary>
-        public Object Resultdest { get; set; } // dataset object
+        public Object ResultObject { get; set; } // dataset object
 
         /// <summary>
         /// container to store information about currently used or new Database connection
@@ -362,7 +362,7 @@ namespace SelroVo.Database
         public TestResults(string result, Object resultObject, DatabaseInfo database, ConnectionInfo connection)
         {
             ResultString = result;
-            Resultdest = resultObject;
+            ResultObject = resultObject;
             Database = database;
             Connection = connection;
         }
